@@ -68,6 +68,32 @@ namespace CheckInstall
             return LoadInstalledData(out ver, filePath);
         }
 
+        /// <summary>
+        /// The data file's records, each split into its five '|' fields; none when the file is
+        /// missing or unreadable.
+        /// </summary>
+        public static string[][] LoadObjLoadRecords(string asInstallDir)
+        {
+            var filePath = GetAsObjLoadPath(asInstallDir);
+            if (false == File.Exists(filePath))
+            {
+                return new string[0][];
+            }
+            var deText = DeCrypt(File.ReadAllText(filePath, enc_shift_jis));
+            return deText.Split(new string[] { "\r\n" }, StringSplitOptions.None).Select(line => line.Split('|')).Where(fields => fields.Length == 5).ToArray();
+        }
+
+        /// <summary>
+        /// Writes the records, one CRLF-ended line each, encrypted as LoadObjLoadRecords reads them.
+        /// </summary>
+        public static void SaveObjLoadRecords(string asInstallDir, string[][] records)
+        {
+            var filePath = GetAsObjLoadPath(asInstallDir);
+            Directory.CreateDirectory(Path.GetDirectoryName(filePath));
+            var plainText = string.Concat(records.Select(fields => string.Join("|", fields) + "\r\n"));
+            File.WriteAllText(filePath, EnCrypt(plainText), enc_shift_jis);
+        }
+
         private static bool LoadInstalledData(out string ver, string configPath)
         {
             ver = string.Empty;
@@ -154,6 +180,17 @@ namespace CheckInstall
             {
                 return false;
             }
+        }
+
+        /// <summary>
+        /// 文字列を暗号化(DeCryptの対)
+        /// </summary>
+        public static string EnCrypt(string plainText)
+        {
+            var aes = new RijndaelManaged();
+            InitRijndaeInfo(ref aes);
+            var src = enc_shift_jis.GetBytes(plainText);
+            return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(src, 0, src.Length));
         }
 
         /// <summary>
