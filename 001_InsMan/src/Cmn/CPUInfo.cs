@@ -1,0 +1,37 @@
+using Microsoft.Win32;
+
+namespace InsMan.Cmn
+{
+    /// <summary>
+    /// ライセンスを確認した会社(CPU)の情報。製品 CpuInfo のキーに置くので、その製品の登録解除で消える
+    /// </summary>
+    public static class CPUInfo
+    {
+        private const string KeyName = Config.RegRoot + @"\CpuInfo";
+
+        public static bool Load(out EnterpriseShape enterprise, out string licenseId, out string mail, out string companyName, out Prefecture prefecture)
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(KeyName))
+            {
+                enterprise = (EnterpriseShape)(int)(key?.GetValue("Enterprise") ?? 0);
+                licenseId = (string)key?.GetValue("LicenseId") ?? string.Empty;
+                mail = (string)key?.GetValue("Mail") ?? string.Empty;
+                companyName = (string)key?.GetValue("CompanyName") ?? string.Empty;
+                prefecture = (Prefecture)(int)(key?.GetValue("Prefecture") ?? 0);
+                return key != null;
+            }
+        }
+
+        public static void Save(string mail, LiInfo license)
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(KeyName))
+            {
+                key.SetValue("Enterprise", (int)license.Enterprise);
+                key.SetValue("LicenseId", license.LicenseId);
+                key.SetValue("Mail", mail);
+                key.SetValue("CompanyName", license.CompanyName);
+                key.SetValue("Prefecture", (int)license.Prefecture);
+            }
+        }
+    }
+}

@@ -1,0 +1,183 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using Newtonsoft.Json;
+
+namespace InsMan.Cmn
+{
+    public static class Install
+    {
+        /// <summary>
+        /// ページを窓に出す。ページが NextPage を呼んだ(最後まで進んだ)ら true、ClosePage か窓を閉じたら false
+        /// </summary>
+        public static bool ShowPage(InsPage.InsPageBase page, double width, double height)
+        {
+            var pageEnd = false;
+            var window = new System.Windows.Window
+            {
+                Title = "インストーラー",
+                Content = page,
+                Width = width,
+                Height = height,
+                ResizeMode = System.Windows.ResizeMode.NoResize,
+                WindowStartupLocation = System.Windows.WindowStartupLocation.CenterScreen,
+            };
+            page.NextPage = () => { pageEnd = true; window.Close(); };
+            page.ClosePage = () => window.Close();
+            _ = window.ShowDialog();
+            return pageEnd;
+        }
+
+        /// <summary>
+        /// サーバーメンテナンス情報。取れなければ null
+        /// </summary>
+        public static MaintenanceInfo DonwloadMaintenanceInfo()
+        {
+            try
+            {
+                using (var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 })
+                {
+                    return JsonConvert.DeserializeObject<MaintenanceInfo>(web.DownloadString(Config.ServerApi(WebAPI.Maintenance)));
+                }
+            }
+            catch (Exception e) when (e is WebException || e is JsonException)
+            {
+                Log.InstallStep("メンテナンス情報の取得失敗：" + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// サーバーが勧める追加のデータ(PR)。取れなければ空
+        /// </summary>
+        public static List<InstallProduct> DownloadPRContents()
+        {
+            try
+            {
+                using (var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 })
+                {
+                    return Json.ToInstallProductList(web.DownloadString(Config.ServerApi(WebAPI.PRInfo))) ?? new List<InstallProduct>();
+                }
+            }
+            catch (WebException e)
+            {
+                Log.InstallStep("PR情報の取得失敗：" + e.Message);
+                return new List<InstallProduct>();
+            }
+        }
+
+        /// <summary>
+        /// 登録されている製品(CpuInfo 以外)があるか
+        /// </summary>
+        public static bool InstalledCPUProductExists()
+        {
+            return Enum.GetValues(typeof(ProductShape)).Cast<ProductShape>()
+                .Any(productShape => productShape != ProductShape.Non && productShape != ProductShape.CpuInfo && Config.ReadInstallTargetDir(out _, productShape));
+        }
+
+        /// <summary>
+        /// installdir へ入れるこの製品(IxnerenDrive)の一覧: 本体のデータと選ばれたPR。ライセンスIDは会社情報から
+        /// </summary>
+        public static List<InstallProduct> MakeInstallList(string installdir, List<Data> installDataList, List<InstallProduct> prContentsList)
+        {
+            CPUInfo.Load(out _, out var licenseId, out _, out _, out _);
+            var installList = new List<InstallProduct>
+            {
+                new InstallProduct
+                {
+                    DataIdShape = Config.GetMainProgramDataShape(ProductShape.IxnerenDrive),
+                    dataList = installDataList,
+                    prItemText = Config.GetProductName(ProductShape.IxnerenDrive),
+                },
+            };
+            installList.AddRange(prContentsList);
+            foreach (var product in installList)
+            {
+                product.ProductIdShape = ProductShape.IxnerenDrive;
+                product.installTargetDir = installdir;
+                product.licenseId = licenseId;
+            }
+            return installList;
+        }
+
+        /// <summary>
+        /// データを展開して記録する。本体のプログラムを入れた製品はインストール先とアンインストール情報を登録
+        /// </summary>
+        public static bool InstallProductList(List<InstallProduct> installList)
+        {
+            try
+            {
+                foreach (var product in installList)
+                {
+                    Log.InstallStep($"{product.prItemText}のインストール：{product.installTargetDir}");
+                    foreach (var dataPath in product.dataList.SelectMany(data => data.dataPath))
+                    {
+                        ExtractData(dataPath.localPath, product.installTargetDir);
+                    }
+                    Config.SaveInstalledProductInfo(product.installTargetDir, product);
+
+                    if (product.DataIdShape == Config.GetMainProgramDataShape(product.ProductIdShape))
+                    {
+                        Config.RegInstallTargetDir(product.ProductIdShape, product.installTargetDir);
+                        WinCtrl.RegUninstallInfo(product.ProductIdShape, product.installTargetDir, product.dataList.Last().installVer);
+                    }
+                }
+                Log.InstallStep("インストール完了", endFlag: true);
+                return true;
+            }
+            catch (Exception e) when (e is IOException || e is InvalidDataException || e is WebException || e is UnauthorizedAccessException)
+            {
+                Log.InstallStep("インストール失敗：" + e.Message, endFlag: true);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// zip を展開(上書き)。localPath はこのインストーラーの埋め込みリソース名、なければサーバーの Module にあるファイル名
+        /// </summary>
+        private static void ExtractData(string localPath, string installdir)
+        {
+            var stream = typeof(Install).Assembly.GetManifestResourceStream(localPath);
+            if (stream == null)
+            {
+                using (var web = new WebClientProxy())
+                {
+                    stream = new MemoryStream(web.DownloadData(Config.ServerApi(WebAPI.Module) + "/" + Uri.EscapeDataString(localPath)));
+                }
+            }
+            using (var archive = new ZipArchive(stream, ZipArchiveMode.Read))
+            {
+                foreach (var entry in archive.Entries.Where(entry => entry.Name != string.Empty))
+                {
+                    var path = Path.Combine(installdir, entry.FullName);
+                    Directory.CreateDirectory(Path.GetDirectoryName(path));
+                    using (var source = entry.Open())
+                    using (var target = File.Create(path))
+                    {
+                        source.CopyTo(target);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// プロセスの終了を待つ(もうなければすぐ戻る)
+        /// </summary>
+        public static void WaitProcessEnd(int processId)
+        {
+            try
+            {
+                using (var process = System.Diagnostics.Process.GetProcessById(processId))
+                {
+                    process.WaitForExit();
+                }
+            }
+            catch (ArgumentException)
+            {
+            }
+        }
+    }
+}

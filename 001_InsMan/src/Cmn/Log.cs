@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Threading.Tasks;
+
+namespace InsMan.Cmn
+{
+    /// <summary>
+    /// ログの送り主
+    /// </summary>
+    public class LogDataInfo
+    {
+        public string Id { get; set; } = string.Empty;
+        public string Pass { get; set; } = string.Empty;
+        public LogType Type { get; set; }
+    }
+
+    /// <summary>
+    /// 手順を一時フォルダの InsMan.log に書き、endFlag の手順でそれまでの手順をまとめてログサーバーへ送る
+    /// </summary>
+    public static class Log
+    {
+        private static readonly LogDataInfo logDataInfo = new LogDataInfo();
+        private static readonly List<string> steps = new List<string>();
+        private static readonly List<Task> postTasks = new List<Task>();
+
+        public static void InitUserInfo(LogType logType)
+        {
+            lock (steps)
+            {
+                logDataInfo.Type = logType;
+            }
+        }
+
+        /// <summary>
+        /// ログインした利用者(ライセンス確認で設定)
+        /// </summary>
+        public static LogDataInfo GetLogDataInfo()
+        {
+            return logDataInfo;
+        }
+
+        public static void InstallStep(string message, bool endFlag = false)
+        {
+            lock (steps)
+            {
+                var line = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss ") + message;
+                steps.Add(line);
+                File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), line + Environment.NewLine);
+                if (endFlag == false)
+                {
+                    return;
+                }
+                var postData = Json.MakeLogPostData(logDataInfo, steps);
+                steps.Clear();
+                postTasks.Add(Task.Run(() => Post(postData)));
+            }
+        }
+
+        private static void Post(string postData)
+        {
+            try
+            {
+                using (var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 })
+                {
+                    web.Headers[System.Net.HttpRequestHeader.ContentType] = "application/json";
+                    _ = web.UploadString(Config.ServerApi(WebAPI.Log), postData);
+                }
+            }
+            catch (System.Net.WebException e)
+            {
+                // 送れなくてもインストールは続ける
+                File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), "ログの送信失敗：" + e.Message + Environment.NewLine);
+            }
+        }
+
+        /// <summary>
+        /// 送信中のログを待つ
+        /// </summary>
+        public static void WaitPostEnd()
+        {
+            Task[] tasks;
+            lock (steps)
+            {
+                tasks = postTasks.ToArray();
+                postTasks.Clear();
+            }
+            Task.WaitAll(tasks);
+        }
+    }
+}
