@@ -1,0 +1,42 @@
+using InsMan.Cmn;
+
+namespace InsMan.InsPage
+{
+    /// <summary>
+    /// 自動アップデート: 更新する製品のプロセスの終了を待ち、InstallTargetDir へインストールして OnEndInstall を起こす
+    /// </summary>
+    public partial class ResourceUpdate : InsPageBase
+    {
+        public delegate void EndInstallHandler(string installdir);
+        public event EndInstallHandler OnEndInstall;
+
+        public string InstallTargetDir { get; set; }
+        public System.Collections.Generic.List<Data> InstallDataLsit { get; set; }
+        public int UpdateProcessId { get; set; }
+
+        public ResourceUpdate()
+        {
+            InitializeComponent();
+            Loaded += ResourceUpdate_Loaded;
+        }
+
+        private async void ResourceUpdate_Loaded(object sender, System.Windows.RoutedEventArgs e)
+        {
+            StatusText.Text = "製品の終了を待っています…";
+            await System.Threading.Tasks.Task.Run(() => Install.WaitProcessEnd(UpdateProcessId));
+
+            StatusText.Text = "更新しています…";
+            var installList = Install.MakeInstallList(InstallTargetDir, InstallDataLsit, new System.Collections.Generic.List<InstallProduct>());
+            if (await System.Threading.Tasks.Task.Run(() => Install.InstallProductList(installList)) == false)
+            {
+                StatusText.Text = "更新できませんでした。";
+                CancelButton.IsEnabled = true;
+                return;
+            }
+
+            OnEndInstall?.Invoke(InstallTargetDir);
+            StatusText.Text = "更新が完了しました。";
+            FinishButton.IsEnabled = true;
+        }
+    }
+}
