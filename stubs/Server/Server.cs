@@ -18,6 +18,8 @@ namespace StubServer
         /// </summary>
         private static readonly Func<Server, HttpListenerContext, bool>[] Handlers =
         {
+            InstallerData.Handle,
+            Licence.Handle,
         };
 
         private readonly HttpListener listener = new HttpListener();

@@ -1,0 +1,85 @@
+// Stand-in for the installer data server that InsMan.Cmn.Config.ServerApi names (its InstallerServer
+// setting, here http://127.0.0.1:<port>/installer/). Kept under <data folder>/installer:
+// Maintenance and PRInfo (JSON) and Module/<name> (data archives) answer GET with what a PUT left
+// there (no maintenance and no PR contents while nothing was put); AsCloudRegistCompanyInfo keeps
+// each company registration (PUT JSON) by id; Log appends each log post (POST JSON).
+using System;
+using System.IO;
+using System.Net;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace StubServer
+{
+    public static class InstallerData
+    {
+        private const string Prefix = "/installer/";
+
+        public static bool Handle(Server server, HttpListenerContext context)
+        {
+            var path = context.Request.Url.AbsolutePath;
+            if (!path.StartsWith(Prefix, StringComparison.Ordinal))
+            {
+                return false;
+            }
+            var route = Uri.UnescapeDataString(path.Substring(Prefix.Length));
+            var method = context.Request.HttpMethod;
+
+            if (route == "AsCloudRegistCompanyInfo" && method == "PUT")
+            {
+                var posted = JObject.Parse(Server.ReadText(context));
+                var company = new JObject { ["id"] = posted["id"], ["companyName"] = posted["companyName"] };
+                File.WriteAllText(server.DataPath("installer", "company", Path.GetFileName((string)posted["id"]) + ".json"), company.ToString());
+                Server.WriteJson(context, company);
+                return true;
+            }
+            if (route == "Log" && method == "POST")
+            {
+                var log = JObject.Parse(Server.ReadText(context)).ToString(Formatting.None);
+                File.AppendAllText(server.DataPath("installer", "Log.txt"), log + "\n");
+                Server.WriteJson(context, new JObject { ["result"] = true });
+                return true;
+            }
+
+            string file;
+            if (route == "Maintenance" || route == "PRInfo")
+            {
+                file = server.DataPath("installer", route + ".json");
+            }
+            else if (route.StartsWith("Module/", StringComparison.Ordinal))
+            {
+                file = server.DataPath("installer", "Module", Path.GetFileName(route));
+            }
+            else
+            {
+                return false;
+            }
+
+            if (method == "PUT")
+            {
+                using (var stream = File.Create(file))
+                {
+                    context.Request.InputStream.CopyTo(stream);
+                }
+                Server.WriteJson(context, new JObject { ["result"] = true });
+            }
+            else if (File.Exists(file))
+            {
+                Server.WriteBytes(context, 200, route == "Maintenance" || route == "PRInfo" ? "application/json; charset=utf-8" : "application/octet-stream", File.ReadAllBytes(file));
+            }
+            else if (route == "Maintenance")
+            {
+                Server.WriteJson(context, new JObject { ["installStop"] = false, ["stopMsg"] = "" });
+            }
+            else if (route == "PRInfo")
+            {
+                Server.WriteJson(context, new JArray());
+            }
+            else
+            {
+                Server.WriteText(context, 404, "no module " + Path.GetFileName(route));
+            }
+            return true;
+        }
+    }
+}
