@@ -52,6 +52,10 @@ namespace InsMan.Cmn
         public static void UnRegStartMenu(string folderName, string name)
         {
             var shortcutPath = StartMenuPath(folderName, name);
+            if (shortcutPath == string.Empty)
+            {
+                return;
+            }
             if (File.Exists(shortcutPath))
             {
                 File.Delete(shortcutPath);

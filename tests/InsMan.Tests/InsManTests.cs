@@ -1,0 +1,280 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using InsMan;
+using InsMan.Cmn;
+using InsMan.Flow;
+using Microsoft.Win32;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace InsMan.Tests
+{
+    /// <summary>
+    /// The installer's flows under mono, behind its pages (WPF does not run here), with a registry of
+    /// their own and the stand-in server on a free loopback port.
+    /// </summary>
+    public class InsManTests : IDisposable
+    {
+        private const string AppPathsKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\";
+        private static readonly string RegistryPath = NewFolder();
+        private static readonly StubServer.Server Server;
+        private readonly string installDir = NewFolder();
+
+        static InsManTests()
+        {
+            // Mono's registry reads this before its first use in this process.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Server = new StubServer.Server(NewFolder(), port);
+            Server.Start();
+            Config.InstallerServer = Server.BaseUrl + "/installer/";
+            Config.LicenseServer = Server.BaseUrl + "/WebLicense/WebLicense/";
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
+            if (Directory.Exists(installDir))
+            {
+                Directory.Delete(installDir, true);
+            }
+            Installer.programFileName = "IxnerenDrive.exe";
+        }
+
+        private static string NewFolder()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "insman-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        private static void Put(string route, byte[] body)
+        {
+            using (var web = new WebClient())
+            {
+                web.UploadData(Server.BaseUrl + "/installer/" + route, "PUT", body);
+            }
+        }
+
+        private static byte[] Zip(string name, string text)
+        {
+            using (var stream = new MemoryStream())
+            {
+                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
+                {
+                    writer.Write(text);
+                }
+                return stream.ToArray();
+            }
+        }
+
+        /// <summary>
+        /// The data list that Installer.Install gives the pages.
+        /// </summary>
+        private static List<Data> InstallerDataList(params string[] modules)
+        {
+            var data = new Data { installVer = Config.GetInstallerVer() };
+            data.dataPath.Add(new DataPath { localPath = Environment.Is64BitOperatingSystem ? "InsMan.Data.AsCloudData_x64.zip" : "InsMan.Data.AsCloudData_x86.zip" });
+            data.dataPath.AddRange(modules.Select(module => new DataPath { localPath = module }));
+            return new List<Data> { data };
+        }
+
+        private static InstallProduct Record(ProductShape productShape, DataShape dataShape, string version)
+        {
+            var product = new InstallProduct { ProductIdShape = productShape, DataIdShape = dataShape };
+            product.dataList.Add(new Data { installVer = version });
+            return product;
+        }
+
+        private static string RunCheckInstall()
+        {
+            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CheckInstall.exe");
+            var info = new ProcessStartInfo("mono", "\"" + exe + "\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = new UTF8Encoding(false),
+            };
+            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryPath;
+            using (var process = Process.Start(info))
+            {
+                var output = process.StandardOutput.ReadToEnd();
+                process.WaitForExit();
+                return output;
+            }
+        }
+
+        private static T CallPrivate<T>(string name, object[] args)
+        {
+            return (T)typeof(Installer).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, args);
+        }
+
+        [Fact]
+        public void NewInstallBehindTheLicenceGateRecordsWhatCheckInstallReads()
+        {
+            // The gate: the licence server refuses, so no licence and no support mode.
+            Assert.False(WebLi.CheckLicense("user@example.jp", "pass", out var message));
+            Assert.Contains("403", message);
+            Config.CheckSupportMode();
+            Assert.Null(WebLi.License);
+            Assert.False(Config.DebugMode);
+
+            // ServerMaintenanceCheck's source: no maintenance while the server holds none.
+            Assert.False(Install.DonwloadMaintenanceInfo().installStop);
+
+            // Behind the gate: what LicenceCheck keeps once a licence is confirmed.
+            CPUInfo.Save("user@example.jp", new LiInfo { LicenseId = "L-1", CompanyName = "テスト工務店" });
+            Log.GetLogDataInfo().Id = "user@example.jp";
+            Put("Module/pt.zip", Zip("PT/pt.txt", "pt"));
+            Put("PRInfo", Encoding.UTF8.GetBytes("[{\"dataId\":33,\"prItemText\":\"PT\",\"dataList\":[{\"installVer\":\"1.0\",\"dataPath\":[{\"localPath\":\"pt.zip\"}]}]}]"));
+
+            // CpuProductList's install step with every PR content ticked, then the end steps.
+            var installList = Install.MakeInstallList(installDir, InstallerDataList(), Install.DownloadPRContents());
+            Assert.True(Install.InstallProductList(installList));
+            Installer.programFileName = "A's.EXE"; // the App Paths key CheckInstall reads
+            CallPrivate<Task>("EndInstallProc", new object[] { installDir }).Wait();
+
+            Assert.True(File.Exists(Path.Combine(installDir, "PT", "pt.txt")));
+            Assert.True(Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.IxnerenDrive, true));
+            Assert.Equal(new[] { "AsCloud_Program 2.01.000 L-1", "As_Pt_Speed 1.0 L-1" },
+                installed.Select(p => $"{p.DataIdShape} {p.dataList.Single().installVer} {p.licenseId}"));
+            Assert.True(Config.ReadInstallTargetDir(out var targetDir, ProductShape.IxnerenDrive));
+            Assert.Equal(installDir, targetDir);
+            using (var key = Registry.LocalMachine.OpenSubKey(AppPathsKey + "A's.EXE"))
+            {
+                Assert.Equal(Path.Combine(installDir, "A's.EXE"), key.GetValue(""));
+                Assert.Equal(installDir, key.GetValue("Path"));
+            }
+            var company = File.ReadAllText(Path.Combine(Server.DataDir, "installer", "company", "user@example.jp.json"));
+            Assert.Contains("テスト工務店", company);
+
+            // The same data file carries an As program record that CheckInstall picks out.
+            Assert.Equal(installDir + "|", RunCheckInstall());
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.As, DataShape.As_Program, "5.10"));
+            Assert.Equal(installDir + "|5.10", RunCheckInstall());
+        }
+
+        [Fact]
+        public void ResourceUpdateInstallsOverTheExistingInstall()
+        {
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.IxnerenDrive, DataShape.AsCloud_Program, "1.00.000"));
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.IxnerenDrive, DataShape.As_Pt_Speed, "1.0"));
+            Directory.CreateDirectory(Path.Combine(installDir, "EXES"));
+            File.WriteAllText(Path.Combine(installDir, "EXES", "notes.txt"), "old");
+            Put("Module/update.zip", Zip("EXES/notes.txt", "new"));
+
+            // The page waits for the product's process to end first (at once when it has ended).
+            using (var product = Process.Start("sleep", "1"))
+            {
+                Install.WaitProcessEnd(product.Id);
+                Assert.True(product.HasExited);
+                Install.WaitProcessEnd(product.Id);
+            }
+
+            var installList = Install.MakeInstallList(installDir, InstallerDataList("update.zip"), new List<InstallProduct>());
+            Assert.True(Install.InstallProductList(installList));
+
+            Assert.Equal("new", File.ReadAllText(Path.Combine(installDir, "EXES", "notes.txt")));
+            Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.IxnerenDrive, true);
+            Assert.Equal(new[] { "As_Pt_Speed 1.0", "AsCloud_Program 2.01.000" },
+                installed.Select(p => $"{p.DataIdShape} {p.dataList.Single().installVer}"));
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\IxnerenDrive"))
+            {
+                Assert.Equal("2.01.000", key.GetValue("DisplayVersion"));
+                Assert.Equal(installDir, key.GetValue("InstallLocation"));
+            }
+        }
+
+        [Fact]
+        public void UninstallRemovesThisProductAndAllUninstallTheRest()
+        {
+            Assert.True(Install.InstallProductList(Install.MakeInstallList(installDir, InstallerDataList(), new List<InstallProduct>())));
+            Config.RegAppPaths(Installer.programFileName, Path.Combine(installDir, Installer.programFileName));
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.As, DataShape.As_Program, "5.10"));
+            Config.RegInstallTargetDir(ProductShape.As, installDir);
+            using (var key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\InsMan"))
+            {
+                key.SetValue("InstallerDir", "/opt/installer");
+            }
+
+            Assert.True(Uninstaller.Uninstall());
+
+            // This product's keys and records are gone; the folder stays for As's record.
+            Assert.False(Config.ReadInstallTargetDir(out _, ProductShape.IxnerenDrive));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\IxnerenDrive"));
+            Assert.Null(Registry.LocalMachine.OpenSubKey(AppPathsKey + "IxnerenDrive.exe"));
+            Assert.False(Config.LoadInstalledProductInfo(out _, installDir, ProductShape.IxnerenDrive, true));
+            Assert.True(Config.LoadInstalledProductInfo(out _, installDir, ProductShape.As, true));
+            Assert.True(Install.InstalledCPUProductExists());
+
+            Uninstaller.AllUninstall();
+
+            Assert.False(Directory.Exists(installDir));
+            Assert.False(Config.ReadInstallTargetDir(out _, ProductShape.As));
+            Assert.False(Install.InstalledCPUProductExists());
+            using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\InsMan"))
+            {
+                Assert.Null(key.GetValue("InstallerDir"));
+            }
+        }
+
+        [Fact]
+        public void InstalledVersionChoosesRepairUpdateOrStop()
+        {
+            var newversion = Config.GetInstallerVer();
+            Assert.False(CallPrivate<bool>("IsInstalledAsCloud", new object[] { null }));
+
+            // The older product's folder and this product's folder are both looked at.
+            Config.RegInstallTargetDir(ProductShape.AsCloud, installDir);
+            foreach (var installedVer in new[] { newversion, "2.00.007", "2.1.1" })
+            {
+                Config.SaveInstalledProductInfo(installDir, Record(ProductShape.AsCloud, DataShape.AsCloud_Program, installedVer));
+                var args = new object[] { null };
+                Assert.True(CallPrivate<bool>("IsInstalledAsCloud", args));
+                Assert.Equal(installedVer, args[0]);
+            }
+            Assert.True(Config.IsSameVer(newversion, "2.01.000"));
+            Assert.True(Config.IsNewVer(newversion, "2.00.007"));
+            Assert.False(Config.IsSameVer(newversion, "2.1.1") || Config.IsNewVer(newversion, "2.1.1"));
+
+            // Numbers compare part by part; an architecture suffix and missing parts don't count.
+            Assert.True(Config.IsNewVer("5.10", "5.9"));
+            Assert.True(Config.IsSameVer("5.10_x64", "5.10.0"));
+            Assert.False(Config.IsNewVer("1.00.007", "1.00.007"));
+            Assert.False(Config.IsNewVer("", "1.0"));
+        }
+
+        [Fact]
+        public void CommandLineHoldsEveryKey()
+        {
+            var keys = Enum.GetNames(typeof(CommandKey));
+            var commandLine = Config.ParseCommandLine(keys, new[] { "/UpdatePath", @"C:\Program Files\IxnerenDrive", "/updateprocessid", "1234", "/d", "/UninstallProductId" });
+
+            Assert.Equal(keys.OrderBy(k => k), commandLine.Keys.OrderBy(k => k));
+            Assert.Equal(@"C:\Program Files\IxnerenDrive", commandLine["UpdatePath"]);
+            Assert.Equal("1234", commandLine["UpdateProcessId"]);
+            Assert.Equal("", commandLine["d"]);
+            Assert.Equal("", commandLine["UninstallProductId"]);
+            Assert.Equal("", commandLine["UpdateProductId"]);
+
+            // The form GarraTia starts the installer with.
+            commandLine = Config.ParseCommandLine(keys, new[] { "/UpdateProductId", "10", "/UpdateProcessId", "99" });
+            Assert.Equal("10", commandLine["UpdateProductId"]);
+            Assert.Equal("99", commandLine["UpdateProcessId"]);
+        }
+    }
+}
