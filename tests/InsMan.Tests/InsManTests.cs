@@ -124,7 +124,7 @@ namespace InsMan.Tests
         }
 
         [Fact]
-        public void NewInstallBehindTheLicenceGateRecordsWhatCheckInstallReads()
+        public async Task NewInstallBehindTheLicenceGateRecordsWhatCheckInstallReads()
         {
             // The gate: the licence server refuses, so no licence and no support mode.
             Assert.False(WebLi.CheckLicense("user@example.jp", "pass", out var message));
@@ -146,7 +146,7 @@ namespace InsMan.Tests
             var installList = Install.MakeInstallList(installDir, InstallerDataList(), Install.DownloadPRContents());
             Assert.True(Install.InstallProductList(installList));
             Installer.programFileName = "A's.EXE"; // the App Paths key CheckInstall reads
-            CallPrivate<Task>("EndInstallProc", new object[] { installDir }).Wait();
+            await CallPrivate<Task>("EndInstallProc", new object[] { installDir });
 
             Assert.True(File.Exists(Path.Combine(installDir, "PT", "pt.txt")));
             Assert.True(Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.IxnerenDrive, true));

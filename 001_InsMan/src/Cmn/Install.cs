@@ -122,7 +122,7 @@ namespace InsMan.Cmn
                     if (product.DataIdShape == Config.GetMainProgramDataShape(product.ProductIdShape))
                     {
                         Config.RegInstallTargetDir(product.ProductIdShape, product.installTargetDir);
-                        WinCtrl.RegUninstallInfo(product.ProductIdShape, product.installTargetDir, product.dataList.Last().installVer);
+                        WinCtrl.RegUninstallInfo(product.ProductIdShape, product.installTargetDir, product.dataList.LastOrDefault()?.installVer ?? string.Empty);
                     }
                 }
                 Log.InstallStep("インストール完了", endFlag: true);
