@@ -23,6 +23,8 @@ namespace InsMan
         RenewalProcessId,
         NotifyPath,
         localVer,
+        ProductId,
+        OldVer_WithUpdateMode,
     }
 
     /// <summary>
@@ -294,6 +296,8 @@ namespace InsMan
         Start,
         Skip,
         Error,
+        Fail,
+        Update,
     }
 
     /// <summary>

@@ -92,5 +92,41 @@ namespace InsMan
         /// サポート用のライセンス
         /// </summary>
         public bool Support { get; set; }
+
+        /// <summary>
+        /// ライセンスで使えるデータ
+        /// </summary>
+        public System.Collections.Generic.List<DataShape> DataShapes { get; set; } = new System.Collections.Generic.List<DataShape>();
+    }
+
+    /// <summary>
+    /// 製品のフォルダの日付管理ファイル: オフラインで使う製品か、次にアップデートを確かめる日(なければすぐ)
+    /// </summary>
+    public class UpdateInfo
+    {
+        public NetConnectionType netType { get; set; }
+        public System.DateTime? nextCheckDay { get; set; }
+    }
+
+    /// <summary>
+    /// 製品の新機能説明書(版ごとの PDF)
+    /// </summary>
+    public class NewFeatureNoteData
+    {
+        public ProductShape productShape { get; set; }
+        public System.Collections.Generic.List<PdfData> pdfDataList { get; set; } = new System.Collections.Generic.List<PdfData>();
+    }
+
+    public class PdfData
+    {
+        public string pdfVer { get; set; } = string.Empty;
+        public string pdfUrl { get; set; } = string.Empty;
+    }
+
+    /// <summary>
+    /// インストールで上書きする端末アカウントのフォルダ
+    /// </summary>
+    public class OverwriteADPaths : System.Collections.Generic.List<AD1SettingDir>
+    {
     }
 }

@@ -14,6 +14,7 @@ using InsMan.Cmn;
 using InsMan.Flow;
 using Microsoft.Win32;
 using Xunit;
+using File = System.IO.File;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
@@ -137,7 +138,7 @@ namespace InsMan.Tests
             Assert.False(Install.DonwloadMaintenanceInfo().installStop);
 
             // Behind the gate: what LicenceCheck keeps once a licence is confirmed.
-            CPUInfo.Save("user@example.jp", new LiInfo { LicenseId = "L-1", CompanyName = "テスト工務店" });
+            CPUInfo.Save("user@example.jp", "pass", new LiInfo { LicenseId = "L-1", CompanyName = "テスト工務店" });
             Log.GetLogDataInfo().Id = "user@example.jp";
             Put("Module/pt.zip", Zip("PT/pt.txt", "pt"));
             Put("PRInfo", Encoding.UTF8.GetBytes("[{\"dataId\":33,\"prItemText\":\"PT\",\"dataList\":[{\"installVer\":\"1.0\",\"dataPath\":[{\"localPath\":\"pt.zip\"}]}]}]"));
@@ -267,14 +268,33 @@ namespace InsMan.Tests
             Assert.Equal(keys.OrderBy(k => k), commandLine.Keys.OrderBy(k => k));
             Assert.Equal(@"C:\Program Files\IxnerenDrive", commandLine["UpdatePath"]);
             Assert.Equal("1234", commandLine["UpdateProcessId"]);
-            Assert.Equal("", commandLine["d"]);
-            Assert.Equal("", commandLine["UninstallProductId"]);
+            Assert.Null(commandLine["d"]);
+            Assert.Null(commandLine["UninstallProductId"]);
             Assert.Equal("", commandLine["UpdateProductId"]);
 
-            // The form GarraTia starts the installer with.
+            // The forms GarraTia starts the installer with, new and old.
             commandLine = Config.ParseCommandLine(keys, new[] { "/UpdateProductId", "10", "/UpdateProcessId", "99" });
             Assert.Equal("10", commandLine["UpdateProductId"]);
             Assert.Equal("99", commandLine["UpdateProcessId"]);
+            commandLine = Config.ParseCommandLine(keys, new[] { "/ProductId", "1", "/OldVer_WithUpdateMode", "99" });
+            Assert.Equal("1", commandLine["ProductId"]);
+            Assert.Equal("99", commandLine["OldVer_WithUpdateMode"]);
+
+            // Debug mode: the /d key, or debug_install_path.ini beside the program.
+            var debugMode = typeof(Config).GetProperty(nameof(Config.DebugMode));
+            Config.CheckDebugMode(commandLine);
+            Assert.False(Config.DebugMode);
+            Config.CheckDebugMode(Config.ParseCommandLine(keys, new[] { "/id", "1", "/d" }));
+            Assert.True(Config.DebugMode);
+            debugMode.SetValue(null, false);
+            var ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "debug_install_path.ini");
+            Config.CheckDebugMode();
+            Assert.False(Config.DebugMode);
+            File.WriteAllText(ini, "");
+            Config.CheckDebugMode();
+            File.Delete(ini);
+            Assert.True(Config.DebugMode);
+            debugMode.SetValue(null, false);
         }
     }
 }

@@ -3,13 +3,13 @@ using Microsoft.Win32;
 namespace InsMan.Cmn
 {
     /// <summary>
-    /// ライセンスを確認した会社(CPU)の情報。製品 CpuInfo のキーに置くので、その製品の登録解除で消える
+    /// ライセンスを確認した会社(CPU)の情報とそのアカウント(パスワードは暗号化して)。製品 CpuInfo のキーに置くので、その製品の登録解除で消える
     /// </summary>
     public static class CPUInfo
     {
         private const string KeyName = Config.RegRoot + @"\CpuInfo";
 
-        public static bool Load(out EnterpriseShape enterprise, out string licenseId, out string mail, out string companyName, out Prefecture prefecture)
+        public static bool Load(out EnterpriseShape enterprise, out string licenseId, out string mail, out string companyName, out Prefecture prefecture, out string password)
         {
             using (var key = Registry.LocalMachine.OpenSubKey(KeyName))
             {
@@ -18,17 +18,19 @@ namespace InsMan.Cmn
                 mail = (string)key?.GetValue("Mail") ?? string.Empty;
                 companyName = (string)key?.GetValue("CompanyName") ?? string.Empty;
                 prefecture = (Prefecture)(int)(key?.GetValue("Prefecture") ?? 0);
+                password = CheckInstall.Config.DeCrypt((string)key?.GetValue("Password") ?? string.Empty).TrimEnd('\0');
                 return key != null;
             }
         }
 
-        public static void Save(string mail, LiInfo license)
+        public static void Save(string mail, string password, LiInfo license)
         {
             using (var key = Registry.LocalMachine.CreateSubKey(KeyName))
             {
                 key.SetValue("Enterprise", (int)license.Enterprise);
                 key.SetValue("LicenseId", license.LicenseId);
                 key.SetValue("Mail", mail);
+                key.SetValue("Password", CheckInstall.Config.EnCrypt(password));
                 key.SetValue("CompanyName", license.CompanyName);
                 key.SetValue("Prefecture", (int)license.Prefecture);
             }

@@ -25,14 +25,26 @@ namespace InsMan.Cmn
         public static bool DebugMode { get; private set; }
 
         /// <summary>
-        /// Shift と Ctrl を押しながらページを進める(メッセージを閉じる)とデバッグモード
+        /// プログラムのフォルダに debug_install_path.ini が置かれていればデバッグモード
         /// </summary>
         public static void CheckDebugMode()
         {
-            if (DebugMode == false && WinCtrl.IsShiftKeyPressed() && WinCtrl.IsCtrlKeyPressed())
+            if (DebugMode == false && System.IO.File.Exists(System.IO.Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "debug_install_path.ini")))
             {
                 DebugMode = true;
                 Log.InstallStep("デバッグモード開始");
+            }
+        }
+
+        /// <summary>
+        /// 起動キー /d があればデバッグモード
+        /// </summary>
+        public static void CheckDebugMode(Dictionary<string, string> commandLine)
+        {
+            if (DebugMode == false && commandLine[nameof(CommandKey.d)] != string.Empty)
+            {
+                DebugMode = true;
+                Log.InstallStep("デバッグモード開始：/d");
             }
         }
 
@@ -137,19 +149,19 @@ namespace InsMan.Cmn
         }
 
         /// <summary>
-        /// 起動キー: "/キー 値" の値。値のないキー、ないキーは空文字
+        /// 起動キー: "/キー 値" の値。値のないキー(/d)は null、ないキーは空文字
         /// </summary>
         public static Dictionary<string, string> ParseCommandLine(string[] keys, string[] args)
         {
             var commandLine = keys.ToDictionary(key => key, key => string.Empty);
             string FindKey(string arg) => System.Array.Find(keys, key => string.Equals("/" + key, arg, System.StringComparison.OrdinalIgnoreCase));
 
-            for (var i = 0; i < args.Length - 1; i++)
+            for (var i = 0; i < args.Length; i++)
             {
                 var key = FindKey(args[i]);
-                if (key != null && FindKey(args[i + 1]) == null)
+                if (key != null)
                 {
-                    commandLine[key] = args[++i];
+                    commandLine[key] = i + 1 < args.Length && FindKey(args[i + 1]) == null ? args[++i] : null;
                 }
             }
             return commandLine;
@@ -271,6 +283,153 @@ namespace InsMan.Cmn
         public static void UnRegAppPaths(string programFileName)
         {
             Registry.LocalMachine.DeleteSubKeyTree(AppPathsKey + programFileName, false);
+        }
+
+        /// <summary>
+        /// インストーラーのフォルダ(インストール時に InstallerModuleName で置く)
+        /// </summary>
+        public static bool ReadInstallerDir(out string installerDir)
+        {
+            using (var key = Registry.LocalMachine.OpenSubKey(RegRoot))
+            {
+                installerDir = (string)key?.GetValue("InstallerDir") ?? string.Empty;
+            }
+            return installerDir != string.Empty;
+        }
+
+        public static void RegInstallerDir(string installerDir)
+        {
+            using (var key = Registry.LocalMachine.CreateSubKey(RegRoot))
+            {
+                key.SetValue("InstallerDir", installerDir);
+            }
+        }
+
+        /// <summary>
+        /// インストーラーのフォルダに置くインストーラー本体(GarraTia には InsMan.Resource.c_installer.exe として埋め込む)
+        /// </summary>
+        public static string InstallerModuleName()
+        {
+            return "c_installer.exe";
+        }
+
+        /// <summary>
+        /// 製品の起動プログラム。分からない製品は空
+        /// </summary>
+        public static string StartupAppFilePath(string installDir, ProductShape productShape)
+        {
+            switch (productShape)
+            {
+                case ProductShape.AsCloud: return System.IO.Path.Combine(installDir, "as-cloud.exe");
+                case ProductShape.IxnerenDrive: return System.IO.Path.Combine(installDir, Flow.Installer.programFileName);
+                default: return string.Empty;
+            }
+        }
+
+        /// <summary>
+        /// インストール先に記録された製品本体のライセンスIDのライセンス。なければ null
+        /// </summary>
+        public static LiInfo GetInstalledLicense(ProductShape productShape, List<LiInfo> licenseInfoList, string installedDir)
+        {
+            LoadInstalledProductInfo(out var installedList, installedDir, productShape, true);
+            var licenseId = installedList.Find(product => product.DataIdShape == GetMainProgramDataShape(productShape))?.licenseId;
+            return licenseInfoList.Find(license => license.LicenseId == licenseId);
+        }
+
+        /// <summary>
+        /// ライセンスで使えないデータ(DataShapes にない)は一覧ごと外す(null)
+        /// </summary>
+        public static void RemoveNonLicenseData(ref List<Data> dataList, LiInfo license, DataShape dataShape)
+        {
+            if (license.DataShapes.Contains(dataShape) == false)
+            {
+                dataList = null;
+            }
+        }
+
+        /// <summary>
+        /// インストール済みのデータより新しくない版を外す
+        /// </summary>
+        public static void RemoveInstalledData(ref List<Data> dataList, DataShape dataShape, List<InstallProduct> installedProductList)
+        {
+            var installedData = installedProductList.Find(product => product.DataIdShape == dataShape)?.dataList.LastOrDefault();
+            if (dataList != null && installedData != null)
+            {
+                dataList.RemoveAll(data => IsNewVer(data.installVer, installedData.installVer) == false);
+            }
+        }
+
+        /// <summary>
+        /// 版の古い順
+        /// </summary>
+        public static IComparer<Data> SortData()
+        {
+            return Comparer<Data>.Create((data1, data2) => CompareVer(data1.installVer, data2.installVer));
+        }
+
+        /// <summary>
+        /// LoadUpdateInfo が読んだ日付管理ファイルとその中身。SaveNextCheckDay と RemoveNextCheckDayInfo はこれに書く
+        /// </summary>
+        private static string updateInfoPath;
+        private static UpdateInfo updateInfo;
+
+        /// <summary>
+        /// 製品のフォルダの日付管理ファイル(UpdateInfo_製品.json)。ファイルがなければ info は null
+        /// </summary>
+        public static bool LoadUpdateInfo(out UpdateInfo info, string installDir, ProductShape productShape)
+        {
+            updateInfoPath = System.IO.Path.Combine(installDir, $"UpdateInfo_{productShape}.json");
+            updateInfo = null;
+            try
+            {
+                if (System.IO.File.Exists(updateInfoPath))
+                {
+                    updateInfo = Newtonsoft.Json.JsonConvert.DeserializeObject<UpdateInfo>(System.IO.File.ReadAllText(updateInfoPath));
+                }
+                info = updateInfo;
+                return true;
+            }
+            catch (System.Exception e) when (e is System.IO.IOException || e is Newtonsoft.Json.JsonException)
+            {
+                Log.InstallStep("日付管理ファイルの読み込み失敗：" + e.Message);
+                info = null;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 次にアップデートを確かめる日
+        /// </summary>
+        public static void SaveNextCheckDay(System.DateTime nextCheckDay)
+        {
+            updateInfo = updateInfo ?? new UpdateInfo();
+            updateInfo.nextCheckDay = nextCheckDay;
+            System.IO.File.WriteAllText(updateInfoPath, Newtonsoft.Json.JsonConvert.SerializeObject(updateInfo));
+        }
+
+        public static void RemoveNextCheckDayInfo()
+        {
+            System.IO.File.Delete(updateInfoPath);
+        }
+
+        /// <summary>
+        /// 製品の新機能説明書の一覧。取れなければ空
+        /// </summary>
+        public static List<NewFeatureNoteData> DownloadNewFeatureNotes(ProductShape productShape)
+        {
+            try
+            {
+                using (var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 })
+                {
+                    return Newtonsoft.Json.JsonConvert.DeserializeObject<List<NewFeatureNoteData>>(web.DownloadString(ServerApi(WebAPI.NewFeatureNotes)))
+                        .FindAll(note => note.productShape == productShape);
+                }
+            }
+            catch (System.Exception e) when (e is System.Net.WebException || e is Newtonsoft.Json.JsonException)
+            {
+                Log.InstallStep("新機能説明書の取得失敗：" + e.Message);
+                return new List<NewFeatureNoteData>();
+            }
         }
     }
 }

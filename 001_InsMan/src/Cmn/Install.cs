@@ -83,7 +83,7 @@ namespace InsMan.Cmn
         /// </summary>
         public static List<InstallProduct> MakeInstallList(string installdir, List<Data> installDataList, List<InstallProduct> prContentsList)
         {
-            CPUInfo.Load(out _, out var licenseId, out _, out _, out _);
+            CPUInfo.Load(out _, out var licenseId, out _, out _, out _, out _);
             var installList = new List<InstallProduct>
             {
                 new InstallProduct
@@ -138,14 +138,14 @@ namespace InsMan.Cmn
         /// <summary>
         /// zip を展開(上書き)。localPath はこのインストーラーの埋め込みリソース名、なければサーバーの Module にあるファイル名
         /// </summary>
-        private static void ExtractData(string localPath, string installdir)
+        internal static void ExtractData(string localPath, string installdir)
         {
             var stream = typeof(Install).Assembly.GetManifestResourceStream(localPath);
             if (stream == null)
             {
                 using (var web = new WebClientProxy())
                 {
-                    stream = new MemoryStream(web.DownloadData(Config.ServerApi(WebAPI.Module) + "/" + Uri.EscapeDataString(localPath)));
+                    stream = new MemoryStream(web.DownloadData(ModuleUri(localPath)));
                 }
             }
             using (var archive = new ZipArchive(stream, ZipArchiveMode.Read))
@@ -155,12 +155,108 @@ namespace InsMan.Cmn
                     var path = Path.Combine(installdir, entry.FullName);
                     Directory.CreateDirectory(Path.GetDirectoryName(path));
                     using (var source = entry.Open())
-                    using (var target = File.Create(path))
+                    using (var target = System.IO.File.Create(path))
                     {
                         source.CopyTo(target);
                     }
                 }
             }
+        }
+
+        private static string ModuleUri(string localPath)
+        {
+            return Config.ServerApi(WebAPI.Module) + "/" + Uri.EscapeDataString(localPath);
+        }
+
+        /// <summary>
+        /// アーカイブの大きさ(埋め込みリソースか、サーバーの Module の答えの Content-Length)
+        /// </summary>
+        private static long DataSize(string localPath)
+        {
+            using (var stream = typeof(Install).Assembly.GetManifestResourceStream(localPath))
+            {
+                if (stream != null)
+                {
+                    return stream.Length;
+                }
+            }
+            using (var web = new WebClientProxy())
+            using (web.OpenRead(ModuleUri(localPath)))
+            {
+                return long.Parse(web.ResponseHeaders[HttpResponseHeader.ContentLength]);
+            }
+        }
+
+        /// <summary>
+        /// 更新するデータを入れるドライブの空きを確かめる。足りないドライブごとの知らせ(足りていれば空)
+        /// </summary>
+        public static System.Threading.Tasks.Task<System.Text.StringBuilder> CheckUpdateInstallFreeSpaceTaskAsync(List<InstallProduct> updateList, ProductShape productShape, InstallMode installMode)
+        {
+            return System.Threading.Tasks.Task.Run(() =>
+            {
+                var msg = new System.Text.StringBuilder();
+                foreach (var drive in updateList.GroupBy(product => Path.GetPathRoot(Path.GetFullPath(product.installTargetDir))))
+                {
+                    try
+                    {
+                        var needSize = drive.SelectMany(product => product.dataList).SelectMany(data => data.dataPath).Sum(dataPath => DataSize(dataPath.localPath));
+                        var freeSize = new DriveInfo(drive.Key).AvailableFreeSpace;
+                        if (freeSize < needSize)
+                        {
+                            msg.AppendLine($"{drive.Key}の空き容量が足りません。（必要：{needSize / 1048576 + 1}MB、空き：{freeSize / 1048576}MB）");
+                        }
+                    }
+                    catch (WebException e)
+                    {
+                        msg.AppendLine($"更新データの大きさを確かめられません：{e.Response?.ResponseUri}：{e.Message}");
+                    }
+                }
+                Log.InstallStep($"{Config.GetProductName(productShape)}の空き容量確認({installMode})：{(msg.Length == 0 ? "OK" : msg.ToString())}");
+                return msg;
+            });
+        }
+
+        /// <summary>
+        /// 物件管理（クラウド版）が入っていれば、製品の更新に合わせてクラウド版も更新するよう知らせるページを出す。
+        /// 進めば(入っていなければ) true
+        /// </summary>
+        public static bool DispAsCloudVersionWarningPage(ProductShape productShape, List<InstallProduct> updateList)
+        {
+            if (Config.ReadInstallTargetDir(out _, ProductShape.AsCloud) == false)
+            {
+                return true;
+            }
+            var updateVer = updateList.Find(product => product.DataIdShape == Config.GetMainProgramDataShape(productShape))?.dataList.LastOrDefault()?.installVer;
+            return ShowPage(new InsPage.AsCloudVersionWarning { ProductShape = productShape, UpdateVer = RemoveArchitecture(updateVer ?? string.Empty) }, 480, 300);
+        }
+
+        /// <summary>
+        /// 製品のロゴ(埋め込みリソース InsMan.Resource.Logo.製品.png、Non は会社のロゴ)。ないときは null
+        /// </summary>
+        public static System.Windows.Media.ImageSource GetLogoImage(ProductShape productShape)
+        {
+            using (var stream = typeof(Install).Assembly.GetManifestResourceStream($"InsMan.Resource.Logo.{productShape}.png"))
+            {
+                if (stream == null)
+                {
+                    return null;
+                }
+                var image = new System.Windows.Media.Imaging.BitmapImage();
+                image.BeginInit();
+                image.CacheOption = System.Windows.Media.Imaging.BitmapCacheOption.OnLoad;
+                image.StreamSource = stream;
+                image.EndInit();
+                image.Freeze();
+                return image;
+            }
+        }
+
+        /// <summary>
+        /// 版からアーキテクチャを外す("5.10_x64" なら "5.10")
+        /// </summary>
+        public static string RemoveArchitecture(string ver)
+        {
+            return System.Text.RegularExpressions.Regex.Replace(ver, "_(x64|x86)$", string.Empty);
         }
 
         /// <summary>

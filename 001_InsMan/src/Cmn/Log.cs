@@ -46,7 +46,7 @@ namespace InsMan.Cmn
             {
                 var line = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss ") + message;
                 steps.Add(line);
-                File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), line + Environment.NewLine);
+                System.IO.File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), line + Environment.NewLine);
                 if (endFlag == false)
                 {
                     return;
@@ -70,7 +70,7 @@ namespace InsMan.Cmn
             catch (System.Net.WebException e)
             {
                 // 送れなくてもインストールは続ける
-                File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), "ログの送信失敗：" + e.Message + Environment.NewLine);
+                System.IO.File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), "ログの送信失敗：" + e.Message + Environment.NewLine);
             }
         }
 

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Net;
 using Newtonsoft.Json;
 
@@ -42,6 +43,72 @@ namespace InsMan.Cmn
             finally
             {
                 web.Dispose();
+            }
+        }
+
+        /// <summary>
+        /// インストーラーのライセンス確認で保存したアカウント(CPUInfo)。key はそのライセンスID
+        /// </summary>
+        public static bool LoadLoginUserInfo(out string email, out string password, out string key)
+        {
+            CPUInfo.Load(out _, out key, out email, out _, out _, out password);
+            return email != string.Empty && password != string.Empty;
+        }
+
+        public static bool LoginUserInfoExists()
+        {
+            return LoadLoginUserInfo(out _, out _, out _);
+        }
+
+        /// <summary>
+        /// アカウントのライセンスすべて。取れなければ null
+        /// </summary>
+        public static List<LiInfo> GetAllInfo(string email, string password)
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<List<LiInfo>>(Post(nameof(GetAllInfo), Json.MakeLicensePostData(email, password)));
+            }
+            catch (WebException e)
+            {
+                Log.InstallStep("ライセンス情報の取得失敗：" + e.Message);
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// サポートのページ url をアカウントのサポートライセンスで開くアドレスを text に。確認できなければ text は url のまま
+        /// </summary>
+        public static bool CallCheckSupportLicense(string url, out string text)
+        {
+            text = url;
+            if (LoadLoginUserInfo(out var email, out var password, out _) == false)
+            {
+                return false;
+            }
+            try
+            {
+                var postData = Newtonsoft.Json.Linq.JObject.Parse(Json.MakeLicensePostData(email, password));
+                postData["url"] = url;
+                text = Post("CheckSupportLicense", postData.ToString(Formatting.None));
+                return true;
+            }
+            catch (WebException e)
+            {
+                Log.InstallStep("サポートライセンスの確認失敗：" + e.Message);
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// ライセンスサーバーの route へ JSON を送り、答えを返す
+        /// </summary>
+        private static string Post(string route, string postData)
+        {
+            using (var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 })
+            {
+                web.Headers[HttpRequestHeader.ContentType] = "application/json";
+                return web.UploadString(Config.LicenseServer + route, postData);
             }
         }
     }

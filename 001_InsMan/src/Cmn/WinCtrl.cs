@@ -32,7 +32,7 @@ namespace InsMan.Cmn
                 return;
             }
             Directory.CreateDirectory(Path.GetDirectoryName(shortcutPath));
-            File.WriteAllLines(shortcutPath, new[]
+            System.IO.File.WriteAllLines(shortcutPath, new[]
             {
                 "[InternetShortcut]",
                 "URL=" + new Uri(exefile).AbsoluteUri,
@@ -56,9 +56,9 @@ namespace InsMan.Cmn
             {
                 return;
             }
-            if (File.Exists(shortcutPath))
+            if (System.IO.File.Exists(shortcutPath))
             {
-                File.Delete(shortcutPath);
+                System.IO.File.Delete(shortcutPath);
             }
             // 製品のフォルダは空になったら消す
             var folder = Path.GetDirectoryName(shortcutPath);
@@ -79,9 +79,9 @@ namespace InsMan.Cmn
         public static void UnRegDesktopShortcut(string exefile, string name)
         {
             var shortcutPath = DesktopPath(name);
-            if (File.Exists(shortcutPath) && Array.IndexOf(File.ReadAllLines(shortcutPath), "URL=" + new Uri(exefile).AbsoluteUri) >= 0)
+            if (System.IO.File.Exists(shortcutPath) && Array.IndexOf(System.IO.File.ReadAllLines(shortcutPath), "URL=" + new Uri(exefile).AbsoluteUri) >= 0)
             {
-                File.Delete(shortcutPath);
+                System.IO.File.Delete(shortcutPath);
             }
         }
 
@@ -102,6 +102,14 @@ namespace InsMan.Cmn
         public static void UnRegUninstallInfo(ProductShape productShape)
         {
             Registry.LocalMachine.DeleteSubKeyTree(UninstallKey + productShape, false);
+        }
+
+        /// <summary>
+        /// Windows のビルド番号(レジストリの CurrentBuildNumber、なければ OSVersion)
+        /// </summary>
+        public static int GetWindowsBuildVersion()
+        {
+            return int.TryParse((string)Registry.GetValue(@"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows NT\CurrentVersion", "CurrentBuildNumber", null), out var build) ? build : Environment.OSVersion.Version.Build;
         }
 
         public static bool IsShiftKeyPressed()

@@ -32,7 +32,7 @@ namespace InsMan.InsPage
             }
 
             // 確認できたアカウントで会社名の登録とログの送信をする
-            CPUInfo.Save(mail, WebLi.License);
+            CPUInfo.Save(mail, password, WebLi.License);
             var logDataInfo = Log.GetLogDataInfo();
             logDataInfo.Id = mail;
             logDataInfo.Pass = password;
