@@ -5,7 +5,8 @@ namespace InsMan
     /// <summary>
     /// インストーラーの起動。キーは "/キー 値"(CommandKey):
     /// /UninstallProductId N でアンインストール(0 ならすべての製品)、
-    /// /UpdatePath フォルダ /UpdateProcessId P で自動アップデート(P の終了を待つ)、キーなしで新規インストール
+    /// /UpdatePath フォルダ /UpdateProcessId P で自動アップデート(P の終了を待つ)、
+    /// /UpdateProductId N /UpdateProcessId P(古い形は /ProductId N /OldVer_WithUpdateMode P)で P が送る製品の更新、キーなしで新規インストール
     /// </summary>
     public partial class App : System.Windows.Application
     {
@@ -25,6 +26,16 @@ namespace InsMan
                     return true;
                 }
                 return Flow.Uninstaller.Uninstall();
+            }
+
+            if ((int.TryParse(commandLine[nameof(CommandKey.UpdateProductId)], out var productId) && int.TryParse(commandLine[nameof(CommandKey.UpdateProcessId)], out var processId))
+                || (int.TryParse(commandLine[nameof(CommandKey.ProductId)], out productId) && int.TryParse(commandLine[nameof(CommandKey.OldVer_WithUpdateMode)], out processId)))
+            {
+                Log.InitUserInfo(LogType.Update);
+                Log.InstallStep($"{Config.GetProductName((ProductShape)productId)}起動時の差分更新の開始：インストーラー本体のバージョン：{Config.GetInstallerVer()}");
+                var updateResult = Install.ShowPage(new InsPage.Update { UpdateProductShape = (ProductShape)productId, UpdateModlueProcessId = processId }, 480, 600);
+                Log.WaitPostEnd();
+                return updateResult;
             }
 
             var updateDir = commandLine[nameof(CommandKey.UpdatePath)];
