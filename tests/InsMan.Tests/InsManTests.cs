@@ -160,6 +160,9 @@ namespace InsMan.Tests
                 Assert.Equal(Path.Combine(installDir, "A's.EXE"), key.GetValue(""));
                 Assert.Equal(installDir, key.GetValue("Path"));
             }
+            // The installer module that GarraTia's elevated update starts, in the folder it reads.
+            Assert.True(Config.ReadInstallerDir(out var installerDir));
+            Assert.Equal(File.ReadAllBytes(typeof(Installer).Assembly.Location), File.ReadAllBytes(Path.Combine(installerDir, Config.InstallerModuleName())));
             var company = File.ReadAllText(Path.Combine(Server.DataDir, "installer", "company", "user@example.jp.json"));
             Assert.Contains("テスト工務店", company);
 

@@ -189,6 +189,12 @@ namespace InsMan.Flow
                 //アプリケーションパス
                 Config.RegAppPaths(programFileName, exefile);
 
+                // 製品の更新(GarraTia)が起動するインストーラー本体を置く
+                var installerDir = System.IO.Path.Combine(installdir, "Installer");
+                System.IO.Directory.CreateDirectory(installerDir);
+                System.IO.File.Copy(typeof(Installer).Assembly.Location, System.IO.Path.Combine(installerDir, Config.InstallerModuleName()), true);
+                Config.RegInstallerDir(installerDir);
+
                 // The older AsCloud product is removed only after the new one is registered.
                 _ = Uninstaller.DeleteAscloud();
             });
