@@ -2,9 +2,13 @@
 // setting, here http://127.0.0.1:<port>/installer/). Kept under <data folder>/installer:
 // Maintenance and PRInfo (JSON) and Module/<name> (data archives) answer GET with what a PUT left
 // there (no maintenance and no PR contents while nothing was put); AsCloudRegistCompanyInfo keeps
-// each company registration (PUT JSON) by id; Log appends each log post (POST JSON).
+// each company registration (PUT JSON) by id; Log appends each log post (POST JSON). GarraTia's routes:
+// Update keeps the update list (PUT, an InstallProduct array) and answers a POST of the installed
+// products with the entries of their dataIds; NewFeatureNotes (JSON) and ImageFile/<product>/<ver>/<file>
+// answer GET with what a PUT left (no notes while nothing was put).
 using System;
 using System.IO;
+using System.Linq;
 using System.Net;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -41,14 +45,27 @@ namespace StubServer
                 return true;
             }
 
+            if (route == "Update" && method == "POST")
+            {
+                var installedIds = JArray.Parse(Server.ReadText(context)).Select(product => (int)product["dataId"]).ToList();
+                var updateFile = server.DataPath("installer", "Update.json");
+                var updates = File.Exists(updateFile) ? JArray.Parse(File.ReadAllText(updateFile)) : new JArray();
+                Server.WriteJson(context, new JArray(updates.Where(product => installedIds.Contains((int)product["dataId"]))));
+                return true;
+            }
+
             string file;
-            if (route == "Maintenance" || route == "PRInfo")
+            if (route == "Maintenance" || route == "PRInfo" || route == "Update" || route == "NewFeatureNotes")
             {
                 file = server.DataPath("installer", route + ".json");
             }
             else if (route.StartsWith("Module/", StringComparison.Ordinal))
             {
                 file = server.DataPath("installer", "Module", Path.GetFileName(route));
+            }
+            else if (route.StartsWith("ImageFile/", StringComparison.Ordinal))
+            {
+                file = server.DataPath(new[] { "installer" }.Concat(route.Split('/').Select(Path.GetFileName)).ToArray());
             }
             else
             {
@@ -65,13 +82,13 @@ namespace StubServer
             }
             else if (File.Exists(file))
             {
-                Server.WriteBytes(context, 200, route == "Maintenance" || route == "PRInfo" ? "application/json; charset=utf-8" : "application/octet-stream", File.ReadAllBytes(file));
+                Server.WriteBytes(context, 200, file.EndsWith(".json", StringComparison.Ordinal) ? "application/json; charset=utf-8" : "application/octet-stream", File.ReadAllBytes(file));
             }
             else if (route == "Maintenance")
             {
                 Server.WriteJson(context, new JObject { ["installStop"] = false, ["stopMsg"] = "" });
             }
-            else if (route == "PRInfo")
+            else if (route == "PRInfo" || route == "NewFeatureNotes")
             {
                 Server.WriteJson(context, new JArray());
             }

@@ -13,9 +13,10 @@ namespace StubServer
         private const string Prefix = "/WebLicense/WebLicense/";
 
         /// <summary>
-        /// The licence routes: InsMan's LicenceCheck posts the account to License.
+        /// The licence routes: InsMan's LicenceCheck posts the account to License; WebLi's
+        /// GetAllInfo and CallCheckSupportLicense (GarraTia) to GetAllInfo and CheckSupportLicense.
         /// </summary>
-        private static readonly string[] Routes = { "License" };
+        private static readonly string[] Routes = { "License", "GetAllInfo", "CheckSupportLicense" };
 
         public static bool Handle(Server server, HttpListenerContext context)
         {
