@@ -18,7 +18,7 @@ namespace GarraTia
         /// <summary>
         /// Exit codes: Fail when not logged in, after update-page mode, on skip or with no update;
         /// Update on an unsupported OS, a proxy failure or unusable arguments; Start (0 for
-        /// MadricDrive) once the installer has been launched.
+        /// IxnerenDrive) once the installer has been launched.
         /// </summary>
         private void App_Startup(object sender, StartupEventArgs e)
         {
@@ -125,11 +125,11 @@ namespace GarraTia
 	                
         }
         /// <summary>
-        /// MadricDrive always yields 0; any other product yields the numeric value of code.
+        /// IxnerenDrive always yields 0; any other product yields the numeric value of code.
         /// </summary>
         private int MakeExitCode(InsMan.ProductShape id, InsMan.ExitCode code)
         {
-            return (id == InsMan.ProductShape.MadricDrive) ? 0 : (int) code;
+            return (id == InsMan.ProductShape.IxnerenDrive) ? 0 : (int) code;
         }
         // インストール済みかチェック
 
@@ -270,7 +270,7 @@ namespace GarraTia
             // 物件管理（クラウド版）はインストールされている
             string bukkenKanriCloudDir;
             // True only when the cloud product is registered and its startup file exists, and
-            // MadricDrive is not both registered and present.
+            // IxnerenDrive is not both registered and present.
             if (!InsMan.Cmn.Config.ReadInstallTargetDir(out bukkenKanriCloudDir, InsMan.ProductShape.AsCloud))
             {
                 return false;
@@ -283,9 +283,9 @@ namespace GarraTia
 
             // マドリックドライブ表示のみはインストールされていない
             string madoricDriveDir;
-            if (InsMan.Cmn.Config.ReadInstallTargetDir(out madoricDriveDir, InsMan.ProductShape.MadricDrive) &&
+            if (InsMan.Cmn.Config.ReadInstallTargetDir(out madoricDriveDir, InsMan.ProductShape.IxnerenDrive) &&
                 File.Exists(InsMan.Cmn.Config.StartupAppFilePath(madoricDriveDir,
-                                                             InsMan.ProductShape.MadricDrive)))
+                                                             InsMan.ProductShape.IxnerenDrive)))
             {
                 return false;
             }
@@ -732,8 +732,8 @@ namespace GarraTia
 
 				bool adminiUpdate     = AdminiUpdateExists(updateProductList);
 
-                // MadricDrive never gets the major-update dialog.
-                bool needMajorUpdate = (productShape != InsMan.ProductShape.MadricDrive) &&
+                // IxnerenDrive never gets the major-update dialog.
+                bool needMajorUpdate = (productShape != InsMan.ProductShape.IxnerenDrive) &&
                                 IsMajorUpdateExists(updateProductList);
 
                 InsMan.LiInfo license = GetLicenseInfo(productShape, udpateRootDir);

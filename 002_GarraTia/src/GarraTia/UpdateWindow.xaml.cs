@@ -305,7 +305,7 @@ namespace GarraTia
 
             // Only these two products split VerInfo into two labelled lines. Every other product
             // shows VerInfo as plain text.
-            if (this.productShape == ProductShape.MadricDrive || this.productShape == ProductShape.AsCloud)
+            if (this.productShape == ProductShape.IxnerenDrive || this.productShape == ProductShape.AsCloud)
             {
                 string AsGold = "";
                 string AsEdu = "";

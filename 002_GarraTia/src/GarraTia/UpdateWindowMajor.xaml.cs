@@ -206,7 +206,7 @@ namespace GarraTia
             // Any download error is thrown from here. It is caught in SetProductMajorUpdateImage.
             webClient.DownloadFile(GetProductImageUri(), outputPath);
             webClient.Dispose();
-            return File.Exists(outputPath);
+            return System.IO.File.Exists(outputPath);
         }
         #endregion
 
@@ -220,7 +220,7 @@ namespace GarraTia
             string majorVer = updateVerText.Contains('.') ? updateVerText.Split('.')[0] : string.Empty;
 
             StringBuilder downFileUrl = new StringBuilder();
-            downFileUrl.Append(@"https://installdata.example/installer/ImageFile/");
+            downFileUrl.Append(Config.InstallerServer + @"ImageFile/");
             downFileUrl.Append(productShape.ToString());
             downFileUrl.Append(@"/");
             downFileUrl.Append(updateVerText);
