@@ -1,0 +1,247 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Threading.Tasks;
+using InsMan;
+using InsMan.Cmn;
+using Microsoft.Win32;
+using Newtonsoft.Json;
+using Xunit;
+using File = System.IO.File;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace GarraTia.Tests
+{
+    /// <summary>
+    /// The update check (job 16) and the update page (job 17) under mono, through the InsMan.Cmn
+    /// members GarraTia's App calls in its order (App itself is a WPF type that mono cannot load),
+    /// with a registry of their own and the stand-in server on a free loopback port.
+    /// </summary>
+    public class GarraTiaTests : IDisposable
+    {
+        private static readonly string RegistryPath = NewFolder();
+        private static readonly StubServer.Server Server;
+        private readonly string installDir = NewFolder();
+
+        static GarraTiaTests()
+        {
+            // Mono's registry reads this before its first use in this process.
+            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath);
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            Server = new StubServer.Server(NewFolder(), port);
+            Server.Start();
+            Config.InstallerServer = Server.BaseUrl + "/installer/";
+            Config.LicenseServer = Server.BaseUrl + "/WebLicense/WebLicense/";
+        }
+
+        public void Dispose()
+        {
+            Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
+            Directory.Delete(installDir, true);
+        }
+
+        private static string NewFolder()
+        {
+            var path = Path.Combine(Path.GetTempPath(), "garratia-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(path);
+            return path;
+        }
+
+        private static void Put(string route, byte[] body)
+        {
+            using (var web = new WebClient())
+            {
+                web.UploadData(Server.BaseUrl + "/installer/" + route, "PUT", body);
+            }
+        }
+
+        private static byte[] Zip(string name, string text)
+        {
+            using (var stream = new MemoryStream())
+            {
+                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
+                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
+                {
+                    writer.Write(text);
+                }
+                return stream.ToArray();
+            }
+        }
+
+        private static InstallProduct Product(DataShape dataShape, params string[] versions)
+        {
+            var product = new InstallProduct { ProductIdShape = ProductShape.As, DataIdShape = dataShape, licenseId = "L-1" };
+            product.dataList.AddRange(versions.Select(version => new Data { installVer = version }));
+            return product;
+        }
+
+        private static string Versions(List<Data> dataList)
+        {
+            return dataList == null ? "null" : string.Join(",", dataList.Select(data => data.installVer));
+        }
+
+        [Fact]
+        public void RefusedLicenceGivesNoUpdateAndTheNextCheckADayOn()
+        {
+            // No stored login: App_Startup ends before any check.
+            Assert.False(WebLi.LoginUserInfoExists());
+
+            // The account the installer's licence page keeps.
+            CPUInfo.Save("user@example.jp", "pass", new LiInfo { LicenseId = "L-1" });
+            Assert.True(WebLi.LoginUserInfoExists());
+            Assert.True(WebLi.LoadLoginUserInfo(out var email, out var password, out var key));
+            Assert.Equal(new[] { "user@example.jp", "pass", "L-1" }, new[] { email, password, key });
+            Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
+
+            // SkipUpdate: no date file yet, so the check goes on.
+            Assert.True(Config.LoadUpdateInfo(out var info, installDir, ProductShape.As));
+            Assert.Null(info);
+
+            // GetLicenseInfo: the licence server refuses, so no licence and no update list.
+            Assert.Null(WebLi.GetAllInfo(email, password));
+            Assert.False(WebLi.CallCheckSupportLicense("https://support.example/update", out var address));
+            Assert.Equal("https://support.example/update", address);
+            Assert.True(NetWork.CheckWebliServer());
+
+            // Set1DaySkipUdpateFlg: the next check a day on, which SkipUpdate then honours.
+            Config.SaveNextCheckDay(DateTime.Now.AddDays(1));
+            Assert.True(Config.LoadUpdateInfo(out info, installDir, ProductShape.As));
+            Assert.InRange(info.nextCheckDay.Value, DateTime.Now.AddHours(23), DateTime.Now.AddDays(1));
+            Assert.Equal(NetConnectionType.Online, info.netType);
+        }
+
+        [Fact]
+        public async Task BehindTheGateTheUpdateListKeepsLicensedNewerData()
+        {
+            Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
+            Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Tx_Lixil, "1.0"));
+            Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Pt_Speed, "2.0"));
+            var program = Product(DataShape.As_Program, "5.9_x64", "5.20_x64", "5.10_x64");
+            program.dataList[1].dataPath.Add(new DataPath { localPath = "as.zip", IsAdmini = true });
+            Put("Update", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new[]
+            {
+                program, Product(DataShape.As_Tx_Lixil, "1.1"), Product(DataShape.As_Pt_Speed, "2.0"), Product(DataShape.As_Tx_Noda, "1.0"),
+            })));
+            Put("Module/as.zip", Zip("EXES/as.txt", "5.20"));
+
+            // The licence that GetAllInfo would give, picked by the licence id the install recorded.
+            var licence = new LiInfo { LicenseId = "L-1", DataShapes = { DataShape.As_Program, DataShape.As_Pt_Speed } };
+            Assert.Same(licence, Config.GetInstalledLicense(ProductShape.As, new List<LiInfo> { new LiInfo { LicenseId = "L-2" }, licence }, installDir));
+            Assert.Null(Config.GetInstalledLicense(ProductShape.As, new List<LiInfo> { new LiInfo { LicenseId = "L-2" } }, installDir));
+
+            // GetUpdateProductList: the server answers for the installed data only.
+            Config.LoadInstalledProductInfo(out var installedProductList, installDir, ProductShape.As, true);
+            var updateInfo = Json.ToInstallProductList(new InstallProductConfig().DonwloadUpdateConfig(installedProductList));
+            Assert.Equal("As_Program,As_Tx_Lixil,As_Pt_Speed", string.Join(",", updateInfo.Select(product => product.DataIdShape)));
+            foreach (var product in updateInfo)
+            {
+                product.installTargetDir = installDir;
+                var data = product.dataList;
+                Config.RemoveNonLicenseData(ref data, licence, product.DataIdShape);
+                Config.RemoveInstalledData(ref data, product.DataIdShape, installedProductList);
+                product.dataList = data;
+            }
+            // Unlicensed data goes whole; installed versions and older ones go.
+            Assert.Equal(new[] { "5.20_x64", "null", "" }, updateInfo.Select(product => Versions(product.dataList)));
+            Assert.True(updateInfo[0].dataList.Single().dataPath.Single().IsAdmini);
+
+            // MakeUpdateVerInfo's pieces: the update version is the last in SortData's order, shown without its architecture.
+            program.dataList.Sort(Config.SortData());
+            Assert.Equal("5.9_x64,5.10_x64,5.20_x64", Versions(program.dataList));
+            Assert.Equal("5.20", Install.RemoveArchitecture(program.dataList.Last().installVer));
+
+            // The update dialog's free-space check sizes the server's archive against the install drive.
+            var updateList = updateInfo.Take(1).ToList();
+            Assert.Equal("", (await Install.CheckUpdateInstallFreeSpaceTaskAsync(updateList, ProductShape.As, InstallMode.Update)).ToString());
+            updateList[0].dataList[0].dataPath[0].localPath = "missing.zip";
+            Assert.Contains("missing.zip", (await Install.CheckUpdateInstallFreeSpaceTaskAsync(updateList, ProductShape.As, InstallMode.Update)).ToString());
+        }
+
+        [Fact]
+        public void SkipUpdateFollowsTheDateFileAndTheOfflineMark()
+        {
+            var path = Path.Combine(installDir, "UpdateInfo_As.json");
+
+            // SetNextSkipUpdateFlg: seven days on; a day past lets the check go on.
+            Assert.True(Config.LoadUpdateInfo(out var info, installDir, ProductShape.As));
+            Config.SaveNextCheckDay(DateTime.Now.AddDays(7));
+            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
+            Assert.True(DateTime.Now < info.nextCheckDay);
+            Config.SaveNextCheckDay(DateTime.Now.AddMinutes(-1));
+            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
+            Assert.False(DateTime.Now < info.nextCheckDay);
+
+            // An offline product keeps its mark when a date is saved.
+            File.WriteAllText(path, "{\"netType\":1}");
+            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
+            Assert.Equal(NetConnectionType.Offline, info.netType);
+            Assert.Null(info.nextCheckDay);
+            Config.SaveNextCheckDay(DateTime.Now.AddDays(1));
+            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
+            Assert.Equal(NetConnectionType.Offline, info.netType);
+
+            // Each product has its own file; accepting an update removes it; an unreadable one stops SkipUpdate's check.
+            Assert.True(Config.LoadUpdateInfo(out info, installDir, ProductShape.Nenpinavi));
+            Assert.Null(info);
+            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
+            Config.RemoveNextCheckDayInfo();
+            Assert.False(File.Exists(path));
+            File.WriteAllText(path, "{");
+            Assert.False(Config.LoadUpdateInfo(out info, installDir, ProductShape.As));
+        }
+
+        [Fact]
+        public void StartUpdaterWritesOutTheInstallerThatTakesTheNewKeys()
+        {
+            var garraTia = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GarraTia.exe"));
+            var installerPath = Path.Combine(installDir, Config.InstallerModuleName());
+            using (var resource = garraTia.GetManifestResourceStream("InsMan.Resource.c_installer.exe"))
+            using (var file = File.Create(installerPath))
+            {
+                resource.CopyTo(file);
+            }
+            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InsMan.exe")), File.ReadAllBytes(installerPath));
+
+            // IsRenewalVer: newer than 1.00.007 takes /UpdateProductId; IsUpdateInstallerVer: newer than 2.00.007 is not replaced.
+            var version = FileVersionInfo.GetVersionInfo(installerPath).FileVersion;
+            Assert.True(Config.IsNewVer(version, "1.00.007"));
+            Assert.True(Config.IsNewVer(version, "2.00.007"));
+        }
+
+        [Fact]
+        public async Task UpdatePageReceivesTheListOverThePipeAndInstallsIt()
+        {
+            Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
+            Put("Module/as.zip", Zip("EXES/as.txt", "5.20"));
+            var program = Product(DataShape.As_Program, "5.20_x64");
+            program.installTargetDir = installDir;
+            program.dataList[0].dataPath.Add(new DataPath { localPath = "as.zip", IsAdmini = true });
+            var updateList = new List<InstallProduct> { program };
+
+            // StartUpdater posts under its own process id, which it gives the page as UpdateProcessId.
+            var post = Task.Run(() => Pipe.PostUpdateInfoTaskAsync(updateList));
+            var received = Pipe.ReceiveUpdateInfo(Process.GetCurrentProcess().Id);
+            Assert.True(await post);
+            Assert.Equal(JsonConvert.SerializeObject(updateList), JsonConvert.SerializeObject(received));
+
+            // The page's install step.
+            Assert.True(Install.InstallProductList(received));
+            Assert.Equal("5.20", File.ReadAllText(Path.Combine(installDir, "EXES", "as.txt")));
+            Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.As, true);
+            Assert.Equal("As_Program 5.20_x64 L-1", string.Join(";", installed.Select(p => $"{p.DataIdShape} {Versions(p.dataList)} {p.licenseId}")));
+            Assert.True(Config.ReadInstallTargetDir(out var targetDir, ProductShape.As));
+            Assert.Equal(installDir, targetDir);
+        }
+    }
+}
