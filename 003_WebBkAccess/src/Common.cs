@@ -1472,6 +1472,8 @@ namespace WebBkAccess
         /// <param name="folderPath"></param>
         public static void SetPermissionsRecursively(string folderPath)
         {
+            // Windows以外にはACLがないので付与しない
+            if (Environment.OSVersion.Platform != PlatformID.Win32NT) return;
             SetFolderPermissions(folderPath);
 
             foreach (string filePath in Directory.GetFiles(folderPath))

@@ -35,7 +35,7 @@ namespace WebBkAccess
         /// <summary>
         /// ネットの接続確認用のUrl
         /// </summary>
-        public static string NetCheckUrl { get; } = "https://license.dalmelia.jp/WebLicense/WebLicense/CheckSqlServerRunning";
+        public static string NetCheckUrl { get; } = System.Configuration.ConfigurationManager.AppSettings["NetCheckUrl"] ?? "https://license.dalmelia.jp/WebLicense/WebLicense/CheckSqlServerRunning";
 
 
 

@@ -18,6 +18,7 @@ namespace StubServer
         /// </summary>
         private static readonly Func<Server, HttpListenerContext, bool>[] Handlers =
         {
+            WebService.Handle,
         };
 
         private readonly HttpListener listener = new HttpListener();
