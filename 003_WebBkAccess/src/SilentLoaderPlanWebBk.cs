@@ -599,7 +599,7 @@ namespace WebBkAccess
         private void RenameFolder(string path, string v)
         {
             string[] directories = Directory.GetDirectories(path, "*", SearchOption.TopDirectoryOnly);
-            if (Enumerable.Count<string>(directories) == 1 && directories[0] != Path.Combine(path, v))
+            if (Enumerable.Count<string>(directories) == 1 && Path.GetFileName(directories[0]) != v)
             {
                 Directory.Move(directories[0], Path.Combine(path, v));
             }
