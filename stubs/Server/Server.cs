@@ -20,6 +20,7 @@ namespace StubServer
         {
             InstallerData.Handle,
             Licence.Handle,
+            WebService.Handle,
         };
 
         private readonly HttpListener listener = new HttpListener();
