@@ -93,7 +93,7 @@ namespace GarraTia
                 }
 
                 // プロキシの確認
-                if (!InsMan.Cmn.Proxy.Check())
+                if (!WebBkAccess.Proxy.Check())
                 {
                     // A failed proxy check exits before any update list is downloaded.
                     System.Environment.Exit((int)InsMan.ExitCode.Update);
