@@ -1,0 +1,151 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace WebBkAccess.Tests
+{
+    /// <summary>
+    /// WebBkAccess's own classes called in this process (under MONO_IOMAP, see test.runsettings)
+    /// where a job's step needs no person: the archive calls, login, the plan upload after its
+    /// packing, and the 3D data fetch of the 他物件配置 form.
+    /// </summary>
+    [Collection("WebBkAccess")]
+    public class InProcessTests : IDisposable
+    {
+        private readonly WebBk webBk = new WebBk();
+
+        public void Dispose()
+        {
+            webBk.Dispose();
+        }
+
+        private class Reports<T> : IProgress<T>
+        {
+            public readonly List<T> Items = new List<T>();
+
+            public void Report(T value)
+            {
+                Items.Add(value);
+            }
+        }
+
+        private DataManagement LoggedIn()
+        {
+            var management = new DataManagement();
+            management.SetApiParameter(webBk.Server.BaseUrl, webBk.Token);
+            return management;
+        }
+
+        private string MakeFolder(string path, params (string name, string text)[] files)
+        {
+            foreach (var (name, text) in files)
+            {
+                Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(path, name)));
+                File.WriteAllText(Path.Combine(path, name), text);
+            }
+            return path;
+        }
+
+        [Fact]
+        public void CommonPacksListsAndUnpacksThroughThe7ZipStandIn()
+        {
+            string plan = MakeFolder(webBk.Path_("plan"), ("GAIYOU/gaiyou.dat", "g"), ("a.txt", "a"));
+            string zip = webBk.Path_("plan.zip");
+
+            Assert.Equal(0, Common.Compress(zip, plan, false));
+            var stores = new List<Common.INDIVIDUALINFOA>();
+            Assert.True(Common.GetZipStoreList(ref stores, zip));
+            Assert.Equal(new[] { "GAIYOU\\", "GAIYOU\\gaiyou.dat", "a.txt" }, stores.Select(s => s.szFileName).OrderBy(n => n, StringComparer.Ordinal));
+
+            string output = webBk.Path_("out");
+            Assert.True(Common.Decompress(output, zip, name => name == "GAIYOU\\gaiyou.dat"));
+            Assert.Equal("g", File.ReadAllText(Path.Combine(output, "GAIYOU", "gaiyou.dat")));
+            Assert.False(File.Exists(Path.Combine(output, "a.txt")));
+
+            // An entry that points outside the output folder is left packed.
+            File.WriteAllBytes(webBk.Path_("evil.zip"), WebBk.Zip(("../evil.txt", new byte[] { 1 }), ("ok.txt", new byte[] { 2 })));
+            Assert.True(Common.Decompress(webBk.Path_("out2"), webBk.Path_("evil.zip")));
+            Assert.True(File.Exists(webBk.Path_("out2", "ok.txt")));
+            Assert.False(File.Exists(webBk.Path_("evil.txt")));
+        }
+
+        [Fact]
+        public void LoginAcceptsAnAccountOfTheServiceAndRefusesOthers()
+        {
+            var management = new DataManagement();
+            management.SetApiParameter(webBk.Server.BaseUrl, "");
+            var usage = new Usagedata();
+
+            Assert.False(management.Login(new AuthInfo { id = "user1", password = "wrong" }));
+            Assert.False(management.Usagedata(ref usage));
+            Assert.True(management.Login(new AuthInfo { id = "user2", password = "pass2" }));
+            Assert.True(management.Usagedata(ref usage));
+            Assert.True(usage.used_size_enabled);
+        }
+
+        [Fact]
+        public void UploadAfterCompressSendsPlansWhereTheUserChose()
+        {
+            webBk.WriteData("articles", "[{article_id:'A1',article_name:'鈴木様邸',comment:''},{article_id:'A2',article_name:'田中様邸',comment:''}]");
+            webBk.WriteData("plans", "[{article_id:'A1',plan_id:'P1',plan_name:'旧プラン',memo01:'',memo02:'',ground_floor:'1',basement_floor:'0'}]");
+            // Plan folders named by full path, as 物件選択 names them (<id>.cg).
+            string kitchen = MakeFolder(webBk.Path_("DATA", "K1.cg"), ("GAIYOU/gaiyou.dat", "k"));
+            string exported = MakeFolder(webBk.Path_("DATA", "E1.cg"), ("GAIYOU/gaiyou.dat", "e"), ("WebBkAccess.json", "{article_id:'A1',plan_id:'P1'}"));
+            var bukken = new BukkenInfo { id = "B1", name = "高橋様邸" };
+            bukken.infos.Add(new PlanInfo { id = kitchen.Substring(0, kitchen.Length - 3), name = "キッチン", is_upload = true, ground_floor = "2" });
+            bukken.infos.Add(new PlanInfo { id = exported.Substring(0, exported.Length - 3), name = "新プラン", is_upload = true, is_export = true, ground_floor = "3" });
+            var infos = new List<BukkenInfo> { bukken };
+            var compressed = new Reports<CompressInfo>();
+            var uploaded = new Reports<UploadInfo>();
+            DataManagement management = LoggedIn();
+
+            Compress.Run(compressed, infos);
+            Upload.Run(uploaded, null, null, infos, false, ref management);
+
+            Assert.True(compressed.Items.Last().is_success && uploaded.Items.Last().is_success);
+            JToken article = webBk.Data("articles").Single(a => (string)a["article_name"] == "高橋様邸");
+            var plans = webBk.Data("plans");
+            Assert.Equal("キッチン", (string)plans.Single(p => (string)p["article_id"] == (string)article["article_id"])["plan_name"]);
+            Assert.Equal(("新プラン", "3"), ((string)plans.Single(p => (string)p["plan_id"] == "P1")["plan_name"], (string)plans.Single(p => (string)p["plan_id"] == "P1")["ground_floor"]));
+            JToken info = webBk.Api("planinfo", new JObject { ["article_id"] = "A1", ["plan_id"] = "P1" })["body"];
+            Assert.Equal("3", (string)info["ground_floor"]);
+
+            // With the export sent to the chosen article too, both plans become new plans of A2.
+            Upload.Run(uploaded, "A2", "田中様邸", infos, true, ref management);
+
+            Assert.Equal(new[] { "キッチン", "新プラン" }, webBk.Data("plans").Where(p => (string)p["article_id"] == "A2").Select(p => (string)p["plan_name"]).OrderBy(n => n));
+        }
+
+        [Fact]
+        public void Download3DDataRestoresTheOriginalFileNames()
+        {
+            // The 3D data as Upload3DD sends it: files renamed fileNN, filelist.txt mapping them back.
+            webBk.WriteData("files", "[{file_id:'F3',kind:107,article_id:'A1',plan_id:'P9',file_name:'3DD.zip',key:'k',file_size:1}]");
+            File.WriteAllBytes(webBk.Server.DataPath("webservice", "files", "F3"), WebBk.Zip(
+                ("3D_DATA_BK/filelist.txt", Encoding.UTF8.GetBytes("\"正面図\",\"file00\"\r\n\"屋根\",\"file01\"\r\n")),
+                ("3D_DATA_BK/file00.obj", Encoding.UTF8.GetBytes("front")),
+                ("3D_DATA_BK/file01.obj", Encoding.UTF8.GetBytes("roof"))));
+            string download = Path.Combine(Common.GetDownloadPath(true), "P9");
+            using (var form = new SelectDownload3DDForm())
+            {
+                typeof(SelectDownload3DDForm).GetField("dataManagement", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(form, LoggedIn());
+                try
+                {
+                    Assert.True(form.Download3DData(new DmFileInfo { file_id = "F3", plan_id = "P9" }));
+
+                    Assert.Equal(new[] { "屋根.obj", "正面図.obj" }, form.data_files.Select(Path.GetFileName).OrderBy(n => n, StringComparer.Ordinal));
+                    Assert.Equal("front", File.ReadAllText(form.data_files.Single(f => f.EndsWith("正面図.obj"))));
+                }
+                finally
+                {
+                    Common.CleanDirectory(download, true);
+                }
+            }
+        }
+    }
+}
