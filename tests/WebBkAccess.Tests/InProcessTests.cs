@@ -147,5 +147,33 @@ namespace WebBkAccess.Tests
                 }
             }
         }
+
+        [Fact]
+        public void UploadFormLeavesOutPlansBeforeTheStartDateAndNotExportedWhenAsked()
+        {
+            DataManagement management = LoggedIn();
+            using (var form = new SelectUploadPlanForm(webBk.Root, ref management, "", new string[0]))
+            {
+                var bukken = new BukkenInfo { id = "B1", name = "高橋様邸" };
+                var old = new PlanInfo { id = "P1", name = "old", update_at = new DateTime(2020, 1, 1), is_upload = true };
+                var recent = new PlanInfo { id = "P2", name = "recent", update_at = DateTime.Now.AddDays(-1), is_upload = true };
+                var exported = new PlanInfo { id = "P3", name = "exported", update_at = DateTime.Now.AddDays(-1), is_upload = true, is_export = true };
+                bukken.infos.AddRange(new[] { old, recent, exported });
+                form.infos.Add(bukken);
+                Func<string, FieldInfo> field = name => typeof(SelectUploadPlanForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                Action setTree = () => typeof(SelectUploadPlanForm).GetMethod("SetTreeItem", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+
+                // As the form's Load does: no start date, today as the end date.
+                typeof(SelectUploadPlanForm).GetMethod("InitDateTimePicker", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                field("startDataTime").SetValue(form, new DateTime(2021, 1, 1));
+                setTree();
+                Assert.Equal((false, true, true), (old.is_upload, recent.is_upload, exported.is_upload));
+
+                ((System.Windows.Forms.CheckBox)field("checkBox_export").GetValue(form)).Checked = true;
+                setTree();
+                Assert.Equal((false, false, true), (old.is_upload, recent.is_upload, exported.is_upload));
+                Assert.Equal(new[] { "exported" }, ((System.Windows.Forms.TreeView)field("treeView_plan").GetValue(form)).Nodes[0].Nodes["B1"].Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text));
+            }
+        }
     }
 }
