@@ -192,7 +192,12 @@ namespace InsMan.Flow
                 // 製品の更新(GarraTia)が起動するインストーラー本体を置く
                 var installerDir = System.IO.Path.Combine(installdir, "Installer");
                 System.IO.Directory.CreateDirectory(installerDir);
-                System.IO.File.Copy(typeof(Installer).Assembly.Location, System.IO.Path.Combine(installerDir, Config.InstallerModuleName()), true);
+                var installerModule = System.IO.Path.Combine(installerDir, Config.InstallerModuleName());
+                // 自動アップデートではそこに置いたインストーラー自身が動いている
+                if (string.Equals(System.IO.Path.GetFullPath(typeof(Installer).Assembly.Location), System.IO.Path.GetFullPath(installerModule), System.StringComparison.OrdinalIgnoreCase) == false)
+                {
+                    System.IO.File.Copy(typeof(Installer).Assembly.Location, installerModule, true);
+                }
                 Config.RegInstallerDir(installerDir);
 
                 // The older AsCloud product is removed only after the new one is registered.
