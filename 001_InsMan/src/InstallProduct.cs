@@ -86,7 +86,6 @@ namespace InsMan
         public string LicenseId { get; set; } = string.Empty;
         public EnterpriseShape Enterprise { get; set; }
         public string CompanyName { get; set; } = string.Empty;
-        public Prefecture Prefecture { get; set; }
 
         /// <summary>
         /// サポート用のライセンス

@@ -9,7 +9,7 @@ namespace InsMan.Cmn
     {
         private const string KeyName = Config.RegRoot + @"\CpuInfo";
 
-        public static bool Load(out EnterpriseShape enterprise, out string licenseId, out string mail, out string companyName, out Prefecture prefecture, out string password)
+        public static bool Load(out EnterpriseShape enterprise, out string licenseId, out string mail, out string companyName, out string password)
         {
             using (var key = Registry.LocalMachine.OpenSubKey(KeyName))
             {
@@ -17,7 +17,6 @@ namespace InsMan.Cmn
                 licenseId = (string)key?.GetValue("LicenseId") ?? string.Empty;
                 mail = (string)key?.GetValue("Mail") ?? string.Empty;
                 companyName = (string)key?.GetValue("CompanyName") ?? string.Empty;
-                prefecture = (Prefecture)(int)(key?.GetValue("Prefecture") ?? 0);
                 password = CheckInstall.Config.DeCrypt((string)key?.GetValue("Password") ?? string.Empty).TrimEnd('\0');
                 return key != null;
             }
@@ -32,7 +31,6 @@ namespace InsMan.Cmn
                 key.SetValue("Mail", mail);
                 key.SetValue("Password", CheckInstall.Config.EnCrypt(password));
                 key.SetValue("CompanyName", license.CompanyName);
-                key.SetValue("Prefecture", (int)license.Prefecture);
             }
         }
     }

@@ -83,7 +83,7 @@ namespace InsMan.Cmn
         /// </summary>
         public static List<InstallProduct> MakeInstallList(string installdir, List<Data> installDataList, List<InstallProduct> prContentsList)
         {
-            CPUInfo.Load(out _, out var licenseId, out _, out _, out _, out _);
+            CPUInfo.Load(out _, out var licenseId, out _, out _, out _);
             var installList = new List<InstallProduct>
             {
                 new InstallProduct

@@ -51,7 +51,7 @@ namespace InsMan.Cmn
         /// </summary>
         public static bool LoadLoginUserInfo(out string email, out string password, out string key)
         {
-            CPUInfo.Load(out _, out key, out email, out _, out _, out password);
+            CPUInfo.Load(out _, out key, out email, out _, out password);
             return email != string.Empty && password != string.Empty;
         }
 

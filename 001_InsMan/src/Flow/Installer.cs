@@ -183,7 +183,7 @@ namespace InsMan.Flow
                 //会社名をサーバーに登録
                 var logDataInfo = Log.GetLogDataInfo();
 
-                CPUInfo.Load(out _, out _, out _, out var companyName, out _, out _);
+                CPUInfo.Load(out _, out _, out _, out var companyName, out _);
                 _ = RegistAPICompanyInfo(logDataInfo.Id, logDataInfo.Pass, companyName);
 
                 //アプリケーションパス
