@@ -23,11 +23,6 @@ namespace GarraTia
             InitializeComponent();
         }
 
-        public bool? CheckNextSkipFlg()
-        {
-            return checkBox_skip.IsChecked;
-        }
-
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             updateVerInfo.Text = VerInfo;
