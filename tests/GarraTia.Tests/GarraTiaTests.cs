@@ -214,9 +214,13 @@ namespace GarraTia.Tests
             Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InsMan.exe")), File.ReadAllBytes(installerPath));
 
             // IsRenewalVer: newer than 1.00.007 takes /UpdateProductId; IsUpdateInstallerVer: newer than 2.00.007 is not replaced.
-            var version = FileVersionInfo.GetVersionInfo(installerPath).FileVersion;
-            Assert.True(Config.IsNewVer(version, "1.00.007"));
-            Assert.True(Config.IsNewVer(version, "2.00.007"));
+            // So for the written-out installer and for GarraTia itself, which an update without elevation starts.
+            foreach (var module in new[] { installerPath, garraTia.Location })
+            {
+                var version = FileVersionInfo.GetVersionInfo(module).FileVersion;
+                Assert.True(Config.IsNewVer(version, "1.00.007"));
+                Assert.True(Config.IsNewVer(version, "2.00.007"));
+            }
         }
 
         [Fact]
