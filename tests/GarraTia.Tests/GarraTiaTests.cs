@@ -228,9 +228,11 @@ namespace GarraTia.Tests
         {
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
             Put("Module/as.zip", Zip("EXES/as.txt", "5.20"));
-            var program = Product(DataShape.As_Program, "5.20_x64");
+            Put("Module/as30.zip", Zip("EXES/as.txt", "5.30"));
+            var program = Product(DataShape.As_Program, "5.30_x64", "5.20_x64");
             program.installTargetDir = installDir;
-            program.dataList[0].dataPath.Add(new DataPath { localPath = "as.zip", IsAdmini = true });
+            program.dataList[0].dataPath.Add(new DataPath { localPath = "as30.zip", IsAdmini = true });
+            program.dataList[1].dataPath.Add(new DataPath { localPath = "as.zip", IsAdmini = true });
             var updateList = new List<InstallProduct> { program };
 
             // StartUpdater posts under its own process id, which it gives the page as UpdateProcessId.
@@ -239,11 +241,11 @@ namespace GarraTia.Tests
             Assert.True(await post);
             Assert.Equal(JsonConvert.SerializeObject(updateList), JsonConvert.SerializeObject(received));
 
-            // The page's install step.
+            // The page's install step: the versions in order, the newest recorded.
             Assert.True(Install.InstallProductList(received));
-            Assert.Equal("5.20", File.ReadAllText(Path.Combine(installDir, "EXES", "as.txt")));
+            Assert.Equal("5.30", File.ReadAllText(Path.Combine(installDir, "EXES", "as.txt")));
             Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.As, true);
-            Assert.Equal("As_Program 5.20_x64 L-1", string.Join(";", installed.Select(p => $"{p.DataIdShape} {Versions(p.dataList)} {p.licenseId}")));
+            Assert.Equal("As_Program 5.30_x64 L-1", string.Join(";", installed.Select(p => $"{p.DataIdShape} {Versions(p.dataList)} {p.licenseId}")));
             Assert.True(Config.ReadInstallTargetDir(out var targetDir, ProductShape.As));
             Assert.Equal(installDir, targetDir);
         }

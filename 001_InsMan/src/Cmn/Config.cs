@@ -229,13 +229,13 @@ namespace InsMan.Cmn
         }
 
         /// <summary>
-        /// 製品のデータの記録を入れ替える(他の記録は残す)
+        /// 製品のデータの記録を、入った版(一覧の最後)の1件に入れ替える(他の記録は残す)
         /// </summary>
         public static void SaveInstalledProductInfo(string installDir, InstallProduct product)
         {
             var records = CheckInstall.Config.LoadObjLoadRecords(installDir)
                 .Where(fields => !(fields[0] == product.dataId.ToString() && fields[2] == ((int)product.ProductIdShape).ToString()))
-                .Concat(product.dataList.Select(data => new[] { product.dataId.ToString(), data.installVer, ((int)product.ProductIdShape).ToString(), product.licenseId, product.prItemText }));
+                .Concat(product.dataList.Skip(product.dataList.Count - 1).Select(data => new[] { product.dataId.ToString(), data.installVer, ((int)product.ProductIdShape).ToString(), product.licenseId, product.prItemText }));
             CheckInstall.Config.SaveObjLoadRecords(installDir, records.ToArray());
         }
 

@@ -113,6 +113,8 @@ namespace InsMan.Cmn
                 foreach (var product in installList)
                 {
                     Log.InstallStep($"{product.prItemText}のインストール：{product.installTargetDir}");
+                    // 古い版から展開する(最後が入った版)
+                    product.dataList.Sort(Config.SortData());
                     foreach (var dataPath in product.dataList.SelectMany(data => data.dataPath))
                     {
                         ExtractData(dataPath.localPath, product.installTargetDir);
