@@ -173,8 +173,11 @@ namespace InsMan.Tests
         }
 
         [Fact]
-        public void ResourceUpdateInstallsOverTheExistingInstall()
+        public async Task ResourceUpdateInstallsOverTheExistingInstall()
         {
+            // The account an earlier install kept, which the start of the update logs and registers under.
+            CPUInfo.Save("update@example.jp", "pass", new LiInfo { LicenseId = "L-2", CompanyName = "更新工務店" });
+            Log.InitUserInfo(LogType.AutoUpdate);
             Config.SaveInstalledProductInfo(installDir, Record(ProductShape.IxnerenDrive, DataShape.AsCloud_Program, "1.00.000"));
             Config.SaveInstalledProductInfo(installDir, Record(ProductShape.IxnerenDrive, DataShape.As_Pt_Speed, "1.0"));
             Directory.CreateDirectory(Path.Combine(installDir, "EXES"));
@@ -191,7 +194,9 @@ namespace InsMan.Tests
 
             var installList = Install.MakeInstallList(installDir, InstallerDataList("update.zip"), new List<InstallProduct>());
             Assert.True(Install.InstallProductList(installList));
+            await CallPrivate<Task>("EndInstallProc", new object[] { installDir });
 
+            Assert.Contains("更新工務店", File.ReadAllText(Path.Combine(Server.DataDir, "installer", "company", "update@example.jp.json")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(installDir, "EXES", "notes.txt")));
             Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.IxnerenDrive, true);
             Assert.Equal(new[] { "As_Pt_Speed 1.0", "AsCloud_Program 2.01.000" },

@@ -24,16 +24,22 @@ namespace InsMan.Cmn
         private static readonly List<string> steps = new List<string>();
         private static readonly List<Task> postTasks = new List<Task>();
 
+        /// <summary>
+        /// ログの種類と、送り主をライセンス確認で保存したアカウント(CPUInfo)にする
+        /// </summary>
         public static void InitUserInfo(LogType logType)
         {
+            CPUInfo.Load(out _, out _, out var mail, out _, out var password);
             lock (steps)
             {
                 logDataInfo.Type = logType;
+                logDataInfo.Id = mail;
+                logDataInfo.Pass = password;
             }
         }
 
         /// <summary>
-        /// ログインした利用者(ライセンス確認で設定)
+        /// ログインした利用者(InitUserInfo、新規インストールではライセンス確認で設定)
         /// </summary>
         public static LogDataInfo GetLogDataInfo()
         {
