@@ -248,6 +248,8 @@ namespace GarraTia.Tests
             Assert.Equal("As_Program 5.30_x64 L-1", string.Join(";", installed.Select(p => $"{p.DataIdShape} {Versions(p.dataList)} {p.licenseId}")));
             Assert.True(Config.ReadInstallTargetDir(out var targetDir, ProductShape.As));
             Assert.Equal(installDir, targetDir);
+            // The installer's uninstall removes its own product only, so it gives the updated product no uninstall entry.
+            Assert.Null(Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\As"));
         }
     }
 }

@@ -104,7 +104,7 @@ namespace InsMan.Cmn
         }
 
         /// <summary>
-        /// データを展開して記録する。本体のプログラムを入れた製品はインストール先とアンインストール情報を登録
+        /// データを展開して記録する。本体のプログラムを入れた製品はインストール先を、Uninstaller.Uninstall が消すこの製品(IxnerenDrive)ならアンインストール情報も登録
         /// </summary>
         public static bool InstallProductList(List<InstallProduct> installList)
         {
@@ -124,7 +124,10 @@ namespace InsMan.Cmn
                     if (product.DataIdShape == Config.GetMainProgramDataShape(product.ProductIdShape))
                     {
                         Config.RegInstallTargetDir(product.ProductIdShape, product.installTargetDir);
-                        WinCtrl.RegUninstallInfo(product.ProductIdShape, product.installTargetDir, product.dataList.LastOrDefault()?.installVer ?? string.Empty);
+                        if (product.ProductIdShape == ProductShape.IxnerenDrive)
+                        {
+                            WinCtrl.RegUninstallInfo(product.ProductIdShape, product.installTargetDir, product.dataList.LastOrDefault()?.installVer ?? string.Empty);
+                        }
                     }
                 }
                 Log.InstallStep("インストール完了", endFlag: true);
