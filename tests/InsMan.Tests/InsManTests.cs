@@ -163,6 +163,7 @@ namespace InsMan.Tests
             // The installer module that GarraTia's elevated update starts, in the folder it reads.
             Assert.True(Config.ReadInstallerDir(out var installerDir));
             Assert.Equal(File.ReadAllBytes(typeof(Installer).Assembly.Location), File.ReadAllBytes(Path.Combine(installerDir, Config.InstallerModuleName())));
+            Assert.True(File.Exists(Path.Combine(installerDir, "Newtonsoft.Json.dll")) && File.Exists(Path.Combine(installerDir, "CheckInstall.exe")));
             var company = File.ReadAllText(Path.Combine(Server.DataDir, "installer", "company", "user@example.jp.json"));
             Assert.Contains("テスト工務店", company);
 

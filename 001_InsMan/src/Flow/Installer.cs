@@ -197,6 +197,11 @@ namespace InsMan.Flow
                 if (string.Equals(System.IO.Path.GetFullPath(typeof(Installer).Assembly.Location), System.IO.Path.GetFullPath(installerModule), System.StringComparison.OrdinalIgnoreCase) == false)
                 {
                     System.IO.File.Copy(typeof(Installer).Assembly.Location, installerModule, true);
+                    // インストーラーが読み込むライブラリも横に置く
+                    foreach (var library in new[] { typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, typeof(CheckInstall.Config).Assembly.Location })
+                    {
+                        System.IO.File.Copy(library, System.IO.Path.Combine(installerDir, System.IO.Path.GetFileName(library)), true);
+                    }
                 }
                 Config.RegInstallerDir(installerDir);
 
