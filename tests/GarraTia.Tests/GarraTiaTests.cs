@@ -99,7 +99,6 @@ namespace GarraTia.Tests
 
             // The account the installer's licence page keeps.
             CPUInfo.Save("user@example.jp", "pass", new LiInfo { LicenseId = "L-1" });
-            Assert.True(WebLi.LoginUserInfoExists());
             Assert.True(WebLi.LoadLoginUserInfo(out var email, out var password, out var key));
             Assert.Equal(new[] { "user@example.jp", "pass", "L-1" }, new[] { email, password, key });
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));

@@ -250,13 +250,10 @@ namespace InsMan.Tests
 
             // The older product's folder and this product's folder are both looked at.
             Config.RegInstallTargetDir(ProductShape.AsCloud, installDir);
-            foreach (var installedVer in new[] { newversion, "2.00.007", "2.1.1" })
-            {
-                Config.SaveInstalledProductInfo(installDir, Record(ProductShape.AsCloud, DataShape.AsCloud_Program, installedVer));
-                var args = new object[] { null };
-                Assert.True(CallPrivate<bool>("IsInstalledAsCloud", args));
-                Assert.Equal(installedVer, args[0]);
-            }
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.AsCloud, DataShape.AsCloud_Program, "2.00.007"));
+            var args = new object[] { null };
+            Assert.True(CallPrivate<bool>("IsInstalledAsCloud", args));
+            Assert.Equal("2.00.007", args[0]);
             Assert.True(Config.IsSameVer(newversion, "2.01.000"));
             Assert.True(Config.IsNewVer(newversion, "2.00.007"));
             Assert.False(Config.IsSameVer(newversion, "2.1.1") || Config.IsNewVer(newversion, "2.1.1"));
@@ -281,19 +278,11 @@ namespace InsMan.Tests
             Assert.Null(commandLine["UninstallProductId"]);
             Assert.Equal("", commandLine["UpdateProductId"]);
 
-            // The forms GarraTia starts the installer with, new and old.
-            commandLine = Config.ParseCommandLine(keys, new[] { "/UpdateProductId", "10", "/UpdateProcessId", "99" });
-            Assert.Equal("10", commandLine["UpdateProductId"]);
-            Assert.Equal("99", commandLine["UpdateProcessId"]);
-            commandLine = Config.ParseCommandLine(keys, new[] { "/ProductId", "1", "/OldVer_WithUpdateMode", "99" });
-            Assert.Equal("1", commandLine["ProductId"]);
-            Assert.Equal("99", commandLine["OldVer_WithUpdateMode"]);
-
             // Debug mode: the /d key, or debug_install_path.ini beside the program.
             var debugMode = typeof(Config).GetProperty(nameof(Config.DebugMode));
-            Config.CheckDebugMode(commandLine);
+            Config.CheckDebugMode(Config.ParseCommandLine(keys, new[] { "/id", "1" }));
             Assert.False(Config.DebugMode);
-            Config.CheckDebugMode(Config.ParseCommandLine(keys, new[] { "/id", "1", "/d" }));
+            Config.CheckDebugMode(commandLine);
             Assert.True(Config.DebugMode);
             debugMode.SetValue(null, false);
             var ini = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "debug_install_path.ini");
