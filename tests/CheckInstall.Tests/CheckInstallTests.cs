@@ -1,8 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Reflection;
-using System.Security.Cryptography;
 using System.Text;
 using Microsoft.Win32;
 using Xunit;
@@ -65,22 +63,10 @@ namespace CheckInstall.Tests
             }
         }
 
-        private static string ConfigConst(string name)
-        {
-            return (string)typeof(Config).GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-        }
-
         private void WriteObjLoad(string plainText)
         {
-            string cipherText;
-            using (var aes = new RijndaelManaged { Mode = CipherMode.CBC, Padding = PaddingMode.PKCS7 })
-            {
-                aes.Key = ShiftJis.GetBytes(ConfigConst("AesKey"));
-                aes.IV = ShiftJis.GetBytes(ConfigConst("AesIV"));
-                var plain = ShiftJis.GetBytes(plainText);
-                cipherText = Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(plain, 0, plain.Length));
-            }
-            WriteObjLoadText(cipherText);
+            // Encrypted as the installer writes it.
+            WriteObjLoadText(Config.EnCrypt(plainText));
         }
 
         private void WriteObjLoadText(string text)
