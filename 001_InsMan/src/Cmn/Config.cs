@@ -297,8 +297,22 @@ namespace InsMan.Cmn
             return installerDir != string.Empty;
         }
 
+        /// <summary>
+        /// インストーラー本体(InstallerModuleName)と読み込むライブラリをフォルダに置いて登録する。
+        /// 自動アップデートではそこに置いたインストーラー自身が動いているので置かない
+        /// </summary>
         public static void RegInstallerDir(string installerDir)
         {
+            var installerModule = System.IO.Path.Combine(installerDir, InstallerModuleName());
+            if (string.Equals(System.IO.Path.GetFullPath(typeof(Config).Assembly.Location), System.IO.Path.GetFullPath(installerModule), System.StringComparison.OrdinalIgnoreCase) == false)
+            {
+                System.IO.Directory.CreateDirectory(installerDir);
+                System.IO.File.Copy(typeof(Config).Assembly.Location, installerModule, true);
+                foreach (var library in new[] { typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, typeof(CheckInstall.Config).Assembly.Location })
+                {
+                    System.IO.File.Copy(library, System.IO.Path.Combine(installerDir, System.IO.Path.GetFileName(library)), true);
+                }
+            }
             using (var key = Registry.LocalMachine.CreateSubKey(RegRoot))
             {
                 key.SetValue("InstallerDir", installerDir);

@@ -190,20 +190,7 @@ namespace InsMan.Flow
                 Config.RegAppPaths(programFileName, exefile);
 
                 // 製品の更新(GarraTia)が起動するインストーラー本体を置く
-                var installerDir = System.IO.Path.Combine(installdir, "Installer");
-                System.IO.Directory.CreateDirectory(installerDir);
-                var installerModule = System.IO.Path.Combine(installerDir, Config.InstallerModuleName());
-                // 自動アップデートではそこに置いたインストーラー自身が動いている
-                if (string.Equals(System.IO.Path.GetFullPath(typeof(Installer).Assembly.Location), System.IO.Path.GetFullPath(installerModule), System.StringComparison.OrdinalIgnoreCase) == false)
-                {
-                    System.IO.File.Copy(typeof(Installer).Assembly.Location, installerModule, true);
-                    // インストーラーが読み込むライブラリも横に置く
-                    foreach (var library in new[] { typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, typeof(CheckInstall.Config).Assembly.Location })
-                    {
-                        System.IO.File.Copy(library, System.IO.Path.Combine(installerDir, System.IO.Path.GetFileName(library)), true);
-                    }
-                }
-                Config.RegInstallerDir(installerDir);
+                Config.RegInstallerDir(System.IO.Path.Combine(installdir, "Installer"));
 
                 // The older AsCloud product is removed only after the new one is registered.
                 _ = Uninstaller.DeleteAscloud();
