@@ -136,7 +136,7 @@ namespace WebBkAccess
             {
                 return new string[0];
             }
-            return File.ReadAllText(path, encoding).Replace("\r\n", "\n").Split('\n');
+            return File.ReadAllLines(path, encoding);
         }
 
         private static bool IsSectionLine(string line)
