@@ -14,17 +14,14 @@ namespace WebBkAccess
         private static readonly object sync = new object();
 
         private readonly string path;
-        private readonly bool console;
 
-        private Logger(string path, bool console)
+        private Logger(string path)
         {
             this.path = path;
-            this.console = console;
         }
 
         /// <summary>
-        /// <paramref name="console"/> が true の場合、同じ行を標準エラーにも出力する。
-        /// （標準出力は呼び出し元への結果通知に使うため）
+        /// <paramref name="console"/> は呼び出し元（Common.GetLogger）が常に false で渡す：ファイルにだけ書く。
         /// </summary>
         public static Logger GetInstance(string path, bool console)
         {
@@ -33,7 +30,7 @@ namespace WebBkAccess
                 Logger logger;
                 if (!instances.TryGetValue(path, out logger))
                 {
-                    logger = new Logger(path, console);
+                    logger = new Logger(path);
                     instances[path] = logger;
                 }
                 return logger;
@@ -73,10 +70,6 @@ namespace WebBkAccess
             lock (sync)
             {
                 File.AppendAllText(path, line + Environment.NewLine, Encoding.UTF8);
-                if (console)
-                {
-                    Console.Error.WriteLine(line);
-                }
             }
         }
     }
