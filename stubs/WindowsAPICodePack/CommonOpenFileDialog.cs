@@ -1,6 +1,6 @@
 // Stand-in for Microsoft.WindowsAPICodePack.Dialogs.CommonOpenFileDialog (Windows API Code
-// Pack), with the members WebBkAccess's SelectExportForm calls. The work is done by WinForms'
-// FolderBrowserDialog (folder-picker mode) or OpenFileDialog.
+// Pack), with the members WebBkAccess's SelectExportForm calls (it picks folders only). The work
+// is done by WinForms' FolderBrowserDialog.
 using System;
 using System.Windows.Forms;
 
@@ -8,37 +8,25 @@ namespace Microsoft.WindowsAPICodePack.Dialogs
 {
     public class CommonOpenFileDialog : IDisposable
     {
-        private CommonDialog dialog;
+        private FolderBrowserDialog dialog;
 
         public string Title { get; set; }
 
         public string InitialDirectory { get; set; }
 
-        /// <summary>true: a folder is picked instead of a file.</summary>
+        /// <summary>Set to true by SelectExportForm, its one caller: a folder is picked.</summary>
         public bool IsFolderPicker { get; set; }
 
-        /// <summary>The path picked by the last ShowDialog.</summary>
+        /// <summary>The folder picked by the last ShowDialog.</summary>
         public string FileName { get; private set; }
 
         public CommonFileDialogResult ShowDialog()
         {
             dialog?.Dispose();
-            if (IsFolderPicker)
-            {
-                var folderDialog = new FolderBrowserDialog { Description = Title, SelectedPath = InitialDirectory };
-                dialog = folderDialog;
-                if (folderDialog.ShowDialog() != DialogResult.OK)
-                    return CommonFileDialogResult.Cancel;
-                FileName = folderDialog.SelectedPath;
-            }
-            else
-            {
-                var fileDialog = new OpenFileDialog { Title = Title, InitialDirectory = InitialDirectory };
-                dialog = fileDialog;
-                if (fileDialog.ShowDialog() != DialogResult.OK)
-                    return CommonFileDialogResult.Cancel;
-                FileName = fileDialog.FileName;
-            }
+            dialog = new FolderBrowserDialog { Description = Title, SelectedPath = InitialDirectory };
+            if (dialog.ShowDialog() != DialogResult.OK)
+                return CommonFileDialogResult.Cancel;
+            FileName = dialog.SelectedPath;
             return CommonFileDialogResult.Ok;
         }
 
