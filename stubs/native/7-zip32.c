@@ -149,17 +149,6 @@ int SevenZip(void *hWnd, const char *szCmdLine, char *szOutput, int dwSize)
     return result;
 }
 
-/* "2024-05-01 12:34:56[.fraction]" to DOS date and time. */
-static void set_dos_time(INDIVIDUALINFOA *e, const char *value)
-{
-    int y, mo, d, h, mi, s;
-
-    if (sscanf(value, "%d-%d-%d %d:%d:%d", &y, &mo, &d, &h, &mi, &s) == 6 && y >= 1980) {
-        e->wDate = (uint16_t)(((y - 1980) << 9) | (mo << 5) | d);
-        e->wTime = (uint16_t)((h << 11) | (mi << 5) | (s / 2));
-    }
-}
-
 /* Copies up to the first blank, within size. */
 static void copy_word(char *dst, size_t size, const char *src)
 {
@@ -172,7 +161,8 @@ static void copy_word(char *dst, size_t size, const char *src)
 }
 
 /* Reads the entries of "7z l -slt" output (after the "----------" line): one "Key = Value"
- * block an entry, starting at "Path". */
+ * block an entry, starting at "Path". Only what Common reads is kept: the name (with '\', a
+ * folder's ending in '\') and the method in szMode. */
 static void parse_listing(ARCHIVE *a, char *text)
 {
     char *line = strstr(text, "\n----------\n"), *next, *value;
@@ -205,18 +195,6 @@ static void parse_listing(ARCHIVE *a, char *text)
             continue;
         } else if (strcmp(line, "Folder") == 0 && strcmp(value, "+") == 0) {
             strcat(e->szFileName, "\\");
-        } else if (strcmp(line, "Size") == 0) {
-            e->dwOriginalSize = (uint32_t)strtoull(value, NULL, 10);
-        } else if (strcmp(line, "Packed Size") == 0) {
-            e->dwCompressedSize = (uint32_t)strtoull(value, NULL, 10);
-            if (e->dwOriginalSize != 0)
-                e->wRatio = (uint16_t)((uint64_t)e->dwCompressedSize * 100 / e->dwOriginalSize);
-        } else if (strcmp(line, "Modified") == 0) {
-            set_dos_time(e, value);
-        } else if (strcmp(line, "Attributes") == 0) {
-            copy_word(e->szAttribute, sizeof e->szAttribute, value);
-        } else if (strcmp(line, "CRC") == 0) {
-            e->dwCRC = (uint32_t)strtoul(value, NULL, 16);
         } else if (strcmp(line, "Method") == 0) {
             copy_word(e->szMode, sizeof e->szMode, value);
         }
