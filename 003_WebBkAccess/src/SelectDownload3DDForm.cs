@@ -46,13 +46,8 @@ namespace WebBkAccess
             Icon = Properties.Resources.CGBK;
             Common.SetCenterFrom(this);
 
-            // このモードは認証画面を表示せずログイン済みとして扱う
-            if (Common.Login(ref dataManagement, ProgramMode.Download3DD) != DialogResult.OK)
-            {
-                DialogResult = DialogResult.Cancel;
-                Close();
-                return;
-            }
+            // このモードは認証画面を表示せずログイン済みとして扱う（トークンは起動引数から）
+            Common.Login(ref dataManagement, ProgramMode.Download3DD);
 
             List<DmPlanInfo> plans = new List<DmPlanInfo>();
             List<DmFileInfo> files = new List<DmFileInfo>();
