@@ -118,9 +118,8 @@ namespace WebBkAccess
             {
                 return false;
             }
-            List<string> extract_files = new List<string>();
             Directory.CreateDirectory(work_path);
-            if (!Common.Decompress(ref extract_files, work_path, zip_path))
+            if (!Common.Decompress(work_path, zip_path))
             {
                 return false;
             }
