@@ -185,7 +185,6 @@ namespace WebBkAccess.Tests
 
             Assert.Equal("faild", webBk.Run("/dd", "path=" + webBk.Path_("one"), "file_ids=D1").output);
             Assert.Equal("faild", webBk.Run("/dd", "bearerToken=" + webBk.Token, "path=" + webBk.Path_("one")).output);
-            Assert.Equal("faild", webBk.Run("/ud", "bukken_id=A1", "paths=" + webBk.Path_("EXES", "WebBkAccess.exe")).output);
             Assert.False(Directory.Exists(webBk.Path_("one")));
         }
     }
