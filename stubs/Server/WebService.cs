@@ -253,7 +253,7 @@ namespace StubServer
                 JObject tokens = (JObject)Load("tokens", new JObject());
                 tokens[token] = account["employee_id"];
                 Save("tokens", tokens);
-                Ok(new JObject { ["token"] = token, ["employee_id"] = account["employee_id"], ["employee_name"] = account["employee_name"] });
+                Ok(new JObject { ["token"] = token });
             }
 
             private JObject FindArticle(string articleId)
