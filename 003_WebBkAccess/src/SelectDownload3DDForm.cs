@@ -46,13 +46,8 @@ namespace WebBkAccess
             Icon = Properties.Resources.CGBK;
             Common.SetCenterFrom(this);
 
-            // このモードは認証画面を表示せずログイン済みとして扱う
-            if (Common.Login(ref dataManagement, ProgramMode.Download3DD) != DialogResult.OK)
-            {
-                DialogResult = DialogResult.Cancel;
-                Close();
-                return;
-            }
+            // このモードは認証画面を表示せずログイン済みとして扱う（トークンは起動引数から）
+            Common.Login(ref dataManagement, ProgramMode.Download3DD);
 
             List<DmPlanInfo> plans = new List<DmPlanInfo>();
             List<DmFileInfo> files = new List<DmFileInfo>();
@@ -123,9 +118,8 @@ namespace WebBkAccess
             {
                 return false;
             }
-            List<string> extract_files = new List<string>();
             Directory.CreateDirectory(work_path);
-            if (!Common.Decompress(ref extract_files, work_path, zip_path))
+            if (!Common.Decompress(work_path, zip_path))
             {
                 return false;
             }
