@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Text;
 using Microsoft.Win32;
+using TestShared;
 using Xunit;
 
 namespace CheckInstall.Tests
@@ -13,45 +14,13 @@ namespace CheckInstall.Tests
     public class CheckInstallTests : IDisposable
     {
         private const string AppPathsKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\A's.EXE";
-        private static readonly string RegistryPath = NewFolder();
         private static readonly Encoding ShiftJis = Encoding.GetEncoding("shift_jis");
-        private readonly string installDir = NewFolder();
-
-        static CheckInstallTests()
-        {
-            // Mono's registry reads this before its first use in this process.
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath);
-        }
+        private readonly string installDir = TestEnvironment.NewFolder();
 
         public void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree(AppPathsKey, false);
             Directory.Delete(installDir, true);
-        }
-
-        private static string NewFolder()
-        {
-            var path = Path.Combine(Path.GetTempPath(), "checkinstall-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            return path;
-        }
-
-        private static string Run(params string[] args)
-        {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CheckInstall.exe");
-            var info = new ProcessStartInfo("mono", "\"" + exe + "\" " + string.Join(" ", args))
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                StandardOutputEncoding = new UTF8Encoding(false),
-            };
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryPath;
-            using (var process = Process.Start(info))
-            {
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
         }
 
         private void RegisterInstallDir()
@@ -81,13 +50,13 @@ namespace CheckInstall.Tests
             RegisterInstallDir();
             WriteObjLoad("2|9.99|データ|x|y\r\n1|5.10|本体|x|y\r\n3|6.00|本体|x|y\r\n");
 
-            Assert.Equal(installDir + "|5.10", Run());
+            Assert.Equal(installDir + "|5.10", TestEnvironment.RunCheckInstall());
         }
 
         [Fact]
         public void PrintsRunOnlyWhileCgbkRuns()
         {
-            Assert.Equal("", Run("IsRunningCGBK"));
+            Assert.Equal("", TestEnvironment.RunCheckInstall("IsRunningCGBK"));
 
             var cgbk = Path.Combine(installDir, "CGBK");
             File.Copy("/bin/sleep", cgbk);
@@ -99,7 +68,7 @@ namespace CheckInstall.Tests
             {
                 try
                 {
-                    Assert.Equal("run", Run("IsRunningCGBK"));
+                    Assert.Equal("run", TestEnvironment.RunCheckInstall("IsRunningCGBK"));
                 }
                 finally
                 {
@@ -111,13 +80,13 @@ namespace CheckInstall.Tests
         [Fact]
         public void MissingKeyOrUnreadableDataLeaveTheVersionOut()
         {
-            Assert.Equal("", Run());
+            Assert.Equal("", TestEnvironment.RunCheckInstall());
 
             RegisterInstallDir();
-            Assert.Equal(installDir + "|", Run());
+            Assert.Equal(installDir + "|", TestEnvironment.RunCheckInstall());
 
             WriteObjLoadText("not base64 at all");
-            Assert.Equal(installDir + "|", Run());
+            Assert.Equal(installDir + "|", TestEnvironment.RunCheckInstall());
         }
     }
 }

@@ -2,10 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
@@ -13,6 +10,7 @@ using InsMan;
 using InsMan.Cmn;
 using Microsoft.Win32;
 using Newtonsoft.Json;
+using TestShared;
 using Xunit;
 using File = System.IO.File;
 
@@ -27,56 +25,13 @@ namespace GarraTia.Tests
     /// </summary>
     public class GarraTiaTests : IDisposable
     {
-        private static readonly string RegistryPath = NewFolder();
-        private static readonly StubServer.Server Server;
-        private readonly string installDir = NewFolder();
-
-        static GarraTiaTests()
-        {
-            // Mono's registry reads this before its first use in this process.
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Server = new StubServer.Server(NewFolder(), port);
-            Server.Start();
-            Config.InstallerServer = Server.BaseUrl + "/installer/";
-            Config.LicenseServer = Server.BaseUrl + "/WebLicense/WebLicense/";
-        }
+        private static readonly StubServer.Server Server = InstallerServer.Server;
+        private readonly string installDir = TestEnvironment.NewFolder();
 
         public void Dispose()
         {
             Registry.LocalMachine.DeleteSubKeyTree("SOFTWARE", false);
             Directory.Delete(installDir, true);
-        }
-
-        private static string NewFolder()
-        {
-            var path = Path.Combine(Path.GetTempPath(), "garratia-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            return path;
-        }
-
-        private static void Put(string route, byte[] body)
-        {
-            using (var web = new WebClient())
-            {
-                web.UploadData(Server.BaseUrl + "/installer/" + route, "PUT", body);
-            }
-        }
-
-        private static byte[] Zip(string name, string text)
-        {
-            using (var stream = new MemoryStream())
-            {
-                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
-                {
-                    writer.Write(text);
-                }
-                return stream.ToArray();
-            }
         }
 
         private static InstallProduct Product(DataShape dataShape, params string[] versions)
@@ -128,11 +83,11 @@ namespace GarraTia.Tests
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Pt_Speed, "2.0"));
             var program = Product(DataShape.As_Program, "5.9_x64", "5.20_x64", "5.10_x64");
             program.dataList[1].dataPath.Add(new DataPath { localPath = "as.zip", IsAdmini = true });
-            Put("Update", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new[]
+            InstallerServer.Put("Update", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new[]
             {
                 program, Product(DataShape.As_Tx_Lixil, "1.1"), Product(DataShape.As_Pt_Speed, "2.0"), Product(DataShape.As_Tx_Noda, "1.0"),
             })));
-            Put("Module/as.zip", Zip("EXES/as.txt", "5.20"));
+            InstallerServer.Put("Module/as.zip", InstallerServer.Zip("EXES/as.txt", "5.20"));
 
             // The licence that GetAllInfo would give, picked by the licence id the install recorded.
             var licence = new LiInfo { LicenseId = "L-1", DataShapes = { DataShape.As_Program, DataShape.As_Pt_Speed } };
@@ -226,8 +181,8 @@ namespace GarraTia.Tests
         public async Task UpdatePageReceivesTheListOverThePipeAndInstallsIt()
         {
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
-            Put("Module/as.zip", Zip("EXES/as.txt", "5.20"));
-            Put("Module/as30.zip", Zip("EXES/as.txt", "5.30"));
+            InstallerServer.Put("Module/as.zip", InstallerServer.Zip("EXES/as.txt", "5.20"));
+            InstallerServer.Put("Module/as30.zip", InstallerServer.Zip("EXES/as.txt", "5.30"));
             var program = Product(DataShape.As_Program, "5.30_x64", "5.20_x64");
             program.installTargetDir = installDir;
             program.dataList[0].dataPath.Add(new DataPath { localPath = "as30.zip", IsAdmini = true });

@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
-using System.IO.Compression;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
-using InsMan;
 using InsMan.Cmn;
 using InsMan.Flow;
 using Microsoft.Win32;
+using TestShared;
 using Xunit;
 using File = System.IO.File;
 
@@ -27,23 +24,8 @@ namespace InsMan.Tests
     public class InsManTests : IDisposable
     {
         private const string AppPathsKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\";
-        private static readonly string RegistryPath = NewFolder();
-        private static readonly StubServer.Server Server;
-        private readonly string installDir = NewFolder();
-
-        static InsManTests()
-        {
-            // Mono's registry reads this before its first use in this process.
-            Environment.SetEnvironmentVariable("MONO_REGISTRY_PATH", RegistryPath);
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            var port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            Server = new StubServer.Server(NewFolder(), port);
-            Server.Start();
-            Config.InstallerServer = Server.BaseUrl + "/installer/";
-            Config.LicenseServer = Server.BaseUrl + "/WebLicense/WebLicense/";
-        }
+        private static readonly StubServer.Server Server = InstallerServer.Server;
+        private readonly string installDir = TestEnvironment.NewFolder();
 
         public void Dispose()
         {
@@ -53,34 +35,6 @@ namespace InsMan.Tests
                 Directory.Delete(installDir, true);
             }
             Installer.programFileName = "IxnerenDrive.exe";
-        }
-
-        private static string NewFolder()
-        {
-            var path = Path.Combine(Path.GetTempPath(), "insman-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            return path;
-        }
-
-        private static void Put(string route, byte[] body)
-        {
-            using (var web = new WebClient())
-            {
-                web.UploadData(Server.BaseUrl + "/installer/" + route, "PUT", body);
-            }
-        }
-
-        private static byte[] Zip(string name, string text)
-        {
-            using (var stream = new MemoryStream())
-            {
-                using (var archive = new ZipArchive(stream, ZipArchiveMode.Create))
-                using (var writer = new StreamWriter(archive.CreateEntry(name).Open()))
-                {
-                    writer.Write(text);
-                }
-                return stream.ToArray();
-            }
         }
 
         /// <summary>
@@ -99,24 +53,6 @@ namespace InsMan.Tests
             var product = new InstallProduct { ProductIdShape = productShape, DataIdShape = dataShape };
             product.dataList.Add(new Data { installVer = version });
             return product;
-        }
-
-        private static string RunCheckInstall()
-        {
-            var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "CheckInstall.exe");
-            var info = new ProcessStartInfo("mono", "\"" + exe + "\"")
-            {
-                UseShellExecute = false,
-                RedirectStandardOutput = true,
-                StandardOutputEncoding = new UTF8Encoding(false),
-            };
-            info.EnvironmentVariables["MONO_REGISTRY_PATH"] = RegistryPath;
-            using (var process = Process.Start(info))
-            {
-                var output = process.StandardOutput.ReadToEnd();
-                process.WaitForExit();
-                return output;
-            }
         }
 
         private static T CallPrivate<T>(string name, object[] args)
@@ -140,8 +76,8 @@ namespace InsMan.Tests
             // Behind the gate: what LicenceCheck keeps once a licence is confirmed.
             CPUInfo.Save("user@example.jp", "pass", new LiInfo { LicenseId = "L-1", CompanyName = "テスト工務店" });
             Log.GetLogDataInfo().Id = "user@example.jp";
-            Put("Module/pt.zip", Zip("PT/pt.txt", "pt"));
-            Put("PRInfo", Encoding.UTF8.GetBytes("[{\"dataId\":33,\"prItemText\":\"PT\",\"dataList\":[{\"installVer\":\"1.0\",\"dataPath\":[{\"localPath\":\"pt.zip\"}]}]}]"));
+            InstallerServer.Put("Module/pt.zip", InstallerServer.Zip("PT/pt.txt", "pt"));
+            InstallerServer.Put("PRInfo", Encoding.UTF8.GetBytes("[{\"dataId\":33,\"prItemText\":\"PT\",\"dataList\":[{\"installVer\":\"1.0\",\"dataPath\":[{\"localPath\":\"pt.zip\"}]}]}]"));
 
             // CpuProductList's install step with every PR content ticked, then the end steps.
             var installList = Install.MakeInstallList(installDir, InstallerDataList(), Install.DownloadPRContents());
@@ -168,9 +104,9 @@ namespace InsMan.Tests
             Assert.Contains("テスト工務店", company);
 
             // The same data file carries an As program record that CheckInstall picks out.
-            Assert.Equal(installDir + "|", RunCheckInstall());
+            Assert.Equal(installDir + "|", TestEnvironment.RunCheckInstall());
             Config.SaveInstalledProductInfo(installDir, Record(ProductShape.As, DataShape.As_Program, "5.10"));
-            Assert.Equal(installDir + "|5.10", RunCheckInstall());
+            Assert.Equal(installDir + "|5.10", TestEnvironment.RunCheckInstall());
         }
 
         [Fact]
@@ -183,7 +119,7 @@ namespace InsMan.Tests
             Config.SaveInstalledProductInfo(installDir, Record(ProductShape.IxnerenDrive, DataShape.As_Pt_Speed, "1.0"));
             Directory.CreateDirectory(Path.Combine(installDir, "EXES"));
             File.WriteAllText(Path.Combine(installDir, "EXES", "notes.txt"), "old");
-            Put("Module/update.zip", Zip("EXES/notes.txt", "new"));
+            InstallerServer.Put("Module/update.zip", InstallerServer.Zip("EXES/notes.txt", "new"));
 
             // The page waits for the product's process to end first (at once when it has ended).
             using (var product = Process.Start("sleep", "1"))

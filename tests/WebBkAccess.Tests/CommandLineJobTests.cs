@@ -28,7 +28,7 @@ namespace WebBkAccess.Tests
         {
             Assert.Equal(0, webBk.Run("/ck").exitCode);
 
-            webBk.PointConfigAt("http://127.0.0.1:" + WebBk.FreePort());
+            webBk.PointConfigAt("http://127.0.0.1:" + TestShared.TestEnvironment.FreePort());
             // 1223 is the exit code Program sets; a Linux process keeps its low 8 bits.
             Assert.Equal(1223 & 0xFF, webBk.Run("/ck").exitCode);
         }

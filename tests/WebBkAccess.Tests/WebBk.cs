@@ -4,11 +4,11 @@ using System.IO;
 using System.IO.Compression;
 using System.Linq;
 using System.Net;
-using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
 using Newtonsoft.Json.Linq;
 using StubServer;
+using TestShared;
 using Xunit;
 
 namespace WebBkAccess.Tests
@@ -30,13 +30,13 @@ namespace WebBkAccess.Tests
     internal sealed class WebBk : IDisposable
     {
         public static readonly Encoding ShiftJis = Encoding.GetEncoding("Shift_JIS");
-        public readonly string Root = NewFolder();
+        public readonly string Root = TestEnvironment.NewFolder();
         public readonly Server Server;
         public string Token { get; }
 
         public WebBk()
         {
-            Server = new Server(Path.Combine(Root, "server"), FreePort());
+            Server = new Server(Path.Combine(Root, "server"), TestEnvironment.FreePort());
             WriteData("accounts", "[{login_id:'user1',password:'pass1',employee_id:'E001',employee_name:'山田'},{login_id:'user2',password:'pass2',employee_id:'E002',employee_name:'佐藤'}]");
             Server.Start();
             string output = typeof(WebBk).Assembly.GetCustomAttributes<AssemblyMetadataAttribute>().First(a => a.Key == "WebBkAccessOutput").Value;
@@ -53,22 +53,6 @@ namespace WebBkAccess.Tests
         {
             Server.Dispose();
             Directory.Delete(Root, true);
-        }
-
-        public static string NewFolder()
-        {
-            string path = Path.Combine(Path.GetTempPath(), "webbk-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(path);
-            return path;
-        }
-
-        public static int FreePort()
-        {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            return port;
         }
 
         public string Path_(params string[] parts) => Path.Combine(new[] { Root }.Concat(parts).ToArray());
