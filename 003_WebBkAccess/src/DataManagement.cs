@@ -117,7 +117,7 @@ namespace WebBkAccess
         }
 
         /// <summary>
-        /// 成果物をアップロードする。cooperation はプラン連携（MadricDrive終了時）で送ったファイルの印。失敗時は例外。
+        /// 成果物をアップロードする。cooperation はプラン連携（IxnerenDrive終了時）で送ったファイルの印。失敗時は例外。
         /// </summary>
         public void UploadDeliverableFile(string path, string article_id, string plan_id, string cooperation, string api_domain, string parent_folder_id)
         {

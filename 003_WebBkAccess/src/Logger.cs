@@ -69,7 +69,14 @@ namespace WebBkAccess
             string line = string.Format("{0:yyyy/MM/dd HH:mm:ss.fff} [{1}] {2}", DateTime.Now, level, message);
             lock (sync)
             {
-                File.AppendAllText(path, line + Environment.NewLine, Encoding.UTF8);
+                try
+                {
+                    File.AppendAllText(path, line + Environment.NewLine, Encoding.UTF8);
+                }
+                catch (Exception ex) when (ex is IOException || ex is UnauthorizedAccessException)
+                {
+                    // 書き込めないログの行は捨てる（ジョブは止めない）
+                }
             }
         }
     }

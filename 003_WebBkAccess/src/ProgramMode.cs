@@ -8,8 +8,8 @@ namespace WebBkAccess
         UploadPlan,                 // 引数なし: 物件管理からプランデータのアップロード
         UploadPlanBs,               // /bs : 物件選択からプランデータのアップロード
         ExportPlan,                 // /ep : プランエクスポート
-        DownloadPlanWebBk,          // /wd : プランデータのダウンロード（MadricDrive起動）
-        UploadPlanWebBk,            // /wu : プランデータのアップロード（MadricDrive終了）
+        DownloadPlanWebBk,          // /wd : プランデータのダウンロード（IxnerenDrive起動）
+        UploadPlanWebBk,            // /wu : プランデータのアップロード（IxnerenDrive終了）
         Download3DD,                // /3DD: 他物件配置
         BackupPlan,                 // /bk : プランデータのバックアップ
         CheckNetwork,               // /ck : ネットワーク接続チェック

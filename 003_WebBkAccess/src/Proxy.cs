@@ -216,14 +216,14 @@ namespace WebBkAccess
             bool ret = false;
             try
             {
-                // A failure, including another 407, propagates to the caller as an exception
-                // instead of returning false.
+                // A failure, including another 407, makes the authentication fail: false is
+                // returned.
                 wc.DownloadString(requestUri);
                 ret = true;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw;
+                Common.GetLogger().Warn($"Exception：{ex.ToString()}");
             }
 
             return ret;
