@@ -308,7 +308,7 @@ namespace InsMan.Cmn
             {
                 System.IO.Directory.CreateDirectory(installerDir);
                 System.IO.File.Copy(typeof(Config).Assembly.Location, installerModule, true);
-                foreach (var library in new[] { typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, typeof(CheckInstall.Config).Assembly.Location })
+                foreach (var library in new[] { typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, typeof(CheckInstall.Config).Assembly.Location, typeof(WebBkAccess.Proxy).Assembly.Location })
                 {
                     System.IO.File.Copy(library, System.IO.Path.Combine(installerDir, System.IO.Path.GetFileName(library)), true);
                 }
