@@ -214,8 +214,8 @@ namespace InsMan.Flow
                 InstallDataLsit = installDataList,
                 UpdateProcessId = updateProcessId,
             };
-            // The lambda is async void in effect, so the page that raises OnEndInstall does not
-            // wait for EndInstallProc to finish.
+            // The page awaits the handler's task, so 完了 is enabled only once EndInstallProc has
+            // finished.
             resourceUpdate.OnEndInstall += new InsPage.ResourceUpdate.EndInstallHandler(async (string installdir) =>
             {
                 await EndInstallProc(installdir);

@@ -7,7 +7,7 @@ namespace InsMan.InsPage
     /// </summary>
     public partial class CpuProductList : InsPageBase
     {
-        public delegate void EndInstallHandler(string installdir);
+        public delegate System.Threading.Tasks.Task EndInstallHandler(string installdir);
         public event EndInstallHandler OnEndInstall;
 
         public InstallMode Mode { get; set; }
@@ -52,7 +52,10 @@ namespace InsMan.InsPage
                 return;
             }
 
-            OnEndInstall?.Invoke(installdir);
+            if (OnEndInstall != null)
+            {
+                await OnEndInstall(installdir);
+            }
             StatusText.Text = "インストールが完了しました。";
             FinishButton.IsEnabled = true;
         }

@@ -7,7 +7,7 @@ namespace InsMan.InsPage
     /// </summary>
     public partial class ResourceUpdate : InsPageBase
     {
-        public delegate void EndInstallHandler(string installdir);
+        public delegate System.Threading.Tasks.Task EndInstallHandler(string installdir);
         public event EndInstallHandler OnEndInstall;
 
         public string InstallTargetDir { get; set; }
@@ -34,7 +34,10 @@ namespace InsMan.InsPage
                 return;
             }
 
-            OnEndInstall?.Invoke(InstallTargetDir);
+            if (OnEndInstall != null)
+            {
+                await OnEndInstall(InstallTargetDir);
+            }
             StatusText.Text = "更新が完了しました。";
             FinishButton.IsEnabled = true;
         }
