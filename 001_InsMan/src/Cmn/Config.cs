@@ -298,7 +298,7 @@ namespace InsMan.Cmn
         }
 
         /// <summary>
-        /// インストーラー本体(InstallerModuleName)と読み込むライブラリをフォルダに置いて登録する。
+        /// インストーラー本体(InstallerModuleName)とその設定ファイル、読み込むライブラリをフォルダに置いて登録する。
         /// 自動アップデートではそこに置いたインストーラー自身が動いているので置かない
         /// </summary>
         public static void RegInstallerDir(string installerDir)
@@ -308,6 +308,7 @@ namespace InsMan.Cmn
             {
                 System.IO.Directory.CreateDirectory(installerDir);
                 System.IO.File.Copy(typeof(Config).Assembly.Location, installerModule, true);
+                System.IO.File.Copy(typeof(Config).Assembly.Location + ".config", installerModule + ".config", true);
                 foreach (var library in new[] { typeof(Newtonsoft.Json.JsonConvert).Assembly.Location, typeof(CheckInstall.Config).Assembly.Location, typeof(WebBkAccess.Proxy).Assembly.Location })
                 {
                     System.IO.File.Copy(library, System.IO.Path.Combine(installerDir, System.IO.Path.GetFileName(library)), true);
