@@ -136,13 +136,23 @@ namespace InsMan.Tests
             Assert.Contains("更新工務店", File.ReadAllText(Path.Combine(Server.DataDir, "installer", "company", "update@example.jp.json")));
             Assert.Equal("new", File.ReadAllText(Path.Combine(installDir, "EXES", "notes.txt")));
             Config.LoadInstalledProductInfo(out var installed, installDir, ProductShape.IxnerenDrive, true);
-            Assert.Equal(new[] { "As_Pt_Speed 1.0", "AsCloud_Program 2.01.000" },
+            Assert.Equal(new[] { "AsCloud_Program 2.01.000", "As_Pt_Speed 1.0" },
                 installed.Select(p => $"{p.DataIdShape} {p.dataList.Single().installVer}"));
             using (var key = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall\IxnerenDrive"))
             {
                 Assert.Equal("2.01.000", key.GetValue("DisplayVersion"));
                 Assert.Equal(installDir, key.GetValue("InstallLocation"));
             }
+        }
+
+        [Fact]
+        public void AnUpdateKeepsItsRecordsPlace()
+        {
+            Config.RegAppPaths("A's.EXE", Path.Combine(installDir, "A's.EXE"));
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.As, DataShape.As_Program, "5.10"));
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.Nenpinavi, DataShape.Nenpinavi_Program, "2.0"));
+            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.As, DataShape.As_Program, "5.20"));
+            Assert.Equal(installDir + "|5.20", TestEnvironment.RunCheckInstall());
         }
 
         [Fact]

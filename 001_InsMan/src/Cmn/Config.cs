@@ -229,13 +229,15 @@ namespace InsMan.Cmn
         }
 
         /// <summary>
-        /// 製品のデータの記録を、入った版(一覧の最後)の1件に入れ替える(他の記録は残す)
+        /// 製品のデータの記録を、入った版(一覧の最後)の1件にその場所で入れ替える(他の記録は残す。記録がなければ最後に足す)
         /// </summary>
         public static void SaveInstalledProductInfo(string installDir, InstallProduct product)
         {
-            var records = CheckInstall.Config.LoadObjLoadRecords(installDir)
-                .Where(fields => !(fields[0] == product.dataId.ToString() && fields[2] == ((int)product.ProductIdShape).ToString()))
-                .Concat(product.dataList.Skip(product.dataList.Count - 1).Select(data => new[] { product.dataId.ToString(), data.installVer, ((int)product.ProductIdShape).ToString(), product.licenseId, product.prItemText }));
+            bool IsProductData(string[] fields) => fields[0] == product.dataId.ToString() && fields[2] == ((int)product.ProductIdShape).ToString();
+            var records = CheckInstall.Config.LoadObjLoadRecords(installDir).ToList();
+            var index = records.FindIndex(IsProductData);
+            records.RemoveAll(IsProductData);
+            records.InsertRange(index < 0 ? records.Count : index, product.dataList.Skip(product.dataList.Count - 1).Select(data => new[] { product.dataId.ToString(), data.installVer, ((int)product.ProductIdShape).ToString(), product.licenseId, product.prItemText }));
             CheckInstall.Config.SaveObjLoadRecords(installDir, records.ToArray());
         }
 
