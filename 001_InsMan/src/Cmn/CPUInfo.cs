@@ -3,7 +3,7 @@ using Microsoft.Win32;
 namespace InsMan.Cmn
 {
     /// <summary>
-    /// ライセンスを確認した会社(CPU)の情報とそのアカウント(パスワードは暗号化して)。製品 CpuInfo のキーに置くので、その製品の登録解除で消える
+    /// ライセンスを確認した会社(CPU)の情報とそのアカウント。製品 CpuInfo のキーに置くので、その製品の登録解除で消える
     /// </summary>
     public static class CPUInfo
     {
@@ -17,7 +17,7 @@ namespace InsMan.Cmn
                 licenseId = (string)key?.GetValue("LicenseId") ?? string.Empty;
                 mail = (string)key?.GetValue("Mail") ?? string.Empty;
                 companyName = (string)key?.GetValue("CompanyName") ?? string.Empty;
-                password = CheckInstall.Config.DeCrypt((string)key?.GetValue("Password") ?? string.Empty).TrimEnd('\0');
+                password = (string)key?.GetValue("Password") ?? string.Empty;
                 return key != null;
             }
         }
@@ -29,7 +29,7 @@ namespace InsMan.Cmn
                 key.SetValue("Enterprise", (int)license.Enterprise);
                 key.SetValue("LicenseId", license.LicenseId);
                 key.SetValue("Mail", mail);
-                key.SetValue("Password", CheckInstall.Config.EnCrypt(password));
+                key.SetValue("Password", password);
                 key.SetValue("CompanyName", license.CompanyName);
             }
         }

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Threading.Tasks;
 
 namespace InsMan.Cmn
@@ -16,7 +15,7 @@ namespace InsMan.Cmn
     }
 
     /// <summary>
-    /// 手順を一時フォルダの InsMan.log に書き、endFlag の手順でそれまでの手順をまとめてログサーバーへ送る
+    /// 手順を溜め、endFlag の手順でそれまでの手順をまとめてログサーバーへ送る
     /// </summary>
     public static class Log
     {
@@ -52,7 +51,6 @@ namespace InsMan.Cmn
             {
                 var line = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss ") + message;
                 steps.Add(line);
-                System.IO.File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), line + Environment.NewLine);
                 if (endFlag == false)
                 {
                     return;
@@ -73,10 +71,9 @@ namespace InsMan.Cmn
                     _ = web.UploadString(Config.ServerApi(WebAPI.Log), postData);
                 }
             }
-            catch (System.Net.WebException e)
+            catch (System.Net.WebException)
             {
                 // 送れなくてもインストールは続ける
-                System.IO.File.AppendAllText(Path.Combine(Path.GetTempPath(), "InsMan.log"), "ログの送信失敗：" + e.Message + Environment.NewLine);
             }
         }
 
