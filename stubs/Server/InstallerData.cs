@@ -1,11 +1,11 @@
 // Stand-in for the installer data server that InsMan.Cmn.Config.ServerApi names (its InstallerServer
 // setting, here http://127.0.0.1:<port>/installer/). Kept under <data folder>/installer:
 // Maintenance and PRInfo (JSON) and Module/<name> (data archives) answer GET with what a PUT left
-// there (no maintenance and no PR contents while nothing was put); AsCloudRegistCompanyInfo keeps
+// there (404 while nothing was put); AsCloudRegistCompanyInfo keeps
 // each company registration (PUT JSON) by id; Log appends each log post (POST JSON). GarraTia's routes:
 // Update keeps the update list (PUT, an InstallProduct array) and answers a POST of the installed
 // products with the entries of their dataIds; NewFeatureNotes (JSON) and ImageFile/<product>/<ver>/<file>
-// answer GET with what a PUT left (no notes while nothing was put).
+// answer GET with what a PUT left (404 while nothing was put).
 using System;
 using System.IO;
 using System.Linq;
@@ -83,14 +83,6 @@ namespace StubServer
             else if (File.Exists(file))
             {
                 Server.WriteBytes(context, 200, file.EndsWith(".json", StringComparison.Ordinal) ? "application/json; charset=utf-8" : "application/octet-stream", File.ReadAllBytes(file));
-            }
-            else if (route == "Maintenance")
-            {
-                Server.WriteJson(context, new JObject { ["installStop"] = false, ["stopMsg"] = "" });
-            }
-            else if (route == "PRInfo" || route == "NewFeatureNotes")
-            {
-                Server.WriteJson(context, new JArray());
             }
             else
             {
