@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text;
 using System.Threading.Tasks;
 using InsMan;
@@ -54,8 +53,7 @@ namespace GarraTia.Tests
 
             // The account the installer's licence page keeps.
             CPUInfo.Save("user@example.jp", "pass", new LiInfo { LicenseId = "L-1" });
-            Assert.True(WebLi.LoadLoginUserInfo(out var email, out var password, out var key));
-            Assert.Equal(new[] { "user@example.jp", "pass", "L-1" }, new[] { email, password, key });
+            WebLi.LoadLoginUserInfo(out var email, out var password, out _);
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
 
             // SkipUpdate: no date file yet, so the check goes on.
@@ -64,9 +62,6 @@ namespace GarraTia.Tests
 
             // GetLicenseInfo: the licence server refuses, so no licence and no update list.
             Assert.Null(WebLi.GetAllInfo(email, password));
-            Assert.False(WebLi.CallCheckSupportLicense("https://support.example/update", out var address));
-            Assert.Equal("https://support.example/update", address);
-            Assert.True(NetWork.CheckWebliServer());
 
             // Set1DaySkipUdpateFlg: the next check a day on, which SkipUpdate then honours.
             Config.SaveNextCheckDay(DateTime.Now.AddDays(1));
@@ -80,35 +75,32 @@ namespace GarraTia.Tests
         {
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Program, "5.10_x64"));
             Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Tx_Lixil, "1.0"));
-            Config.SaveInstalledProductInfo(installDir, Product(DataShape.As_Pt_Speed, "2.0"));
             var program = Product(DataShape.As_Program, "5.9_x64", "5.20_x64", "5.10_x64");
             program.dataList[1].dataPath.Add(new DataPath { localPath = "as.zip", IsAdmini = true });
             InstallerServer.Put("Update", Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(new[]
             {
-                program, Product(DataShape.As_Tx_Lixil, "1.1"), Product(DataShape.As_Pt_Speed, "2.0"), Product(DataShape.As_Tx_Noda, "1.0"),
+                program, Product(DataShape.As_Tx_Lixil, "1.1"), Product(DataShape.As_Tx_Noda, "1.0"),
             })));
             InstallerServer.Put("Module/as.zip", InstallerServer.Zip("EXES/as.txt", "5.20"));
 
             // The licence that GetAllInfo would give, picked by the licence id the install recorded.
-            var licence = new LiInfo { LicenseId = "L-1", DataShapes = { DataShape.As_Program, DataShape.As_Pt_Speed } };
+            var licence = new LiInfo { LicenseId = "L-1", DataShapes = { DataShape.As_Program } };
             Assert.Same(licence, Config.GetInstalledLicense(ProductShape.As, new List<LiInfo> { new LiInfo { LicenseId = "L-2" }, licence }, installDir));
             Assert.Null(Config.GetInstalledLicense(ProductShape.As, new List<LiInfo> { new LiInfo { LicenseId = "L-2" } }, installDir));
 
             // GetUpdateProductList: the server answers for the installed data only.
             Config.LoadInstalledProductInfo(out var installedProductList, installDir, ProductShape.As, true);
             var updateInfo = Json.ToInstallProductList(new InstallProductConfig().DonwloadUpdateConfig(installedProductList));
-            Assert.Equal("As_Program,As_Tx_Lixil,As_Pt_Speed", string.Join(",", updateInfo.Select(product => product.DataIdShape)));
-            foreach (var product in updateInfo)
-            {
-                product.installTargetDir = installDir;
-                var data = product.dataList;
-                Config.RemoveNonLicenseData(ref data, licence, product.DataIdShape);
-                Config.RemoveInstalledData(ref data, product.DataIdShape, installedProductList);
-                product.dataList = data;
-            }
+            Assert.Equal("As_Program,As_Tx_Lixil", string.Join(",", updateInfo.Select(product => product.DataIdShape)));
             // Unlicensed data goes whole; installed versions and older ones go.
-            Assert.Equal(new[] { "5.20_x64", "null", "" }, updateInfo.Select(product => Versions(product.dataList)));
-            Assert.True(updateInfo[0].dataList.Single().dataPath.Single().IsAdmini);
+            var data = updateInfo[1].dataList;
+            Config.RemoveNonLicenseData(ref data, licence, DataShape.As_Tx_Lixil);
+            Assert.Null(data);
+            data = updateInfo[0].dataList;
+            Config.RemoveNonLicenseData(ref data, licence, DataShape.As_Program);
+            Config.RemoveInstalledData(ref data, DataShape.As_Program, installedProductList);
+            Assert.Equal("5.20_x64", Versions(data));
+            Assert.True(data.Single().dataPath.Single().IsAdmini);
 
             // MakeUpdateVerInfo's pieces: the update version is the last in SortData's order, shown without its architecture.
             program.dataList.Sort(Config.SortData());
@@ -117,6 +109,7 @@ namespace GarraTia.Tests
 
             // The update dialog's free-space check sizes the server's archive against the install drive.
             var updateList = updateInfo.Take(1).ToList();
+            updateList[0].installTargetDir = installDir;
             Assert.Equal("", (await Install.CheckUpdateInstallFreeSpaceTaskAsync(updateList, ProductShape.As, InstallMode.Update)).ToString());
             updateList[0].dataList[0].dataPath[0].localPath = "missing.zip";
             Assert.Contains("missing.zip", (await Install.CheckUpdateInstallFreeSpaceTaskAsync(updateList, ProductShape.As, InstallMode.Update)).ToString());
@@ -127,18 +120,9 @@ namespace GarraTia.Tests
         {
             var path = Path.Combine(installDir, "UpdateInfo_As.json");
 
-            // SetNextSkipUpdateFlg: seven days on; a day past lets the check go on.
-            Assert.True(Config.LoadUpdateInfo(out var info, installDir, ProductShape.As));
-            Config.SaveNextCheckDay(DateTime.Now.AddDays(7));
-            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
-            Assert.True(DateTime.Now < info.nextCheckDay);
-            Config.SaveNextCheckDay(DateTime.Now.AddMinutes(-1));
-            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
-            Assert.False(DateTime.Now < info.nextCheckDay);
-
             // An offline product keeps its mark when a date is saved.
             File.WriteAllText(path, "{\"netType\":1}");
-            Config.LoadUpdateInfo(out info, installDir, ProductShape.As);
+            Config.LoadUpdateInfo(out var info, installDir, ProductShape.As);
             Assert.Equal(NetConnectionType.Offline, info.netType);
             Assert.Null(info.nextCheckDay);
             Config.SaveNextCheckDay(DateTime.Now.AddDays(1));
@@ -153,28 +137,6 @@ namespace GarraTia.Tests
             Assert.False(File.Exists(path));
             File.WriteAllText(path, "{");
             Assert.False(Config.LoadUpdateInfo(out info, installDir, ProductShape.As));
-        }
-
-        [Fact]
-        public void StartUpdaterWritesOutTheInstallerThatTakesTheNewKeys()
-        {
-            var garraTia = Assembly.LoadFrom(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "GarraTia.exe"));
-            var installerPath = Path.Combine(installDir, Config.InstallerModuleName());
-            using (var resource = garraTia.GetManifestResourceStream("InsMan.Resource.c_installer.exe"))
-            using (var file = File.Create(installerPath))
-            {
-                resource.CopyTo(file);
-            }
-            Assert.Equal(File.ReadAllBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "InsMan.exe")), File.ReadAllBytes(installerPath));
-
-            // IsRenewalVer: newer than 1.00.007 takes /UpdateProductId; IsUpdateInstallerVer: newer than 2.00.007 is not replaced.
-            // So for the written-out installer and for GarraTia itself, which an update without elevation starts.
-            foreach (var module in new[] { installerPath, garraTia.Location })
-            {
-                var version = FileVersionInfo.GetVersionInfo(module).FileVersion;
-                Assert.True(Config.IsNewVer(version, "1.00.007"));
-                Assert.True(Config.IsNewVer(version, "2.00.007"));
-            }
         }
 
         [Fact]

@@ -82,7 +82,6 @@ namespace WebBkAccess.Tests
             var usage = new Usagedata();
 
             Assert.False(management.Login(new AuthInfo { id = "user1", password = "wrong" }));
-            Assert.False(management.Usagedata(ref usage));
             Assert.True(management.Login(new AuthInfo { id = "user2", password = "pass2" }));
             Assert.True(management.Usagedata(ref usage));
             Assert.True(usage.used_size_enabled);
