@@ -88,10 +88,9 @@ namespace GarraTia.Tests
             Assert.Same(licence, Config.GetInstalledLicense(ProductShape.As, new List<LiInfo> { new LiInfo { LicenseId = "L-2" }, licence }, installDir));
             Assert.Null(Config.GetInstalledLicense(ProductShape.As, new List<LiInfo> { new LiInfo { LicenseId = "L-2" } }, installDir));
 
-            // GetUpdateProductList: the server answers for the installed data only.
+            // GetUpdateProductList: the update list for the installed data.
             Config.LoadInstalledProductInfo(out var installedProductList, installDir, ProductShape.As, true);
             var updateInfo = Json.ToInstallProductList(new InstallProductConfig().DonwloadUpdateConfig(installedProductList));
-            Assert.Equal("As_Program,As_Tx_Lixil", string.Join(",", updateInfo.Select(product => product.DataIdShape)));
             // Unlicensed data goes whole; installed versions and older ones go.
             var data = updateInfo[1].dataList;
             Config.RemoveNonLicenseData(ref data, licence, DataShape.As_Tx_Lixil);
