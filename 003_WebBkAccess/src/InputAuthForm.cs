@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using System.Windows.Forms;
 
 namespace WebBkAccess
@@ -20,10 +19,10 @@ namespace WebBkAccess
             this.dataManagement = dataManagement;
 
             // 認証画面を表示しないモードでは、呼び出し元がログイン済みのトークンを起動引数で渡す
-            string token = Environment.GetCommandLineArgs().LastOrDefault(arg => arg.StartsWith("bearerToken="));
-            if (token != null)
+            string token = null;
+            if (Program.GetArgContents(ref token, Environment.GetCommandLineArgs(), "bearerToken="))
             {
-                dataManagement.SetBearerToken(token.Substring("bearerToken=".Length));
+                dataManagement.SetBearerToken(token);
             }
         }
 

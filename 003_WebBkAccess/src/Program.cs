@@ -291,7 +291,7 @@ namespace WebBkAccess
         /// null or empty. The "=" in each name keeps "path=" from matching "paths=..." and
         /// "file_id=" from matching "file_ids=...".
         /// </summary>
-        private static bool GetArgContents(ref string arg, string[] args, string argName)
+        internal static bool GetArgContents(ref string arg, string[] args, string argName)
         {
             foreach (string str in args)
             {
