@@ -33,9 +33,7 @@ namespace InsMan.InsPage
 
             // 確認できたアカウントで会社名の登録とログの送信をする
             CPUInfo.Save(mail, password, WebLi.License);
-            var logDataInfo = Log.GetLogDataInfo();
-            logDataInfo.Id = mail;
-            logDataInfo.Pass = password;
+            Log.InitUserInfo(LogType.Install);
             NextPage?.Invoke();
         }
     }
