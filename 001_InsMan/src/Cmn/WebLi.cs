@@ -20,11 +20,9 @@ namespace InsMan.Cmn
         public static bool CheckLicense(string mail, string password, out string message)
         {
             message = string.Empty;
-            var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 };
-            web.Headers[HttpRequestHeader.ContentType] = "application/json";
             try
             {
-                var license = JsonConvert.DeserializeObject<LiInfo>(web.UploadString(Config.ServerApi(WebAPI.License), Json.MakeLicensePostData(mail, password)));
+                var license = JsonConvert.DeserializeObject<LiInfo>(Post(Config.ServerApi(WebAPI.License), Json.MakeLicensePostData(mail, password)));
                 if (string.IsNullOrEmpty(license?.LicenseId))
                 {
                     message = "ライセンスを確認できませんでした。";
@@ -39,10 +37,6 @@ namespace InsMan.Cmn
                 message = "ライセンスを確認できませんでした：" + e.Message;
                 Log.InstallStep(message);
                 return false;
-            }
-            finally
-            {
-                web.Dispose();
             }
         }
 
@@ -67,7 +61,7 @@ namespace InsMan.Cmn
         {
             try
             {
-                return JsonConvert.DeserializeObject<List<LiInfo>>(Post(nameof(GetAllInfo), Json.MakeLicensePostData(email, password)));
+                return JsonConvert.DeserializeObject<List<LiInfo>>(Post(Config.LicenseServer + nameof(GetAllInfo), Json.MakeLicensePostData(email, password)));
             }
             catch (WebException e)
             {
@@ -90,7 +84,7 @@ namespace InsMan.Cmn
             {
                 var postData = Newtonsoft.Json.Linq.JObject.Parse(Json.MakeLicensePostData(email, password));
                 postData["url"] = url;
-                text = Post("CheckSupportLicense", postData.ToString(Formatting.None));
+                text = Post(Config.LicenseServer + "CheckSupportLicense", postData.ToString(Formatting.None));
                 return true;
             }
             catch (WebException e)
@@ -101,14 +95,14 @@ namespace InsMan.Cmn
         }
 
         /// <summary>
-        /// ライセンスサーバーの route へ JSON を送り、答えを返す
+        /// ライセンスサーバーの address へ JSON を送り、答えを返す
         /// </summary>
-        private static string Post(string route, string postData)
+        private static string Post(string address, string postData)
         {
             using (var web = new WebClientProxy { Encoding = System.Text.Encoding.UTF8 })
             {
                 web.Headers[HttpRequestHeader.ContentType] = "application/json";
-                return web.UploadString(Config.LicenseServer + route, postData);
+                return web.UploadString(address, postData);
             }
         }
     }
