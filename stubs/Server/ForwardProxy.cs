@@ -70,7 +70,7 @@ namespace StubServer
                 {
                     count = stream.Read(body, read, body.Length - read);
                 }
-                Forward(stream, requestLine[0], new Uri(requestLine[1]), headers["Content-Type"], body);
+                Forward(stream, requestLine[0], new Uri(requestLine[1]), headers, body);
             }
         }
 
@@ -86,14 +86,19 @@ namespace StubServer
             return given == account["user"] + ":" + account["password"];
         }
 
-        private void Forward(Stream stream, string method, Uri uri, string contentType, byte[] body)
+        // Passes on the web service's bearer token, and hands back the file name of a download.
+        private void Forward(Stream stream, string method, Uri uri, WebHeaderCollection headers, byte[] body)
         {
             var request = (HttpWebRequest)WebRequest.Create(server.BaseUrl + uri.PathAndQuery);
             request.Method = method;
             request.Proxy = null;
+            if (headers["Authorization"] != null)
+            {
+                request.Headers["Authorization"] = headers["Authorization"];
+            }
             if (body.Length > 0)
             {
-                request.ContentType = contentType;
+                request.ContentType = headers["Content-Type"];
                 using (var requestStream = request.GetRequestStream())
                 {
                     requestStream.Write(body, 0, body.Length);
@@ -112,7 +117,8 @@ namespace StubServer
             using (var content = new MemoryStream())
             {
                 response.GetResponseStream().CopyTo(content);
-                Write(stream, (int)response.StatusCode + " " + response.StatusDescription, "Content-Type: " + response.ContentType + "\r\n", content.ToArray());
+                var disposition = response.Headers["Content-Disposition"];
+                Write(stream, (int)response.StatusCode + " " + response.StatusDescription, "Content-Type: " + response.ContentType + "\r\n" + (disposition == null ? "" : "Content-Disposition: " + disposition + "\r\n"), content.ToArray());
             }
         }
 
