@@ -1,7 +1,6 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Text;
 using Microsoft.Win32;
 using TestShared;
 using Xunit;
@@ -14,7 +13,6 @@ namespace CheckInstall.Tests
     public class CheckInstallTests : IDisposable
     {
         private const string AppPathsKey = @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\A's.EXE";
-        private static readonly Encoding ShiftJis = Encoding.GetEncoding("shift_jis");
         private readonly string installDir = TestEnvironment.NewFolder();
 
         public void Dispose()
@@ -32,23 +30,12 @@ namespace CheckInstall.Tests
             }
         }
 
-        private void WriteObjLoad(string plainText)
-        {
-            // Encrypted as the installer writes it.
-            WriteObjLoadText(Config.EnCrypt(plainText));
-        }
-
-        private void WriteObjLoadText(string text)
-        {
-            Directory.CreateDirectory(Path.Combine(installDir, "EXES"));
-            File.WriteAllText(Path.Combine(installDir, "EXES", "ObjLoad.dat"), text, ShiftJis);
-        }
-
         [Fact]
         public void PrintsInstallFolderAndVersionOfFirstProgramRecord()
         {
             RegisterInstallDir();
-            WriteObjLoad("2|9.99|データ|x|y\r\n1|5.10|本体|x|y\r\n3|6.00|本体|x|y\r\n");
+            // Written as the installer writes it.
+            Config.SaveObjLoadRecords(installDir, new[] { new[] { "2", "9.99", "データ", "x", "y" }, new[] { "1", "5.10", "本体", "x", "y" }, new[] { "3", "6.00", "本体", "x", "y" } });
 
             Assert.Equal(installDir + "|5.10", TestEnvironment.RunCheckInstall());
         }
@@ -85,7 +72,8 @@ namespace CheckInstall.Tests
             RegisterInstallDir();
             Assert.Equal(installDir + "|", TestEnvironment.RunCheckInstall());
 
-            WriteObjLoadText("not base64 at all");
+            Directory.CreateDirectory(Path.Combine(installDir, "EXES"));
+            File.WriteAllText(Path.Combine(installDir, "EXES", "ObjLoad.dat"), "not base64 at all");
             Assert.Equal(installDir + "|", TestEnvironment.RunCheckInstall());
         }
     }
