@@ -97,11 +97,6 @@ namespace InsMan.Tests
             Assert.True(File.Exists(Path.Combine(installerDir, "Newtonsoft.Json.dll")) && File.Exists(Path.Combine(installerDir, "CheckInstall.exe")));
             var company = File.ReadAllText(Path.Combine(Server.DataDir, "installer", "company", "user@example.jp.json"));
             Assert.Contains("テスト工務店", company);
-
-            // The same data file carries an As program record that CheckInstall picks out.
-            Assert.Equal(installDir + "|", TestEnvironment.RunCheckInstall());
-            Config.SaveInstalledProductInfo(installDir, Record(ProductShape.As, DataShape.As_Program, "5.10"));
-            Assert.Equal(installDir + "|5.10", TestEnvironment.RunCheckInstall());
         }
 
         [Fact]

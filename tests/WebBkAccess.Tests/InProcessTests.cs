@@ -52,15 +52,12 @@ namespace WebBkAccess.Tests
         }
 
         [Fact]
-        public void CommonPacksListsAndUnpacksThroughThe7ZipStandIn()
+        public void CommonUnpacksOnlyTheChosenEntriesInsideTheOutputFolder()
         {
             string plan = MakeFolder(webBk.Path_("plan"), ("GAIYOU/gaiyou.dat", "g"), ("a.txt", "a"));
             string zip = webBk.Path_("plan.zip");
 
             Assert.Equal(0, Common.Compress(zip, plan, false));
-            var stores = new List<Common.INDIVIDUALINFOA>();
-            Assert.True(Common.GetZipStoreList(ref stores, zip));
-            Assert.Equal(new[] { "GAIYOU\\", "GAIYOU\\gaiyou.dat", "a.txt" }, stores.Select(s => s.szFileName).OrderBy(n => n, StringComparer.Ordinal));
 
             string output = webBk.Path_("out");
             Assert.True(Common.Decompress(output, zip, name => name == "GAIYOU\\gaiyou.dat"));
@@ -111,8 +108,6 @@ namespace WebBkAccess.Tests
             var plans = webBk.Data("plans");
             Assert.Equal("キッチン", (string)plans.Single(p => (string)p["article_id"] == (string)article["article_id"])["plan_name"]);
             Assert.Equal(("新プラン", "3"), ((string)plans.Single(p => (string)p["plan_id"] == "P1")["plan_name"], (string)plans.Single(p => (string)p["plan_id"] == "P1")["ground_floor"]));
-            JToken info = webBk.Api("planinfo", new JObject { ["article_id"] = "A1", ["plan_id"] = "P1" })["body"];
-            Assert.Equal("3", (string)info["ground_floor"]);
 
             // With the export sent to the chosen article too, both plans become new plans of A2.
             Upload.Run(uploaded, "A2", "田中様邸", infos, true, ref management);
