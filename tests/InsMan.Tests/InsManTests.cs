@@ -70,7 +70,7 @@ namespace InsMan.Tests
 
             // Behind the gate: what LicenceCheck keeps once a licence is confirmed.
             CPUInfo.Save("user@example.jp", "pass", new LiInfo { LicenseId = "L-1", CompanyName = "テスト工務店" });
-            Log.GetLogDataInfo().Id = "user@example.jp";
+            Log.InitUserInfo(LogType.Install);
             InstallerServer.Put("Module/pt.zip", InstallerServer.Zip("PT/pt.txt", "pt"));
             InstallerServer.Put("PRInfo", Encoding.UTF8.GetBytes("[{\"dataId\":33,\"prItemText\":\"PT\",\"dataList\":[{\"installVer\":\"1.0\",\"dataPath\":[{\"localPath\":\"pt.zip\"}]}]}]"));
 
