@@ -107,6 +107,22 @@ namespace WebBkAccess.Tests
         }
 
         [Fact]
+        public void BackupPlanCopiesNothingWhenThePropertyDatabaseTakesNoRecord()
+        {
+            // /bk registers the plan in D00_BUKKEN.mdb (OleDb) before it copies WORK; with no database, as here, nothing is copied.
+            Directory.CreateDirectory(webBk.Path_("WORK_WEBBK"));
+            File.WriteAllText(webBk.Path_("WORK_WEBBK", "plan_info.json"), "{gaiyou:{api_domain:'" + webBk.Server.BaseUrl + "',article_id:'A1',plan_id:'P1',plan_file:'',plan_name:'1階',customer_name:'鈴木',ground_floor:'1',basement_floor:'0'}}");
+            Directory.CreateDirectory(webBk.Path_("WORK", "GAIYOU"));
+            File.WriteAllText(webBk.Path_("WORK", "GAIYOU", "gaiyou.dat"), "plan");
+            Directory.CreateDirectory(webBk.Path_("CGBK", "DATA"));
+
+            Assert.Equal("", webBk.Run("/bk").output);
+
+            Assert.Empty(Directory.GetFileSystemEntries(webBk.Path_("CGBK", "DATA")));
+            Assert.Contains("物件MDBへ登録失敗", File.ReadAllText(webBk.Path_("EXES", "WebBkAccess.log")));
+        }
+
+        [Fact]
         public void DownloadDeliverablesFetchesOneFileOrSeveralIntoThePath()
         {
             webBk.SeedPlanAndDeliverables();
