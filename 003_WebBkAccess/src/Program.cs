@@ -34,11 +34,10 @@ namespace WebBkAccess
             // ログファイル削除
             Common.DeleteLogFile();
 
-            // Every startup argument is written to the log. That includes the bearer token when
-            // one is passed.
+            // Every startup argument is written to the log, the bearer token's value left out.
             foreach (string arg in args)
             {
-                Common.GetLogger().Info("起動引数: " + arg);
+                Common.GetLogger().Info("起動引数: " + (arg.IndexOf("bearerToken=") == 0 ? "bearerToken=***" : arg));
             }
 
             Common.GetLogger().Trace("MadricDrive連携プログラムの起動");
@@ -626,6 +625,7 @@ namespace WebBkAccess
                     }
                     else
                     {
+                        dialog.Dispose();
                         return;
                     }
                 }
@@ -785,14 +785,14 @@ namespace WebBkAccess
                 return false;
             }
 
-            // Must run before uploading, because it replaces matching .zkm folder entries in paths
-            // with packed files from the temp folder.
-            ZkmCompressProc(paths);
-
             DataManagement management = new DataManagement();
             management.SetBearerToken(bearer_token);
             try
             {
+                // Must run before uploading, because it replaces matching .zkm folder entries in
+                // paths with packed files from the temp folder.
+                ZkmCompressProc(paths);
+
                 // The first exception stops the loop. Files uploaded before it stay uploaded, yet
                 // the caller gets a failure.
                 paths.ForEach(path =>
@@ -847,10 +847,10 @@ namespace WebBkAccess
             );
         }
         /// <summary>
-        /// Each directory named *.zkm that holds both INI files is zipped into the temp folder and
-        /// then renamed back to .zkm. For example, C:\a\Plan.zkm\ becomes &lt;temp&gt;\Plan.zip,
-        /// which becomes &lt;temp&gt;\Plan.zkm, and that path replaces the entry. Other entries are
-        /// left untouched.
+        /// Each directory named *.zkm that holds both INI files is zipped into a folder of the temp
+        /// folder named by its entry's index and then renamed back to .zkm. For example, entry 0
+        /// C:\a\Plan.zkm\ becomes &lt;temp&gt;\0\Plan.zip, which becomes &lt;temp&gt;\0\Plan.zkm, and
+        /// that path replaces the entry. Other entries are left untouched.
         /// </summary>
         private static void ZkmCompressProc(List<string> paths)
         {
@@ -861,7 +861,7 @@ namespace WebBkAccess
                 {
                     if (!ContainsRequiredIniFiles(path))
                         continue;
-                    var zip_path = Common.GetAsCloudTempPath() + "\\" + Path.GetFileNameWithoutExtension(path) + ".zip";
+                    var zip_path = Directory.CreateDirectory(Common.GetAsCloudTempPath() + "\\" + i).FullName + "\\" + Path.GetFileNameWithoutExtension(path) + ".zip";
                     Common.Compress(zip_path, path, false);
                     var zkmPath = Path.ChangeExtension(zip_path, ".zkm");
                     // File.Move throws if the target already exists. The temp folder is emptied at
@@ -950,12 +950,12 @@ namespace WebBkAccess
                 return false;
             }
 
-            ZkmCompressProc(paths);
-
             DataManagement management = new DataManagement();
             management.SetBearerToken(bearer_token);
             try
             {
+                ZkmCompressProc(paths);
+
                 // Every path is written over the same file_id. The first exception stops the
                 // remaining paths.
                 paths.ForEach(path =>

@@ -133,6 +133,7 @@ namespace WebBkAccess.Tests
             Assert.Equal("memo1", File.ReadAllText(webBk.Path_("one", "memo.txt")));
             Assert.Equal(new[] { "memo.txt", "page.pdf" }, Directory.GetFiles(webBk.Path_("two")).Select(Path.GetFileName).OrderBy(n => n));
             Assert.Equal("page2", File.ReadAllText(webBk.Path_("two", "page.pdf")));
+            Assert.DoesNotContain(webBk.Token, File.ReadAllText(webBk.Path_("EXES", "WebBkAccess.log")));
         }
 
         [Fact]
