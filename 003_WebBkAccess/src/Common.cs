@@ -525,7 +525,7 @@ namespace WebBkAccess
         {
             IniFile webBkAgentIni = new IniFile(GetWebBkAgentIniPath());
             int size = 0;
-            return webBkAgentIni.GetIniTargetTokenInt("CADデータアップロード", "最大サイズ", 0, ref size) ? (size * 1024 * 1024) : 300 * 1024 * 1024;
+            return webBkAgentIni.GetIniTargetTokenInt("CADデータアップロード", "最大サイズ", 0, ref size) ? (size * 1024L * 1024) : 300 * 1024 * 1024;
         }
 
         public static long GetLimitTotalPlanSize()
@@ -675,7 +675,7 @@ namespace WebBkAccess
             // ディレクトリのコピー（再帰を使用）
             foreach (string dir in Directory.GetDirectories(sourceDirName))
             {
-                CopyDirectory(dir, destDirName + Path.GetFileName(dir));
+                CopyDirectory(dir, destDirName + Path.GetFileName(dir), method, renameMethod);
             }
         }
 
@@ -777,7 +777,7 @@ namespace WebBkAccess
 
                             CommandA mi = (CommandA)unmanaged_link.MethodGen(typeof(CommandA), "SevenZip");
 
-                            string parameter = string.Format(@"e -aoa -hide -mmt=on -y ""{0}"" -o""{1}"" -ir!""{2}""", source_path, Path.GetDirectoryName(o), Path.GetFileName(o));
+                            string parameter = string.Format(@"e -aoa -hide -mmt=on -y ""{0}"" -o""{1}"" -i!""{2}""", source_path, Path.GetDirectoryName(o), stores.szFileName);
 
                             int result_comand = mi(IntPtr.Zero, parameter, sb, sb.Capacity - 1);
 
@@ -940,10 +940,12 @@ namespace WebBkAccess
             {
                 // 認証画面を表示しないプログラムモードは、認証画面の表示を中止する
                 // （認証画面は表示しないが認証完了扱い）
+                inputAuthForm.Dispose();
                 return DialogResult.OK;
             }
 
             DialogResult result = inputAuthForm.ShowDialog();
+            inputAuthForm.Dispose();
             if (result == DialogResult.OK)
             {
                 Common.GetLogger().Trace("認証されました");
@@ -1007,7 +1009,7 @@ namespace WebBkAccess
         {
             string[] units = new string[] { "B", "KB", "MB", "GB" };
             return (scale == units.Length - 1 || size <= standard)
-                    ? size.ToString(".##") + " " + units[scale]
+                    ? size.ToString("0.##") + " " + units[scale]
                     : ToReadableSize(size / standard, ++scale, standard);
         }
 
@@ -1491,7 +1493,7 @@ namespace WebBkAccess
             DirectoryInfo dirInfo = new DirectoryInfo(folderPath);
             System.Security.AccessControl.DirectorySecurity dirSecurity = dirInfo.GetAccessControl();
             dirSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
-                new System.Security.Principal.NTAccount("Everyone"),
+                System.Security.Principal.WindowsIdentity.GetCurrent().User,
                 System.Security.AccessControl.FileSystemRights.FullControl,
                 System.Security.AccessControl.AccessControlType.Allow));
             dirInfo.SetAccessControl(dirSecurity);
@@ -1501,7 +1503,7 @@ namespace WebBkAccess
             FileInfo fileInfo = new FileInfo(filePath);
             System.Security.AccessControl.FileSecurity fileSecurity = fileInfo.GetAccessControl();
             fileSecurity.AddAccessRule(new System.Security.AccessControl.FileSystemAccessRule(
-                new System.Security.Principal.NTAccount("Everyone"),
+                System.Security.Principal.WindowsIdentity.GetCurrent().User,
                 System.Security.AccessControl.FileSystemRights.FullControl,
                 System.Security.AccessControl.AccessControlType.Allow));
             fileInfo.SetAccessControl(fileSecurity);

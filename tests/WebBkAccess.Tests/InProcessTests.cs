@@ -54,7 +54,7 @@ namespace WebBkAccess.Tests
         [Fact]
         public void CommonUnpacksOnlyTheChosenEntriesInsideTheOutputFolder()
         {
-            string plan = MakeFolder(webBk.Path_("plan"), ("GAIYOU/gaiyou.dat", "g"), ("a.txt", "a"));
+            string plan = MakeFolder(webBk.Path_("plan"), ("GAIYOU/gaiyou.dat", "g"), ("a.txt", "a"), ("PLAN/gaiyou.dat", "p"));
             string zip = webBk.Path_("plan.zip");
 
             Assert.Equal(0, Common.Compress(zip, plan, false));
@@ -63,6 +63,10 @@ namespace WebBkAccess.Tests
             Assert.True(Common.Decompress(output, zip, name => name == "GAIYOU\\gaiyou.dat"));
             Assert.Equal("g", File.ReadAllText(Path.Combine(output, "GAIYOU", "gaiyou.dat")));
             Assert.False(File.Exists(Path.Combine(output, "a.txt")));
+
+            // Files of the same name in two folders each keep their own content.
+            Assert.True(Common.Decompress(webBk.Path_("all"), zip));
+            Assert.Equal(("g", "p"), (File.ReadAllText(webBk.Path_("all", "GAIYOU", "gaiyou.dat")), File.ReadAllText(webBk.Path_("all", "PLAN", "gaiyou.dat"))));
 
             // An entry that points outside the output folder is left packed.
             File.WriteAllBytes(webBk.Path_("evil.zip"), WebBk.Zip(("../evil.txt", new byte[] { 1 }), ("ok.txt", new byte[] { 2 })));
