@@ -94,16 +94,30 @@ namespace WebBkAccess
             // Passing true disables the tree and the browse button and greys out the system-menu
             // Close while loading. AfterLoaded passes false to turn them back on.
             EnableControls(true);
+            // A target picked in the tree before a reload is not in the new tree.
+            button_export.Enabled = false;
             InitTitle();
             InitLabel();
 
             // The list is loaded on a worker thread. Every touch of a control from inside it has
-            // to go through Invoke, which is why the load callbacks and AfterLoaded are all
-            // marshalled back to the UI thread.
+            // to go through Invoke, which is why the load callbacks, Close and AfterLoaded are all
+            // marshalled back to the UI thread. A load that closed the form ends there.
             await Task.Run(() =>
             {
-                GetTargetList();
-                Invoke((Action)AfterLoaded);
+                try
+                {
+                    GetTargetList();
+                }
+                catch (Exception e)
+                {
+                    // A list that cannot be read (a database that its provider cannot open) closes the
+                    // form as a missing database does.
+                    Common.GetLogger().Error("物件・プランリストの取得に失敗しました：" + e.Message);
+                    MessageBox.Show(e.Message, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                    Invoke((Action)Close);
+                }
+                if (DialogResult == DialogResult.None)
+                    Invoke((Action)AfterLoaded);
             });
         }
         /// <summary>
@@ -202,9 +216,9 @@ namespace WebBkAccess
             {
                 Common.GetLogger().Warn("D00_BUKKEN.mdbは存在しない");
                 MessageBox.Show("物件管理のデータベースファイルが見つかりません。", Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                // This runs on the worker thread, so the MessageBox and Close happen off the UI
-                // thread. The Invoke of AfterLoaded still follows after GetTargetList returns.
-                Close();
+                // This runs on the worker thread, so the MessageBox shows off the UI thread and
+                // Close is invoked on it. InitForm then skips AfterLoaded.
+                Invoke((Action)Close);
                 return;
             }
             Common.GetLogger().Trace("D00_BUKKEN.mdbは存在した");
@@ -214,7 +228,7 @@ namespace WebBkAccess
             {
                 Common.GetLogger().Warn("物件・プランは存在しない");
                 MessageBox.Show("物件およびプランが見つかりません。", Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
-                Close();
+                Invoke((Action)Close);
                 return;
             }
             Common.GetLogger().Trace("物件・プランは存在した");
@@ -302,7 +316,7 @@ namespace WebBkAccess
             string name = nodeNames[0];
 
             // 該当要素がプランフォルダの場合
-            if (name.Contains(PLAN_FOLDER_KEY))
+            if (name.EndsWith(PLAN_FOLDER_KEY))
             {
                 TreeNode pathNode = new TreeNode(name.Substring(0, name.Length - PLAN_FOLDER_KEY.Length));
                 pathNode.ImageIndex = pathNode.SelectedImageIndex = TreeViewEx.NOIMAGE;
@@ -356,8 +370,8 @@ namespace WebBkAccess
             treeView_target.BeginUpdate();
             TreeViewHitTestInfo hitTestInfo = treeView_target.HitTest(e.Location);
 
-            //クリックした場所がイメージならラジオのON・OFF切替
-            if (hitTestInfo.Location == TreeViewHitTestLocations.Image)
+            //クリックした場所がイメージならラジオのON・OFF切替（イメージのないノードは選べない）
+            if (hitTestInfo.Location == TreeViewHitTestLocations.Image && hitTestInfo.Node.ImageIndex != TreeViewEx.NOIMAGE)
             {
                 //ツリービューのラジオボタンをすべてオフにする
                 AllNodeRadioOff(treeView_target.Nodes);

@@ -247,8 +247,25 @@ namespace WebBkAccess
         private async void InitForm()
         {
             await Task.Run(() => {
-                GetBukkenList();
-                GetStaffList();
+                try {
+                    GetBukkenList();
+                } catch( Exception e ) {
+                    // A list that cannot be read (a database that its provider cannot open) closes the
+                    // form as a missing database does.
+                    Common.GetLogger().Error("物件・プランリストの取得に失敗しました：" + e.Message);
+                    MessageBox.Show(e.Message, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Warning);
+                    this.Invoke(new Action(Close));
+                }
+                // A load that closed the form (no database, no properties) ends here.
+                if( this.DialogResult != DialogResult.None ) {
+                    return;
+                }
+                try {
+                    GetStaffList();
+                } catch( Exception e ) {
+                    // Without the staff master the form goes on with no staff to choose.
+                    Common.GetLogger().Error("スタッフリストの取得に失敗しました：" + e.Message);
+                }
                 // The lists are filled on a worker thread. Building the tree and the controls must
                 // run on the UI thread, hence Invoke.
                 this.Invoke(new Action(AfterLoaded));
@@ -688,7 +705,7 @@ namespace WebBkAccess
                     "物件管理のデータベースファイルが見つかりません。",
                     Common.GetMessageBoxTitle(),
                     MessageBoxButtons.OK, MessageBoxIcon.Warning );
-                Close();
+                this.Invoke(new Action(Close));
                 return;
             }
             Common.GetLogger().Trace("D00_BUKKEN.mdbは存在した");
@@ -701,7 +718,7 @@ namespace WebBkAccess
                     "物件およびプランが見つかりません。",
                     Common.GetMessageBoxTitle(),
                     MessageBoxButtons.OK, MessageBoxIcon.Warning );
-                Close();
+                this.Invoke(new Action(Close));
                 return;
             }
             Common.GetLogger().Trace("物件・プランは存在した");
@@ -1370,9 +1387,6 @@ namespace WebBkAccess
                 // The tree checks are copied into the plan list before sizes are checked and the
                 // work starts.
                 UpdatePlanList();
-                // Evaluated on the UI thread before the task starts, because it reads the plan
-                // list.
-                bool checkFileSize = CheckFileSize();
                 string articleID, articleName;
                 bool isGetArticlInfo = GetSelectedArticleInfo(out articleID, out articleName);
                 var pu = new Progress<UploadInfo>(DoUpload);
@@ -1382,6 +1396,8 @@ namespace WebBkAccess
                     // Compression runs first because it produces the file sizes that the capacity
                     // check after it relies on.
                     Compress.Run(pc, infos);
+                    // The size limit per plan is checked once compression has measured the plans.
+                    bool checkFileSize = CheckFileSize();
 
                     if( !IsUploadPlanSizeOk() )
                     {
@@ -1416,6 +1432,8 @@ namespace WebBkAccess
                 int.TryParse(ex.Message.ToString(), out retcode);
                 emsg = emsg + "<" + ecode + "-" + retcode.ToString("000") + ">";
                 MessageBox.Show(emsg, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                state = State.None;
+                EnableControls(false);
             }
         }
 
@@ -1550,6 +1568,8 @@ namespace WebBkAccess
                 int.TryParse(ex.Message.ToString(), out retcode);
                 emsg = emsg + "<" + ecode + "-" + retcode.ToString("000") + ">";
                 MessageBox.Show(emsg, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
+                state = State.None;
+                EnableControls(false);
             }
         }
 
@@ -1575,6 +1595,8 @@ namespace WebBkAccess
                 // アップロード中は不整合を起こすため、終了処理をしない
                 if( info.is_compress_finish && ( state != State.Upload ) ) {
                     EnableControls(false);
+                    UpdateSelectedPlanSize();
+                    UpdateCalcAndUploadButton();
                 }
             }
             catch (Exception ex)

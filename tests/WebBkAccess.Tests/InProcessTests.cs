@@ -173,5 +173,57 @@ namespace WebBkAccess.Tests
                 Assert.Equal(new[] { "exported" }, ((System.Windows.Forms.TreeView)field("treeView_plan").GetValue(form)).Nodes[0].Nodes["B1"].Nodes.Cast<System.Windows.Forms.TreeNode>().Select(n => n.Text));
             }
         }
+
+        [Fact]
+        public void UploadFormShowsTheCalculatedSizeAndChecksTheFreeSpaceWhenTheCalculationEnds()
+        {
+            DataManagement management = LoggedIn();
+            using (var form = new SelectUploadPlanForm(webBk.Root, ref management, "", new string[0]))
+            {
+                var bukken = new BukkenInfo { id = "B1", name = "高橋様邸" };
+                var plan = new PlanInfo { id = "P1", name = "plan", update_at = DateTime.Now.AddDays(-1), is_upload = true };
+                bukken.infos.Add(plan);
+                form.infos.Add(bukken);
+                Func<string, object> field = name => typeof(SelectUploadPlanForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form);
+                Action<string, object[]> call = (name, args) => typeof(SelectUploadPlanForm).GetMethod(name, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, args);
+                call("InitDateTimePicker", null);
+                call("SetTreeItem", null);
+                // The calculation measures the plan, but the account has no free space left.
+                plan.file_size = 2048;
+                ((Usagedata)field("usagedata")).grade_limit = 0;
+
+                call("DoCompress", new object[] { new CompressInfo { is_compress_finish = true } });
+
+                Assert.Equal(Common.ToReadableSize(2048), ((System.Windows.Forms.Label)field("label_plan_capacity")).Text);
+                Assert.False(((System.Windows.Forms.Button)field("button_upload")).Enabled);
+            }
+        }
+
+        [Fact]
+        public void ExportFormChoosesOnlyNodesThatCarryARadio()
+        {
+            string root = Directory.CreateDirectory(webBk.Path_("BUKKEN", "K1.cg")).Parent.FullName;
+            using (var form = new SelectExportForm(true))
+            {
+                Func<string, FieldInfo> field = name => typeof(SelectExportForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
+                field("bsDataPath").SetValue(form, root);
+                var tree = (TreeViewEx)field("treeView_target").GetValue(form);
+                // As the form's Load does: the plan folders of the root, read on a worker, then the tree.
+                form.Show();
+                for (int i = 0; i < 100 && tree.Nodes.Count == 0; i++)
+                {
+                    System.Windows.Forms.Application.DoEvents();
+                    System.Threading.Thread.Sleep(50);
+                }
+                System.Windows.Forms.TreeNode plan = tree.Nodes[0].Nodes[0];
+                var image = new System.Drawing.Point(plan.Bounds.Left - tree.ImageList.ImageSize.Width / 2, plan.Bounds.Top + plan.Bounds.Height / 2);
+                Assert.Equal(System.Windows.Forms.TreeViewHitTestLocations.Image, tree.HitTest(image).Location);
+
+                typeof(SelectExportForm).GetMethod("treeView_target_MouseClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, new object[] { tree, new System.Windows.Forms.MouseEventArgs(System.Windows.Forms.MouseButtons.Left, 1, image.X, image.Y, 0) });
+
+                Assert.Null(form.outputTarget);
+                Assert.False(((System.Windows.Forms.Button)field("button_export").GetValue(form)).Enabled);
+            }
+        }
     }
 }
