@@ -771,18 +771,19 @@ namespace WebBkAccess
             destDirName = sourceDirName + "_BK\\";
             Directory.CreateDirectory(destDirName);
             var filelist = Path.Combine(destDirName, "filelist.txt");
-            StreamWriter sw = new System.IO.StreamWriter(filelist, false, (System.Text.Encoding)new System.Text.UTF8Encoding(false));
-            for (var i = 0; i < filePaths.Length; i++)
+            using (StreamWriter sw = new System.IO.StreamWriter(filelist, false, (System.Text.Encoding)new System.Text.UTF8Encoding(false)))
             {
-                var n1 = Path.GetFileNameWithoutExtension(filePaths[i]);
-                // Files are renamed file00, file01, and so on, so odd names never reach the zip.
-                // filelist.txt maps each original name without its extension to the new name, for
-                // example "Front view","file00".
-                var n2 = string.Format("file{0:00}",i);
-                sw.WriteLine("\"{0}\",\"{1}\"",n1,n2);
-                File.Copy(filePaths[i], Path.Combine(destDirName,n2 + Path.GetExtension(filePaths[i])));
+                for (var i = 0; i < filePaths.Length; i++)
+                {
+                    var n1 = Path.GetFileNameWithoutExtension(filePaths[i]);
+                    // Files are renamed file00, file01, and so on, so odd names never reach the
+                    // zip. filelist.txt maps each original name without its extension to the new
+                    // name, for example "Front view","file00".
+                    var n2 = string.Format("file{0:00}",i);
+                    sw.WriteLine("\"{0}\",\"{1}\"",n1,n2);
+                    File.Copy(filePaths[i], Path.Combine(destDirName,n2 + Path.GetExtension(filePaths[i])));
+                }
             }
-            sw.Close();
             return true;
         }
 
@@ -810,17 +811,18 @@ namespace WebBkAccess
 
                 // Opened for append, so the MD5 of every file ever sent from this work folder
                 // builds up in uploaded.txt.
-                var sw = new StreamWriter(Path.Combine(backupDir, "uploaded.txt"), true, (System.Text.Encoding)new System.Text.UTF8Encoding(false));
-                list.ForEach(delegate (string _path)
+                using (var sw = new StreamWriter(Path.Combine(backupDir, "uploaded.txt"), true, (System.Text.Encoding)new System.Text.UTF8Encoding(false)))
                 {
-                    string uploadFileName = this.GetUploadFilePath(_path, uploadedFileNames);
-                    management.UploadDeliverableFile(uploadFileName, this.article_id, this.plan_id, "1", this.api_domain, "-1");
-                    sw.WriteLine(Common.ComputeMD5(_path) ?? "");
-                    // The new name is added to the list so later files in this batch can't reuse
-                    // it. The server list was read only once before the loop.
-                    uploadedFileNames.Add(Path.GetFileName(uploadFileName));
-                });
-                sw.Close();
+                    list.ForEach(delegate (string _path)
+                    {
+                        string uploadFileName = this.GetUploadFilePath(_path, uploadedFileNames);
+                        management.UploadDeliverableFile(uploadFileName, this.article_id, this.plan_id, "1", this.api_domain, "-1");
+                        sw.WriteLine(Common.ComputeMD5(_path) ?? "");
+                        // The new name is added to the list so later files in this batch can't
+                        // reuse it. The server list was read only once before the loop.
+                        uploadedFileNames.Add(Path.GetFileName(uploadFileName));
+                    });
+                }
                 // The BKCL folder, with its uploaded.txt, is zipped as the cad zip that UploadPlan
                 // requires before it uploads AsData.
                 Common.Compress(Common.GetUploadCadZipPath(), backupDir, true);
