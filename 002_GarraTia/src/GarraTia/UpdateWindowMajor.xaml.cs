@@ -202,10 +202,11 @@ namespace GarraTia
         /// <returns>結果</returns>
         private bool DownloadProductImage(ProductShape productShape, string outputPath)
         {
-            WebClientProxy webClient = new WebClientProxy();
-            // Any download error is thrown from here. It is caught in SetProductMajorUpdateImage.
-            webClient.DownloadFile(GetProductImageUri(), outputPath);
-            webClient.Dispose();
+            using (WebClientProxy webClient = new WebClientProxy())
+            {
+                // Any download error is thrown from here. It is caught in SetProductMajorUpdateImage.
+                webClient.DownloadFile(GetProductImageUri(), outputPath);
+            }
             return System.IO.File.Exists(outputPath);
         }
         #endregion
