@@ -134,11 +134,11 @@ namespace CheckInstall
                 return null;
             }
 
-            foreach (var lineLow in allLines)
+            foreach (var line in allLines)
             {
-                var lineSplit = lineLow.Split('|');
+                var lineSplit = line.Split('|');
                 // A record must have exactly five '|' fields; other lines are skipped.
-                if (lineSplit.Count() != 5)
+                if (lineSplit.Length != 5)
                 {
                     continue;
                 }
@@ -148,7 +148,7 @@ namespace CheckInstall
                     continue;
                 }
                 // The first record flagged 1 or 3 wins, and its second field is the version.
-                if ((intFlag == 1) || ((intFlag == 3)))
+                if ((intFlag == 1) || (intFlag == 3))
                 {
                     return lineSplit[1];
                 }
@@ -161,7 +161,7 @@ namespace CheckInstall
         /// </summary>
         /// <param name="aes">Rijndael情報</param>
         /// <returns>構成結果</returns>
-        private static bool InitRijndaeInfo(ref RijndaelManaged aes)
+        private static bool InitRijndaelInfo(ref RijndaelManaged aes)
         {
             try
             {
@@ -188,7 +188,7 @@ namespace CheckInstall
         public static string EnCrypt(string plainText)
         {
             var aes = new RijndaelManaged();
-            InitRijndaeInfo(ref aes);
+            InitRijndaelInfo(ref aes);
             var src = enc_shift_jis.GetBytes(plainText);
             return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(src, 0, src.Length));
         }
@@ -205,7 +205,7 @@ namespace CheckInstall
                 var aes = new RijndaelManaged();
                 // The result is ignored; a failed setup shows up later as a decryption error and
                 // an empty string.
-                InitRijndaeInfo(ref aes);
+                InitRijndaelInfo(ref aes);
                 byte[] src = Convert.FromBase64String(cryptText);
 
                 // 復号化

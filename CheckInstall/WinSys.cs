@@ -14,8 +14,8 @@ namespace CheckInstall
                 Process[] processes = Process.GetProcesses();
                 for (var i = 0; i < processes.Length; ++i)
                 {
-                    Process hProcess = processes[i];
-                    if (Array.Exists(exeNames, data => (0 == string.Compare(data, hProcess.ProcessName, true))))
+                    Process process = processes[i];
+                    if (Array.Exists(exeNames, data => (0 == string.Compare(data, process.ProcessName, true))))
                     {
                         return true;
                     }
