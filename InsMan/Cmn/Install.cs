@@ -34,7 +34,7 @@ namespace InsMan.Cmn
         /// <summary>
         /// サーバーメンテナンス情報。取れなければ null
         /// </summary>
-        public static MaintenanceInfo DonwloadMaintenanceInfo()
+        public static MaintenanceInfo DownloadMaintenanceInfo()
         {
             try
             {

@@ -16,7 +16,7 @@ namespace InsMan.Flow
                 return false;
             }
 
-            var info = InsMan.Cmn.Install.DonwloadMaintenanceInfo();
+            var info = InsMan.Cmn.Install.DownloadMaintenanceInfo();
             // If the maintenance info can't be fetched, setup goes on as if there were no
             // maintenance.
             if (info == null)
