@@ -489,7 +489,7 @@ namespace GarraTia
             InsMan.Cmn.InstallProductConfig InstallProduct = new InsMan.Cmn.InstallProductConfig();
 
             // 更新情報をダウンロードする
-            string updateList = InstallProduct.DonwloadUpdateConfig(installedProductList);
+            string updateList = InstallProduct.DownloadUpdateConfig(installedProductList);
 				
 			if (string.IsNullOrEmpty(updateList))
 			{
@@ -578,7 +578,7 @@ namespace GarraTia
             InsMan.Cmn.InstallProductConfig InstallProduct = new InsMan.Cmn.InstallProductConfig();
 
             // 更新情報をダウンロードする
-            string updateList = InstallProduct.DonwloadUpdateConfig(installedProductList);
+            string updateList = InstallProduct.DownloadUpdateConfig(installedProductList);
 				
 			if (string.IsNullOrEmpty(updateList))
 			{

@@ -8,7 +8,7 @@ namespace InsMan.Cmn
         /// <summary>
         /// インストール済みのデータの更新情報(InstallProduct の配列の JSON)。取れなければ空
         /// </summary>
-        public string DonwloadUpdateConfig(List<InstallProduct> installedProductList)
+        public string DownloadUpdateConfig(List<InstallProduct> installedProductList)
         {
             try
             {

@@ -90,7 +90,7 @@ namespace GarraTia.Tests
 
             // GetUpdateProductList: the update list for the installed data.
             Config.LoadInstalledProductInfo(out var installedProductList, installDir, ProductShape.As, true);
-            var updateInfo = Json.ToInstallProductList(new InstallProductConfig().DonwloadUpdateConfig(installedProductList));
+            var updateInfo = Json.ToInstallProductList(new InstallProductConfig().DownloadUpdateConfig(installedProductList));
             // Unlicensed data goes whole; installed versions and older ones go.
             var data = updateInfo[1].dataList;
             Config.RemoveNonLicenseData(ref data, licence, DataShape.As_Tx_Lixil);
