@@ -1011,7 +1011,7 @@ namespace GarraTia
 
 	            // The update list goes over the pipe, not the command line. A failed post still
 	            // returns true below.
-	            if (!InsMan.Cmn.Pipe.PostUpdateInfoTaskAsync(updateInfoList))
+	            if (!InsMan.Cmn.Pipe.PostUpdateInfo(updateInfoList))
 	            {
 	                    // アップデート情報の送信に失敗したときは、物件管理の場合に警告表示して、アップデートを再度行う。
 	                    if ((InsMan.ProductShape.As == productShape) || (InsMan.ProductShape.Nenpinavi == productShape))

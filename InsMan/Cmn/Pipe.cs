@@ -20,7 +20,7 @@ namespace InsMan.Cmn
             return "InsMan.UpdateInfo." + processId;
         }
 
-        public static bool PostUpdateInfoTaskAsync(List<InstallProduct> updateInfoList)
+        public static bool PostUpdateInfo(List<InstallProduct> updateInfoList)
         {
             try
             {

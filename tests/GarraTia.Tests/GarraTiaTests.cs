@@ -151,7 +151,7 @@ namespace GarraTia.Tests
             var updateList = new List<InstallProduct> { program };
 
             // StartUpdater posts under its own process id, which it gives the page as UpdateProcessId.
-            var post = Task.Run(() => Pipe.PostUpdateInfoTaskAsync(updateList));
+            var post = Task.Run(() => Pipe.PostUpdateInfo(updateList));
             var received = Pipe.ReceiveUpdateInfo(Process.GetCurrentProcess().Id);
             Assert.True(await post);
             Assert.Equal(JsonConvert.SerializeObject(updateList), JsonConvert.SerializeObject(received));
