@@ -1063,7 +1063,7 @@ namespace GarraTia
 	      	
 
         // App_Startup exits with Fail after this whatever the return value.
-        if ( !InsMan.Cmn.Install.ShowPage(new InsMan.InsPage.Update { UpdateProductShape = productShape, UpdateModlueProcessId = update_ProcessId}, 480, 600))
+        if ( !InsMan.Cmn.Install.ShowPage(new InsMan.InsPage.Update { UpdateProductShape = productShape, UpdateModuleProcessId = update_ProcessId}, 480, 600))
         {
             return false;
         }

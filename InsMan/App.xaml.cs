@@ -33,7 +33,7 @@ namespace InsMan
             {
                 Log.InitUserInfo(LogType.Update);
                 Log.InstallStep($"{Config.GetProductName((ProductShape)productId)}起動時の差分更新の開始：インストーラー本体のバージョン：{Config.GetInstallerVer()}");
-                var updateResult = Install.ShowPage(new InsPage.Update { UpdateProductShape = (ProductShape)productId, UpdateModlueProcessId = processId }, 480, 600);
+                var updateResult = Install.ShowPage(new InsPage.Update { UpdateProductShape = (ProductShape)productId, UpdateModuleProcessId = processId }, 480, 600);
                 Log.WaitPostEnd();
                 return updateResult;
             }

@@ -3,13 +3,13 @@ using InsMan.Cmn;
 namespace InsMan.InsPage
 {
     /// <summary>
-    /// 製品の起動時の更新: 起動したプロセス(UpdateModlueProcessId)がパイプで送る一覧を受け取り、
+    /// 製品の起動時の更新: 起動したプロセス(UpdateModuleProcessId)がパイプで送る一覧を受け取り、
     /// そのプロセスの終了を待ってインストールする
     /// </summary>
     public partial class Update : InsPageBase
     {
         public ProductShape UpdateProductShape { get; set; }
-        public int UpdateModlueProcessId { get; set; }
+        public int UpdateModuleProcessId { get; set; }
 
         public Update()
         {
@@ -21,7 +21,7 @@ namespace InsMan.InsPage
         {
             var productName = Config.GetProductName(UpdateProductShape);
             StatusText.Text = $"{productName}の更新内容を受け取っています…";
-            var updateList = await System.Threading.Tasks.Task.Run(() => Pipe.ReceiveUpdateInfo(UpdateModlueProcessId));
+            var updateList = await System.Threading.Tasks.Task.Run(() => Pipe.ReceiveUpdateInfo(UpdateModuleProcessId));
             if (updateList == null)
             {
                 StatusText.Text = "更新内容を受け取れませんでした。";
@@ -30,7 +30,7 @@ namespace InsMan.InsPage
             }
 
             StatusText.Text = $"{productName}の終了を待っています…";
-            await System.Threading.Tasks.Task.Run(() => Install.WaitProcessEnd(UpdateModlueProcessId));
+            await System.Threading.Tasks.Task.Run(() => Install.WaitProcessEnd(UpdateModuleProcessId));
 
             StatusText.Text = $"{productName}を更新しています…";
             if (await System.Threading.Tasks.Task.Run(() => Install.InstallProductList(updateList)) == false)
