@@ -211,7 +211,7 @@ namespace InsMan.Flow
             var resourceUpdate = new InsMan.InsPage.ResourceUpdate
             {
                 InstallTargetDir = updateDir,
-                InstallDataLsit = installDataList,
+                InstallDataList = installDataList,
                 UpdateProcessId = updateProcessId,
             };
             // The page awaits the handler's task, so 完了 is enabled only once EndInstallProc has
@@ -300,7 +300,7 @@ namespace InsMan.Flow
             var cpuProductList = new InsMan.InsPage.CpuProductList()
             {
                 Mode = mode,
-                InstallDataLsit = installDataList,
+                InstallDataList = installDataList,
                 InstalledVer = installVer,
             };
             cpuProductList.OnEndInstall += new InsPage.CpuProductList.EndInstallHandler(async (string installdir) =>

@@ -11,7 +11,7 @@ namespace InsMan.InsPage
         public event EndInstallHandler OnEndInstall;
 
         public InstallMode Mode { get; set; }
-        public System.Collections.Generic.List<Data> InstallDataLsit { get; set; }
+        public System.Collections.Generic.List<Data> InstallDataList { get; set; }
         public string InstalledVer { get; set; }
 
         public CpuProductList()
@@ -44,7 +44,7 @@ namespace InsMan.InsPage
             CancelButton.IsEnabled = false;
             TargetDirText.IsEnabled = false;
             StatusText.Text = "インストールしています…";
-            var installList = Install.MakeInstallList(installdir, InstallDataLsit, prContentsList);
+            var installList = Install.MakeInstallList(installdir, InstallDataList, prContentsList);
             if (await System.Threading.Tasks.Task.Run(() => Install.InstallProductList(installList)) == false)
             {
                 StatusText.Text = "インストールできませんでした。";

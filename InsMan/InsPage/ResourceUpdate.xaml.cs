@@ -11,7 +11,7 @@ namespace InsMan.InsPage
         public event EndInstallHandler OnEndInstall;
 
         public string InstallTargetDir { get; set; }
-        public System.Collections.Generic.List<Data> InstallDataLsit { get; set; }
+        public System.Collections.Generic.List<Data> InstallDataList { get; set; }
         public int UpdateProcessId { get; set; }
 
         public ResourceUpdate()
@@ -26,7 +26,7 @@ namespace InsMan.InsPage
             await System.Threading.Tasks.Task.Run(() => Install.WaitProcessEnd(UpdateProcessId));
 
             StatusText.Text = "更新しています…";
-            var installList = Install.MakeInstallList(InstallTargetDir, InstallDataLsit, new System.Collections.Generic.List<InstallProduct>());
+            var installList = Install.MakeInstallList(InstallTargetDir, InstallDataList, new System.Collections.Generic.List<InstallProduct>());
             if (await System.Threading.Tasks.Task.Run(() => Install.InstallProductList(installList)) == false)
             {
                 StatusText.Text = "更新できませんでした。";
