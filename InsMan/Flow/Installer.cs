@@ -51,7 +51,7 @@ namespace InsMan.Flow
         /// インストール済みのクラウド製品情報の読み込み
         /// </summary>
         /// <param name="loadList"></param>
-        private static bool LoadInstalledCloudProcudtInfo(out System.Collections.Generic.List<InstallProduct> loadList)
+        private static bool LoadInstalledCloudProductInfo(out System.Collections.Generic.List<InstallProduct> loadList)
         {
             // The discard results mean a missing directory or info list is not treated as an error
             // here; both products' lists are merged.
@@ -78,7 +78,7 @@ namespace InsMan.Flow
         {
             installver = null;
 
-            _ = LoadInstalledCloudProcudtInfo(out var loadList);
+            _ = LoadInstalledCloudProductInfo(out var loadList);
 
             var asMainProductDataShape = Config.GetMainProgramDataShape(ProductShape.IxnerenDrive);
 
@@ -204,7 +204,7 @@ namespace InsMan.Flow
         /// <param name="updateProcessId"></param>
         /// <param name="installDataList"></param>
         /// <returns></returns>
-        public static bool AutoAupdate(string updateDir, int updateProcessId, System.Collections.Generic.List<Data> installDataList)
+        public static bool AutoUpdate(string updateDir, int updateProcessId, System.Collections.Generic.List<Data> installDataList)
         {
             Log.InstallStep("差分インストールの開始");
 
@@ -340,7 +340,7 @@ namespace InsMan.Flow
             // skips the licence and terms pages.
             if (string.IsNullOrEmpty(updateDir) == false)
             {//アップデート専用起動
-                installWindowResult = AutoAupdate(updateDir, updateProcessId, installDataList);
+                installWindowResult = AutoUpdate(updateDir, updateProcessId, installDataList);
             }
             else
             {//通常のインストール起動
