@@ -55,18 +55,18 @@ namespace InsMan.Flow
         {
             // The discard results mean a missing directory or info list is not treated as an error
             // here; both products' lists are merged.
-            _ = Config.ReadInstallTargetDir(out string ixnerenTargetDir, ProductShape.AsCloud);
+            _ = Config.ReadInstallTargetDir(out string asCloudTargetDir, ProductShape.AsCloud);
 
-            _ = Config.LoadInstalledProductInfo(out System.Collections.Generic.List<InstallProduct> loadListP, ixnerenTargetDir, ProductShape.AsCloud, true);
+            _ = Config.LoadInstalledProductInfo(out System.Collections.Generic.List<InstallProduct> asCloudLoadList, asCloudTargetDir, ProductShape.AsCloud, true);
 
-            _ = Config.ReadInstallTargetDir(out string asTargetDir, ProductShape.IxnerenDrive);
+            _ = Config.ReadInstallTargetDir(out string ixnerenDriveTargetDir, ProductShape.IxnerenDrive);
 
-            _ = Config.LoadInstalledProductInfo(out System.Collections.Generic.List<InstallProduct> loadListASC, asTargetDir, ProductShape.IxnerenDrive, true);
+            _ = Config.LoadInstalledProductInfo(out System.Collections.Generic.List<InstallProduct> ixnerenDriveLoadList, ixnerenDriveTargetDir, ProductShape.IxnerenDrive, true);
 
             loadList = new System.Collections.Generic.List<InstallProduct>();
 
-            loadList.AddRange(loadListP);
-            loadList.AddRange(loadListASC);
+            loadList.AddRange(asCloudLoadList);
+            loadList.AddRange(ixnerenDriveLoadList);
 
             return true;
         }
