@@ -114,7 +114,7 @@ namespace InsMan.Flow
 
             // Sends the company name with the logged-in id and password as a JSON PUT; the
             // response body is ignored.
-            var responseAPI = new System.Uri(Config.ServerApi(WebAPI.AsCloudRegistCompanyInfo));
+            var registCompanyInfoAPI = new System.Uri(Config.ServerApi(WebAPI.AsCloudRegistCompanyInfo));
 
             var web = new WebClientProxy
             {
@@ -126,13 +126,13 @@ namespace InsMan.Flow
             {
                 var registCompanyInfoPostData = Json.MakeRegistCompanyInfoPostData(id, password, companyName);
 
-                _ = web.UploadString(responseAPI, "PUT", registCompanyInfoPostData);
+                _ = web.UploadString(registCompanyInfoAPI, "PUT", registCompanyInfoPostData);
 
                 return true;
             }
             catch (System.Exception e)
             {
-                Log.InstallStep(responseAPI + "のアクセス失敗：" + e.Message, endFlag: true);
+                Log.InstallStep(registCompanyInfoAPI + "のアクセス失敗：" + e.Message, endFlag: true);
 
                 return false;
             }
