@@ -23,7 +23,7 @@ namespace InsMan.Flow
             return DeleteProductInfo(ProductShape.AsCloud, programFileName: "as-cloud.exe");
         }
 
-        public static bool DeleteProductInfo(ProductShape uninsatllProductShape, string programFileName)
+        public static bool DeleteProductInfo(ProductShape uninstallProductShape, string programFileName)
         {
             // Each call resets the log user info, so DeleteAscloud called during install also logs
             // as an uninstall.
@@ -31,26 +31,26 @@ namespace InsMan.Flow
 
             var ver = Config.GetInstallerVer();
 
-            Log.InstallStep($"{Config.GetProductName(uninsatllProductShape)}のアンインストールの開始：インストーラー本体のバージョン：{ver}");
+            Log.InstallStep($"{Config.GetProductName(uninstallProductShape)}のアンインストールの開始：インストーラー本体のバージョン：{ver}");
 
             // The return value is ignored, so the steps below run even if no install directory was
             // recorded.
-            Config.ReadInstallTargetDir(out var installdir, uninsatllProductShape);
+            Config.ReadInstallTargetDir(out var installdir, uninstallProductShape);
 
             // Registry entries are removed before the files and product info in the install
             // directory.
-            WinCtrl.UnRegUninstallInfo(uninsatllProductShape);
-            Config.UnregInstallTargetDir(uninsatllProductShape);
+            WinCtrl.UnRegUninstallInfo(uninstallProductShape);
+            Config.UnregInstallTargetDir(uninstallProductShape);
 
             var unInstallTarget = new InstallProduct()
             {
-                ProductIdShape = uninsatllProductShape,
+                ProductIdShape = uninstallProductShape,
             };
             Config.DeleteInstalledProductInfo(installdir, unInstallTarget);
-            Config.DeleteInstallerData(installdir, uninsatllProductShape);
+            Config.DeleteInstallerData(installdir, uninstallProductShape);
 
             //ショートカット
-            var cloudpname = Config.GetProductName(uninsatllProductShape);
+            var cloudpname = Config.GetProductName(uninstallProductShape);
             var aspname = Config.GetProductName(ProductShape.As);
             var nenpinavipname = Config.GetProductName(ProductShape.Nenpinavi);
 
