@@ -13,7 +13,7 @@ namespace InsMan.InsPage
         {
             InitializeComponent();
             InitPRContentsList(PRList);
-            tmpPRList = PRList;
+            prProductList = PRList;
         }
 
         private void InitPRContentsList(System.Collections.Generic.List<InstallProduct> PRList)
@@ -31,22 +31,22 @@ namespace InsMan.InsPage
         {
             installContentsList = new System.Collections.Generic.List<InstallProduct>();
 
-            var max = tmpPRList.Count;
+            var max = prProductList.Count;
 
             // If the list and the checkboxes ever differ in count, the result stays empty instead
             // of pairing the wrong items.
-            if (tmpPRList.Count != PRContentsList.Items.Count)
+            if (prProductList.Count != PRContentsList.Items.Count)
             {
                 return;
             }
 
             for (int i = 0; i < max; i++)
             {
-                // Checkbox i matches tmpPRList[i] because InitPRContentsList adds them in list
+                // Checkbox i matches prProductList[i] because InitPRContentsList adds them in list
                 // order.
                 if ((PRContentsList.Items[i] as System.Windows.Controls.CheckBox).IsChecked.Value)
                 {
-                    installContentsList.Add(tmpPRList[i]);
+                    installContentsList.Add(prProductList[i]);
                 }
             }
 
@@ -58,18 +58,18 @@ namespace InsMan.InsPage
         }
 
         public System.Collections.Generic.List<InstallProduct> needInstallContentsList { get; set; } = new System.Collections.Generic.List<InstallProduct>();
-        private System.Collections.Generic.List<InstallProduct> tmpPRList { get; set; } = new System.Collections.Generic.List<InstallProduct>();
+        private System.Collections.Generic.List<InstallProduct> prProductList { get; set; } = new System.Collections.Generic.List<InstallProduct>();
 
 
         protected override void OnClosed(System.EventArgs e)
         {
-            System.Collections.Generic.List<InstallProduct> tmp;
+            System.Collections.Generic.List<InstallProduct> installContentsList;
 
             // The selection is gathered on close, so closing by the button or by the title bar
             // both fill needInstallContentsList.
-            GetPRInstallContentsList(out tmp);
+            GetPRInstallContentsList(out installContentsList);
 
-            needInstallContentsList = tmp;
+            needInstallContentsList = installContentsList;
         }
 
     }
