@@ -662,13 +662,13 @@ namespace GarraTia
                                         data.majorVerUpdate));
         }
 
-        private static bool CheckWinOsVer(string udpateRootDir, InsMan.ProductShape productShape, string notifyPath)
+        private static bool CheckWinOsVer(string updateRootDir, InsMan.ProductShape productShape, string notifyPath)
         {
             // In notify mode the notify path replaces the install root, the same as in CheckUpdate
             // and SkipUpdate.
             if (!string.IsNullOrEmpty(notifyPath))
             {
-                udpateRootDir = notifyPath;
+                updateRootDir = notifyPath;
             }
 
             bool windows10_1511_1x =false;
@@ -686,7 +686,7 @@ namespace GarraTia
             string updateVerText;
             string installedVerText;
 
-            if (GetUpdateProductList(out updateProductList, out updateVerInfo, out updateVerText, out installedVerText, udpateRootDir, productShape))
+            if (GetUpdateProductList(out updateProductList, out updateVerInfo, out updateVerText, out installedVerText, updateRootDir, productShape))
             {
                 if (windows10_1511_1x )
 		        {
@@ -698,7 +698,7 @@ namespace GarraTia
             return false;
         }
 
-        private static bool CheckUpdate(string udpateRootDir, InsMan.ProductShape productShape, string notifyPath)
+        private static bool CheckUpdate(string updateRootDir, InsMan.ProductShape productShape, string notifyPath)
         {
 
             // Notify mode only informs. It does not merge As products and never starts the
@@ -707,7 +707,7 @@ namespace GarraTia
 
             if (notify)
             {
-                udpateRootDir = notifyPath;
+                updateRootDir = notifyPath;
             }
 
             List<InsMan.InstallProduct> updateProductList;
@@ -716,7 +716,7 @@ namespace GarraTia
             string updateVerText;
             string installedVerText;
 
-            if (GetUpdateProductList(out updateProductList, out updateVerInfo, out updateVerText, out installedVerText, udpateRootDir, productShape))
+            if (GetUpdateProductList(out updateProductList, out updateVerInfo, out updateVerText, out installedVerText, updateRootDir, productShape))
             {
                 if (notify)
                 {
@@ -736,7 +736,7 @@ namespace GarraTia
                 bool needMajorUpdate = (productShape != InsMan.ProductShape.IxnerenDrive) &&
                                 IsMajorUpdateExists(updateProductList);
 
-                InsMan.LiInfo license = GetLicenseInfo(productShape, udpateRootDir);
+                InsMan.LiInfo license = GetLicenseInfo(productShape, updateRootDir);
 
                 bool dispResult;
 				if ( needMajorUpdate)
@@ -748,7 +748,7 @@ namespace GarraTia
 							        installedVerText,
 							        updateProductList,
 							        license,
-							        udpateRootDir                    
+							        updateRootDir                    
                                );
 
 				}
@@ -759,7 +759,7 @@ namespace GarraTia
 
 	            // The installer starts only after consent. A failed start returns false, so
 	            // App_Startup exits with Fail.
-	            if (dispResult && StartUpdater(updateProductList, productShape, adminiUpdate, udpateRootDir))
+	            if (dispResult && StartUpdater(updateProductList, productShape, adminiUpdate, updateRootDir))
 	            {
 	                return true;
 	            }
@@ -767,7 +767,7 @@ namespace GarraTia
             }
             // Reached when no update exists or the license, download or parse step failed. Either
             // way the next check waits 1 day.
-            Set1DaySkipUdpateFlg();
+            Set1DaySkipUpdateFlg();
             return false;
 
         }
@@ -822,7 +822,7 @@ namespace GarraTia
         }
 
         // 日付更新、１日後にアップデート
-        private static void Set1DaySkipUdpateFlg()
+        private static void Set1DaySkipUpdateFlg()
         {
             InsMan.Cmn.Config.SaveNextCheckDay(DateTime.Now.AddDays(1));
         }
@@ -871,7 +871,7 @@ namespace GarraTia
 
 	    // 起動するアップデートモジュールのパス
 
-	    private static string GetUpdateModeluFilePath(bool adminiUpdate)
+	    private static string GetUpdateModuleFilePath(bool adminiUpdate)
 	    {
 
 	        // Elevated updates use the installer module. An unreadable installer directory yields
@@ -936,9 +936,9 @@ namespace GarraTia
 	    private static bool StartUpdater(
 	                          List<InsMan.InstallProduct> updateInfoList, 
 	                          InsMan.ProductShape productShape,
-	                          bool adminiUpdate, string udpateRootDir)
+	                          bool adminiUpdate, string updateRootDir)
 	    {
-	     	string installerExeFilePath = GetUpdateModeluFilePath( adminiUpdate );
+	     	string installerExeFilePath = GetUpdateModuleFilePath( adminiUpdate );
 	     
 	        if (string.IsNullOrEmpty(installerExeFilePath))
 	        {
@@ -1018,7 +1018,7 @@ namespace GarraTia
 	                    {
 	                        if (InsMan.Cmn.MessageBox.Show("更新が正常に実行できませんでした。このメッセージを閉じた後に表示する「各種ツール」の「プログラム更新」を実行して、プログラムの更新を行ってください。") == MessageBoxResult.OK)
 	                        {
-                         		string temp = Path.Combine(udpateRootDir, "EXES","ToolStart.exe");
+                         		string temp = Path.Combine(updateRootDir, "EXES","ToolStart.exe");
 	                            
 	                            if (File.Exists(temp))
 	                            {

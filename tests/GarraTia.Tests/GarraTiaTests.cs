@@ -63,7 +63,7 @@ namespace GarraTia.Tests
             // GetLicenseInfo: the licence server refuses, so no licence and no update list.
             Assert.Null(WebLi.GetAllInfo(email, password));
 
-            // Set1DaySkipUdpateFlg: the next check a day on, which SkipUpdate then honours.
+            // Set1DaySkipUpdateFlg: the next check a day on, which SkipUpdate then honours.
             Config.SaveNextCheckDay(DateTime.Now.AddDays(1));
             Assert.True(Config.LoadUpdateInfo(out info, installDir, ProductShape.As));
             Assert.InRange(info.nextCheckDay.Value, DateTime.Now.AddHours(23), DateTime.Now.AddDays(1));
