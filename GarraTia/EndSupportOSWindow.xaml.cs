@@ -13,7 +13,7 @@ namespace GarraTia
         /// <summary>
         /// 管理者権限の要る更新か(知らせの文に添える)
         /// </summary>
-        public bool AdiminiUpdateMode { get; set; }
+        public bool AdminiUpdateMode { get; set; }
         public ProductShape productShape { get; set; } = ProductShape.As;
         public string VerInfo { get; set; } = string.Empty;
         public List<InstallProduct> updateList { get; set; }
@@ -26,7 +26,7 @@ namespace GarraTia
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             updateVerInfo.Text = VerInfo;
-            if (AdiminiUpdateMode)
+            if (AdminiUpdateMode)
             {
                 message.Text += "（管理者権限の要る更新です）";
             }

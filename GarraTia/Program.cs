@@ -147,7 +147,7 @@ namespace GarraTia
 
         // アップデート確認ダイアログ
         private static bool DispUpdateDlg(
-                        bool adiminiUpdate,
+                        bool adminiUpdate,
                         InsMan.ProductShape productShape,
                         string updateVerInfo,
                         List<InsMan.InstallProduct> updateList)
@@ -155,7 +155,7 @@ namespace GarraTia
 
             UpdateWindow ui = new UpdateWindow
             {
-                AdiminiUpdateMode = adiminiUpdate,
+                AdminiUpdateMode = adminiUpdate,
                 ShowTitleBar = false,
                 TitleCharacterCasing = CharacterCasing.Normal,
                 BorderThickness = new Thickness(1),
@@ -236,7 +236,7 @@ namespace GarraTia
 
         // サポート終了OSの通知
         private static bool DispEndSupportOSDlg(
-                                bool adiminiUpdate,
+                                bool adminiUpdate,
                                 InsMan.ProductShape productShape, 
                                 string updateVerInfo,
                                 List<InsMan.InstallProduct> updateList)
@@ -244,7 +244,7 @@ namespace GarraTia
 
             EndSupportOSWindow ui = new EndSupportOSWindow
             {
-                AdiminiUpdateMode = adiminiUpdate,
+                AdminiUpdateMode = adminiUpdate,
                 ShowTitleBar = false,
                 TitleCharacterCasing = CharacterCasing.Normal,
                 BorderThickness = new Thickness(1),
@@ -296,7 +296,7 @@ namespace GarraTia
 
         // メジャーバージョンアップ通知
         private static bool DispMajorUpdateDlg(
-                                bool adiminiUpdate,
+                                bool adminiUpdate,
                                 InsMan.ProductShape productShape,
                                 string updateVerText,
                                 string installedVerText,
@@ -307,7 +307,7 @@ namespace GarraTia
 
             UpdateWindowMajor ui = new UpdateWindowMajor
             {
-                AdiminiUpdateMode = adiminiUpdate,
+                AdminiUpdateMode = adminiUpdate,
                 ShowTitleBar = false,
                 TitleCharacterCasing = CharacterCasing.Normal,
                 BorderThickness = new Thickness(1),

@@ -20,7 +20,7 @@ namespace GarraTia
         /// <summary>
         /// When true, Window_Loaded puts the shell's stock shield icon on the update button.
         /// </summary>
-        public bool AdiminiUpdateMode { get; set; }
+        public bool AdminiUpdateMode { get; set; }
 
         #endregion
 
@@ -296,7 +296,7 @@ namespace GarraTia
 
             #region 表示ロゴ変更専用
 
-            if (AdiminiUpdateMode)
+            if (AdminiUpdateMode)
             {
                 // UAC シールド画像の取得
                 imageShield.Source = GetShieldImage();

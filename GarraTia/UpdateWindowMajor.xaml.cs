@@ -162,7 +162,7 @@ namespace GarraTia
         static extern IntPtr SendMessage(HandleRef hWnd, UInt32 Msg, IntPtr wParam, IntPtr lParam);
         #endregion
 
-        public bool AdiminiUpdateMode { get; set; }
+        public bool AdminiUpdateMode { get; set; }
         public List<InstallProduct> updateList { get; set; }
         public LiInfo licenseInfo { get; set; }
         /// <summary>
@@ -422,9 +422,9 @@ namespace GarraTia
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
             //シールドアイコンを設定
-            if (AdiminiUpdateMode)
+            if (AdminiUpdateMode)
             {
-                // The shield icon marks the update button only in AdiminiUpdateMode.
+                // The shield icon marks the update button only in AdminiUpdateMode.
                 this.imageShield.Source = GetShieldImage();
             }
 
