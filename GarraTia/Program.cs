@@ -453,12 +453,12 @@ namespace GarraTia
 			updateVerText = updateData.installVer;
 
 			installedVer = InsMan.Cmn.Install.RemoveArchitecture(installedMainProductData.installVer);	
-			string updateData2 = InsMan.Cmn.Install.RemoveArchitecture(updateData.installVer); ;
+			string updateVer = InsMan.Cmn.Install.RemoveArchitecture(updateData.installVer);
             
             return
 				String.Format("Ver{0} → {1}（基本）",
 					installedVer, 
-					updateData2
+					updateVer
 				);
         }
 
@@ -486,19 +486,19 @@ namespace GarraTia
             InsMan.Cmn.Config.LoadInstalledProductInfo(out installedProductList, updateRootDir, productShape, true);  
 
 
-            InsMan.Cmn.InstallProductConfig InstallProduct = new InsMan.Cmn.InstallProductConfig();
+            InsMan.Cmn.InstallProductConfig installProductConfig = new InsMan.Cmn.InstallProductConfig();
 
             // 更新情報をダウンロードする
-            string updateList = InstallProduct.DownloadUpdateConfig(installedProductList);
+            string updateListJson = installProductConfig.DownloadUpdateConfig(installedProductList);
 				
-			if (string.IsNullOrEmpty(updateList))
+			if (string.IsNullOrEmpty(updateListJson))
 			{
 				return false;
 			}
 
 			// そこから、変換する
 
-            List<InsMan.InstallProduct> updateInfo = InsMan.Cmn.Json.ToInstallProductList(updateList);
+            List<InsMan.InstallProduct> updateInfo = InsMan.Cmn.Json.ToInstallProductList(updateListJson);
             if (updateInfo == null)
 			{
 				// 更新情報の変換に失敗
@@ -575,19 +575,19 @@ namespace GarraTia
             InsMan.Cmn.Config.LoadInstalledProductInfo(out installedProductList, updateRootDir, productShape, true);  
 
 
-            InsMan.Cmn.InstallProductConfig InstallProduct = new InsMan.Cmn.InstallProductConfig();
+            InsMan.Cmn.InstallProductConfig installProductConfig = new InsMan.Cmn.InstallProductConfig();
 
             // 更新情報をダウンロードする
-            string updateList = InstallProduct.DownloadUpdateConfig(installedProductList);
+            string updateListJson = installProductConfig.DownloadUpdateConfig(installedProductList);
 				
-			if (string.IsNullOrEmpty(updateList))
+			if (string.IsNullOrEmpty(updateListJson))
 			{
 				return false;
 			}
 
 			// そこから、変換する
 
-            List<InsMan.InstallProduct> updateInfo = InsMan.Cmn.Json.ToInstallProductList(updateList);
+            List<InsMan.InstallProduct> updateInfo = InsMan.Cmn.Json.ToInstallProductList(updateListJson);
             if (updateInfo == null)
 			{
 				// 更新情報の変換に失敗
@@ -671,13 +671,13 @@ namespace GarraTia
                 updateRootDir = notifyPath;
             }
 
-            bool windows10_1511_1x =false;
+            bool endSupportOs =false;
 
             // Builds at or below 9600 count as unsupported. The dialog appears only when updates
             // also exist.
             if ( InsMan.Cmn.WinCtrl.GetWindowsBuildVersion() <= 9600)
             {
-                windows10_1511_1x = true;
+                endSupportOs = true;
             }
 
             List<InsMan.InstallProduct> updateProductList;
@@ -688,7 +688,7 @@ namespace GarraTia
 
             if (GetUpdateProductList(out updateProductList, out updateVerInfo, out updateVerText, out installedVerText, updateRootDir, productShape))
             {
-                if (windows10_1511_1x )
+                if (endSupportOs )
 		        {
 		        	DispEndSupportOSDlg(AdminiUpdateExists(updateProductList), productShape, updateVerInfo, updateProductList);
 		        	return true;
