@@ -835,7 +835,7 @@ namespace GarraTia
         /// </summary>
         private static void ReduceInstalledProject(ref List<InsMan.InstallProduct> updateInfoList, List<InsMan.InstallProduct> installedProductList)
         {
-            List<InsMan.InstallProduct> reuleUpdateInfoList = new List<InsMan.InstallProduct>();
+            List<InsMan.InstallProduct> keptUpdateInfoList = new List<InsMan.InstallProduct>();
             foreach (InsMan.InstallProduct updateInfo in updateInfoList)
             {
                 InsMan.InstallProduct installedInfo=installedProductList.Find(i => i.dataId == updateInfo.dataId);
@@ -853,13 +853,13 @@ namespace GarraTia
                 updateInfo.dataList.RemoveAll(i => !InsMan.Cmn.Config.IsNewVer(i.installVer, installedData.installVer));
                 if (0 < updateInfo.dataList.Count())
                 {
-                    reuleUpdateInfoList.Add(updateInfo);
+                    keptUpdateInfoList.Add(updateInfo);
                 }
             }
 
             // Cleared and refilled so the caller's list object keeps its identity.
             updateInfoList.Clear();
-            updateInfoList.AddRange(reuleUpdateInfoList);
+            updateInfoList.AddRange(keptUpdateInfoList);
         }
    
         private void InitThemeColor()
@@ -1018,14 +1018,14 @@ namespace GarraTia
 	                    {
 	                        if (InsMan.Cmn.MessageBox.Show("更新が正常に実行できませんでした。このメッセージを閉じた後に表示する「各種ツール」の「プログラム更新」を実行して、プログラムの更新を行ってください。") == MessageBoxResult.OK)
 	                        {
-                         		string temp = Path.Combine(updateRootDir, "EXES","ToolStart.exe");
+                         		string toolStartPath = Path.Combine(updateRootDir, "EXES","ToolStart.exe");
 	                            
-	                            if (File.Exists(temp))
+	                            if (File.Exists(toolStartPath))
 	                            {
 	                                 // ToolStart.exe is started with its own folder as the current
 	                                 // directory.
-	                                 Directory.SetCurrentDirectory(Path.GetDirectoryName(temp));
-	                                 Process.Start(temp);
+	                                 Directory.SetCurrentDirectory(Path.GetDirectoryName(toolStartPath));
+	                                 Process.Start(toolStartPath);
 	                            }
 	                        }
 	                    }
