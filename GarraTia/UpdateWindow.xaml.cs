@@ -307,26 +307,26 @@ namespace GarraTia
             // shows VerInfo as plain text.
             if (this.productShape == ProductShape.IxnerenDrive || this.productShape == ProductShape.AsCloud)
             {
-                string AsGold = "";
-                string AsEdu = "";
+                string driveVerInfo = "";
+                string asVerInfo = "";
 
-                // For example, "1.2\n3.4" gives AsGold = "1.2" and AsEdu = "3.4". A string with no
-                // newline leaves AsEdu empty, so the second line is skipped.
-                SplitByNewline(this.VerInfo, out AsGold, out AsEdu);
+                // For example, "1.2\n3.4" gives driveVerInfo = "1.2" and asVerInfo = "3.4". A string
+                // with no newline leaves asVerInfo empty, so the second line is skipped.
+                SplitByNewline(this.VerInfo, out driveVerInfo, out asVerInfo);
 
                 // 太字部分のRun要素を追加
                 var boldRun = new System.Windows.Documents.Run { Text = "Madric Drive ", FontWeight = FontWeights.Bold };
-                var normalRun = new System.Windows.Documents.Run { Text = AsGold };
+                var normalRun = new System.Windows.Documents.Run { Text = driveVerInfo };
 
                 // Inlinesプロパティを使用してRun要素を追加
                 updateVerInfo.Inlines.Add(boldRun);
                 updateVerInfo.Inlines.Add(normalRun);
 
-                if (!string.IsNullOrEmpty(AsEdu))
+                if (!string.IsNullOrEmpty(asVerInfo))
                 {
                     // 太字部分のRun要素を追加
                     boldRun = new System.Windows.Documents.Run { Text = "\nA's ", FontWeight = FontWeights.Bold };
-                    normalRun = new System.Windows.Documents.Run { Text = AsEdu };
+                    normalRun = new System.Windows.Documents.Run { Text = asVerInfo };
 
                     // Inlinesプロパティを使用してRun要素を追加
                     updateVerInfo.Inlines.Add(boldRun);
