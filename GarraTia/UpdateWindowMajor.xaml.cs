@@ -283,23 +283,23 @@ namespace GarraTia
         #region デスクトップシールドアイコンをbitmapimageで取得
         private BitmapImage GetShieldImage()
         {
-            SHSTOCKICONINFO saskIconFolderProperties = new SHSTOCKICONINFO();
+            SHSTOCKICONINFO stockIconInfo = new SHSTOCKICONINFO();
             // cbSize has to hold the struct size before the call, or the shell rejects the
             // request.
-            saskIconFolderProperties.cbSize = (uint)Marshal.SizeOf(typeof(SHSTOCKICONINFO));
+            stockIconInfo.cbSize = (uint)Marshal.SizeOf(typeof(SHSTOCKICONINFO));
             // A non-zero HRESULT is turned into an exception, so hIcon is only used after a
             // successful call.
             Marshal.ThrowExceptionForHR(SHGetStockIconInfo(SHSTOCKICONID.SIID_SHIELD,
-                    SHGSI.SHGSI_ICON, ref saskIconFolderProperties));
+                    SHGSI.SHGSI_ICON, ref stockIconInfo));
 
             BitmapSource myBitMapSource = Imaging.CreateBitmapSourceFromHIcon(
-            saskIconFolderProperties.hIcon,
+            stockIconInfo.hIcon,
             Int32Rect.Empty,
             BitmapSizeOptions.FromEmptyOptions());
 
             // With SHGSI_ICON the caller owns the returned icon handle, so it is destroyed here
             // once the WPF bitmap has been built from it.
-            DestroyIcon(saskIconFolderProperties.hIcon);
+            DestroyIcon(stockIconInfo.hIcon);
 
             // The bitmap is re-encoded to PNG and loaded from a fresh array-backed stream. This
             // means the returned image does not depend on memoryStream, which is closed below.
