@@ -18,7 +18,7 @@ using File = System.IO.File;
 namespace GarraTia.Tests
 {
     /// <summary>
-    /// The update check (job 16) and the update page (job 17) under mono, through the InsMan.Cmn
+    /// The update check and the update page under mono, through the InsMan.Cmn
     /// members GarraTia's App calls in its order (App itself is a WPF type that mono cannot load),
     /// with a registry of their own and the stand-in server on a free loopback port.
     /// </summary>
