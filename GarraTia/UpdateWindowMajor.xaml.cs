@@ -543,7 +543,7 @@ namespace GarraTia
         }
         #endregion
 
-        private void hyperlinkPrivacy_RequestNavigate(object sender, RoutedEventArgs e)
+        private void updateInfoButton_Click(object sender, RoutedEventArgs e)
         {
             Log.InstallStep(@"更新内容を開く", false);
             string url = GetNewFeatureNoteUrl();
