@@ -229,7 +229,7 @@ namespace WebBkAccess
             }
         }
 
-        private void SelectPlanForm_Load(object sender, EventArgs e)
+        private void SelectUploadPlanForm_Load(object sender, EventArgs e)
         {
             this.Icon = this.isBsMode ?Properties.Resources.CG2000 : Properties.Resources.CGBK;
 
@@ -312,7 +312,7 @@ namespace WebBkAccess
         {
             dataManagement.Usagedata(ref usagedata);
             UpdateUsageLabel();
-            UpdateCapcityMessage();
+            UpdateCapacityMessage();
         }
 
         private void UpdateUsageLabel()
@@ -378,7 +378,7 @@ namespace WebBkAccess
             }
         }
 
-        private bool IsNoFreeCapactiy()
+        private bool IsNoFreeCapacity()
         {
             return this.usagedata.grade_limit < this.usagedata.used_size;
         }
@@ -442,14 +442,14 @@ namespace WebBkAccess
             return labelLocationX;
         }
 
-        private void UpdateCapcityMessage()
+        private void UpdateCapacityMessage()
         {
             UpdateCalcAndUploadButton();
             if( this.state != State.None )
             {
                 return;
             }
-            if( IsNoFreeCapactiy() )
+            if( IsNoFreeCapacity() )
             {
                 this.label_notify.Visible = true;
                 this.label_notify.Text = "空き容量がないためプランのアップロードはできません。";
@@ -1309,7 +1309,7 @@ namespace WebBkAccess
             if( !CheckFileSize() ) {
                 return;
             }
-            if( IsNoFreeCapactiy() ) {
+            if( IsNoFreeCapacity() ) {
                 MessageBox.Show("空き容量がないためプランのアップロードはできません。");
                 return;
             }
@@ -1388,7 +1388,7 @@ namespace WebBkAccess
                 // work starts.
                 UpdatePlanList();
                 string articleID, articleName;
-                bool isGetArticlInfo = GetSelectedArticleInfo(out articleID, out articleName);
+                bool isGetArticleInfo = GetSelectedArticleInfo(out articleID, out articleName);
                 var pu = new Progress<UploadInfo>(DoUpload);
                 var pc = new Progress<CompressInfo>(DoCompress);
                 await Task.Run(() => {
@@ -1406,7 +1406,7 @@ namespace WebBkAccess
                     }
                     if(checkFileSize)
                     {
-                        if( isGetArticlInfo ) {
+                        if( isGetArticleInfo ) {
                             Upload.Run(pu, articleID, articleName, infos, this.isUploadToDefault, ref dataManagement);
                         } else {
                             MessageBox.Show("施主名を選択または入力していないためプランのアップロードはできません。");
@@ -2428,7 +2428,7 @@ namespace WebBkAccess
             this.Name = "SelectUploadPlanForm";
             this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
             this.FormClosing += new System.Windows.Forms.FormClosingEventHandler(this.SelectUploadPlanForm_FormClosing);
-            this.Load += new System.EventHandler(this.SelectPlanForm_Load);
+            this.Load += new System.EventHandler(this.SelectUploadPlanForm_Load);
             this.SizeChanged += new System.EventHandler(this.SelectUploadPlanForm_SizeChanged);
             this.panel_load.ResumeLayout(false);
             this.panel_load.PerformLayout();
