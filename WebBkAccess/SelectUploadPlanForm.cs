@@ -340,13 +340,13 @@ namespace WebBkAccess
             double mastersUsageSize = usagedata.used_size_enabled ? usagedata.used_masters_size : 0;
             // An over-limit account shows the bar scaled to the used size, with no free segment,
             // so the bars never run past the form.
-            var outover = usagedata.grade_limit < usagedata.used_size;
+            var isOverLimit = usagedata.grade_limit < usagedata.used_size;
             // Free space is the limit minus every category, but only when the limit is not
             // exceeded. For example, limit 10, plans 3, contents 2, pages 1 and masters 0.5 give a
             // free size of 3.5. When the breakdown is disabled, the whole used size is counted as
             // plans and the other categories are zero.
-            double freeSize = outover ? 0 : usagedata.grade_limit - planUsageSize - dataUsageSize - pagesUsageSize - mastersUsageSize;
-            double maxSize = outover ? usagedata.used_size : usagedata.grade_limit;
+            double freeSize = isOverLimit ? 0 : usagedata.grade_limit - planUsageSize - dataUsageSize - pagesUsageSize - mastersUsageSize;
+            double maxSize = isOverLimit ? usagedata.used_size : usagedata.grade_limit;
             // The bars are laid side by side. Each call returns the x position where the next
             // segment must start, so the order here is the order on screen, with the free segment
             // last.
@@ -359,17 +359,17 @@ namespace WebBkAccess
             labelLocationX = UpdateCapacityLabel(ref mastersCapacityLabel, mastersUsageSize, maxSize, labelWidth, labelLocationX,
                                       "マスター");
 
-            if( outover ) {
+            if( isOverLimit ) {
                 freeCapacityLabel.Visible = false;
             } else {
-                var labelWidth2 = ( int )( labelWidth * freeSize / maxSize );
-                freeCapacityLabel.Size = new System.Drawing.Size(labelWidth2, freeCapacityLabel.Height);
+                var freeLabelWidth = ( int )( labelWidth * freeSize / maxSize );
+                freeCapacityLabel.Size = new System.Drawing.Size(freeLabelWidth, freeCapacityLabel.Height);
                 freeCapacityLabel.Location = new System.Drawing.Point(labelLocationX, labelTop);
                 // Below 70 px no caption fits, and below 140 px only the short caption fits. The
                 // tooltip always carries the full text.
-                if( labelWidth2 < 70 )
+                if( freeLabelWidth < 70 )
                     freeCapacityLabel.Text = "";
-                else if( labelWidth2 < 140 )
+                else if( freeLabelWidth < 140 )
                     freeCapacityLabel.Text = "空き容量";
                 else
                     freeCapacityLabel.Text = this.no_upload ? "空き容量：-GB" : string.Format("空き容量：{0}GB", freeSize);
@@ -842,9 +842,9 @@ namespace WebBkAccess
             TreeNode[] foundNodes = parentNode.Nodes.Find(nodeName, false);
             // A folder node with this key is reused if it already exists, so plans sharing a
             // folder end up under one node.
-            TreeNode tn = 0 < foundNodes.Length ? foundNodes[0] : parentNode.Nodes.Add(nodeName, nodeName);
+            TreeNode folderNode = 0 < foundNodes.Length ? foundNodes[0] : parentNode.Nodes.Add(nodeName, nodeName);
 
-            AddTreeNodes(ref tn, nodeNames.Skip(1).ToList(), planInfo);
+            AddTreeNodes(ref folderNode, nodeNames.Skip(1).ToList(), planInfo);
         }
 
         private void SetTreeItemBsMode()
@@ -957,9 +957,9 @@ namespace WebBkAccess
                 }
                 // The property node is keyed by its id. The BkMode helpers look it up by that key
                 // to tell whether the property survived filtering.
-                TreeNode ParentNode = parentNode.Nodes.Add(info.id, info.name);
-                ParentNode.Tag = info;
-                ParentNode.Checked = false;
+                TreeNode bukkenNode = parentNode.Nodes.Add(info.id, info.name);
+                bukkenNode.Tag = info;
+                bukkenNode.Checked = false;
                 // A property with no visible plans stays "all selected", but its node is removed
                 // just below.
                 bool allSelect = true;
@@ -976,7 +976,7 @@ namespace WebBkAccess
                         plan.is_upload = false;
                         continue;
                     }
-                    TreeNode node = ParentNode.Nodes.Add(plan.id, GetPlanText(plan));
+                    TreeNode node = bukkenNode.Nodes.Add(plan.id, GetPlanText(plan));
                     node.Checked = plan.is_upload;
                     allSelect &= node.Checked;
                     node.Tag = plan;
@@ -986,11 +986,11 @@ namespace WebBkAccess
                 }
                 // プラン全てにチェックありなら物件名にもチェック入れる
                 if( allSelect )
-                    ParentNode.Checked = true;
+                    bukkenNode.Checked = true;
 
                 // プランがない場合は物件名グループは表示しない
-                if( ParentNode.GetNodeCount(true) == 0 ) {
-                    ParentNode.Remove();
+                if( bukkenNode.GetNodeCount(true) == 0 ) {
+                    bukkenNode.Remove();
                 }
                 UpdateBukkenNode(info.id);
             }
@@ -1215,9 +1215,9 @@ namespace WebBkAccess
         {
             // Usage and limit arrive in GB while plan sizes are in bytes, so both sides are
             // converted to bytes before the comparison.
-            double used_giga = ToBytes(usagedata.used_size) + file_size;
-            double grade_giga = ToBytes(usagedata.grade_limit);
-            return used_giga <= grade_giga;
+            double used_bytes = ToBytes(usagedata.used_size) + file_size;
+            double grade_bytes = ToBytes(usagedata.grade_limit);
+            return used_bytes <= grade_bytes;
         }
 
         double ToBytes(double giga_bytes)
@@ -1389,13 +1389,13 @@ namespace WebBkAccess
                 UpdatePlanList();
                 string articleID, articleName;
                 bool isGetArticleInfo = GetSelectedArticleInfo(out articleID, out articleName);
-                var pu = new Progress<UploadInfo>(DoUpload);
-                var pc = new Progress<CompressInfo>(DoCompress);
+                var uploadProgress = new Progress<UploadInfo>(DoUpload);
+                var compressProgress = new Progress<CompressInfo>(DoCompress);
                 await Task.Run(() => {
                     var infos = GetBukkenInfoForProcess();
                     // Compression runs first because it produces the file sizes that the capacity
                     // check after it relies on.
-                    Compress.Run(pc, infos);
+                    Compress.Run(compressProgress, infos);
                     // The size limit per plan is checked once compression has measured the plans.
                     bool checkFileSize = CheckFileSize();
 
@@ -1407,7 +1407,7 @@ namespace WebBkAccess
                     if(checkFileSize)
                     {
                         if( isGetArticleInfo ) {
-                            Upload.Run(pu, articleID, articleName, infos, this.isUploadToDefault, ref dataManagement);
+                            Upload.Run(uploadProgress, articleID, articleName, infos, this.isUploadToDefault, ref dataManagement);
                         } else {
                             MessageBox.Show("施主名を選択または入力していないためプランのアップロードはできません。");
                         }
@@ -1645,9 +1645,9 @@ namespace WebBkAccess
                     var plan = item.Tag as PlanInfo;
                     result += plan.is_upload?plan.file_size: 0;
                 } else {
-                    long i = UpdateTreeNodeBsMode(item.Nodes);
-                    result += i;
-                    item.Text = GetNodeText(item.Name, i);
+                    long folderSize = UpdateTreeNodeBsMode(item.Nodes);
+                    result += folderSize;
+                    item.Text = GetNodeText(item.Name, folderSize);
                 }
             }
             return result;
@@ -1704,12 +1704,12 @@ namespace WebBkAccess
         {
             Common.GetLogger().Trace("プランノードの更新開始");
 
-            var lefts = this.treeView_plan.Nodes[0].Nodes.Find(plan_info.id, true);
+            var planNodes = this.treeView_plan.Nodes[0].Nodes.Find(plan_info.id, true);
             // Same single-match rule as when reading checks: the node is updated only if exactly
             // one node has this plan's id.
-            if( lefts != null && lefts.Count() == 1 ) {
-                lefts[0].Text = GetPlanText(plan_info);
-                lefts[0].Tag = plan_info;
+            if( planNodes != null && planNodes.Count() == 1 ) {
+                planNodes[0].Text = GetPlanText(plan_info);
+                planNodes[0].Tag = plan_info;
             }
 
             Common.GetLogger().Trace("プランノードの更新終了");
