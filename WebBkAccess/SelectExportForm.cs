@@ -327,12 +327,12 @@ namespace WebBkAccess
                 // An existing child with the same name is reused, so paths that share a prefix
                 // merge into one branch. Nodes are added with name as their key, which is what
                 // lets Find match them.
-                TreeNode _parentNode =
+                TreeNode folderNode =
                     (parentNode.Nodes.Find(name, false).Length != 0) ?
                     parentNode.Nodes.Find(name, false)[0] :
                     parentNode.Nodes.Add(name, name, RADIOOFF, RADIOOFF);
 
-                AddTreeNodes(_parentNode, nodeNames.Skip(1).ToList());
+                AddTreeNodes(folderNode, nodeNames.Skip(1).ToList());
             }
         }
         /// <summary>
