@@ -125,7 +125,7 @@ namespace WebBkAccess
         /// </summary>
         private void EnableControls(bool is_process_start)
         {
-            label4.Visible = button_refPath.Visible = output_bs;
+            label_refPath.Visible = button_refPath.Visible = output_bs;
 
             button_refPath.Enabled = !is_process_start;
             treeView_target.Enabled = !is_process_start;
@@ -147,7 +147,7 @@ namespace WebBkAccess
         /// </summary>
         private void InitLabel()
         {
-            label3.Text = output_bs ? "エクスポート先のフォルダを選択してください" : "エクスポート先の施主名を選択してください";
+            label_guide.Text = output_bs ? "エクスポート先のフォルダを選択してください" : "エクスポート先の施主名を選択してください";
         }
         /// <summary>
         /// ツリーに追加する値を取得する
@@ -499,9 +499,9 @@ namespace WebBkAccess
         {
             this.components = new System.ComponentModel.Container();
             System.ComponentModel.ComponentResourceManager resources = new System.ComponentModel.ComponentResourceManager(typeof(SelectExportForm));
-            this.label3 = new System.Windows.Forms.Label();
+            this.label_guide = new System.Windows.Forms.Label();
             this.imageList_treeview = new System.Windows.Forms.ImageList(this.components);
-            this.label4 = new System.Windows.Forms.Label();
+            this.label_refPath = new System.Windows.Forms.Label();
             this.button_refPath = new System.Windows.Forms.Button();
             this.button_export = new System.Windows.Forms.Button();
             this.button_help = new System.Windows.Forms.Button();
@@ -512,14 +512,14 @@ namespace WebBkAccess
             this.panel_load.SuspendLayout();
             this.SuspendLayout();
             // 
-            // label3
+            // label_guide
             // 
-            this.label3.AutoSize = true;
-            this.label3.Location = new System.Drawing.Point(9, 17);
-            this.label3.Name = "label3";
-            this.label3.Size = new System.Drawing.Size(203, 15);
-            this.label3.TabIndex = 0;
-            this.label3.Text = "エクスポート先の施主名を選択してください";
+            this.label_guide.AutoSize = true;
+            this.label_guide.Location = new System.Drawing.Point(9, 17);
+            this.label_guide.Name = "label_guide";
+            this.label_guide.Size = new System.Drawing.Size(203, 15);
+            this.label_guide.TabIndex = 0;
+            this.label_guide.Text = "エクスポート先の施主名を選択してください";
             // 
             // imageList_treeview
             // 
@@ -528,16 +528,16 @@ namespace WebBkAccess
             this.imageList_treeview.Images.SetKeyName(0, "radio_off.png");
             this.imageList_treeview.Images.SetKeyName(1, "radio_on.png");
             // 
-            // label4
+            // label_refPath
             // 
-            this.label4.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
-            this.label4.AutoSize = true;
-            this.label4.Location = new System.Drawing.Point(456, 17);
-            this.label4.Name = "label4";
-            this.label4.Size = new System.Drawing.Size(95, 15);
-            this.label4.TabIndex = 0;
-            this.label4.Text = "物件データ参照先";
-            this.label4.Visible = false;
+            this.label_refPath.Anchor = ((System.Windows.Forms.AnchorStyles)((System.Windows.Forms.AnchorStyles.Top | System.Windows.Forms.AnchorStyles.Right)));
+            this.label_refPath.AutoSize = true;
+            this.label_refPath.Location = new System.Drawing.Point(456, 17);
+            this.label_refPath.Name = "label_refPath";
+            this.label_refPath.Size = new System.Drawing.Size(95, 15);
+            this.label_refPath.TabIndex = 0;
+            this.label_refPath.Text = "物件データ参照先";
+            this.label_refPath.Visible = false;
             // 
             // button_refPath
             // 
@@ -632,8 +632,8 @@ namespace WebBkAccess
             this.Controls.Add(this.button_export);
             this.Controls.Add(this.button_refPath);
             this.Controls.Add(this.treeView_target);
-            this.Controls.Add(this.label4);
-            this.Controls.Add(this.label3);
+            this.Controls.Add(this.label_refPath);
+            this.Controls.Add(this.label_guide);
             this.Font = new System.Drawing.Font("Meiryo UI", 9F);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));
             this.Margin = new System.Windows.Forms.Padding(3, 4, 3, 4);
@@ -648,8 +648,8 @@ namespace WebBkAccess
         }
 
         private System.ComponentModel.IContainer components;
-        private Label label3;
-        private Label label4;
+        private Label label_guide;
+        private Label label_refPath;
         private Button button_refPath;
         private Button button_export;
         private Button button_help;
