@@ -214,7 +214,7 @@ namespace WebBkAccess
             }
             this.dataManagement = _dataManagement;
             this.planPaths = planPaths;
-            this.label5.Visible = false;
+            this.label_staff.Visible = false;
             this.staffComboBox.Visible = false;
             // Without the role boxes, the export checkbox moves into the freed slot.
             this.checkBox_export.Location = this.checkBox_sekisan.Location;
@@ -1993,7 +1993,7 @@ namespace WebBkAccess
             this.staffComboBox = new System.Windows.Forms.ComboBox();
             this.label3 = new System.Windows.Forms.Label();
             this.label4 = new System.Windows.Forms.Label();
-            this.label5 = new System.Windows.Forms.Label();
+            this.label_staff = new System.Windows.Forms.Label();
             this.checkBox_eigyo = new System.Windows.Forms.CheckBox();
             this.checkBox_sekkei = new System.Windows.Forms.CheckBox();
             this.checkBox_sekisan = new System.Windows.Forms.CheckBox();
@@ -2203,15 +2203,15 @@ namespace WebBkAccess
             this.label4.TabIndex = 14;
             this.label4.Text = "～";
             // 
-            // label5
+            // label_staff
             // 
-            this.label5.AutoSize = true;
-            this.label5.Font = new System.Drawing.Font("Meiryo UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
-            this.label5.Location = new System.Drawing.Point(9, 44);
-            this.label5.Name = "label5";
-            this.label5.Size = new System.Drawing.Size(43, 15);
-            this.label5.TabIndex = 3;
-            this.label5.Text = "担当者";
+            this.label_staff.AutoSize = true;
+            this.label_staff.Font = new System.Drawing.Font("Meiryo UI", 9F, System.Drawing.FontStyle.Regular, System.Drawing.GraphicsUnit.Point, ((byte)(128)));
+            this.label_staff.Location = new System.Drawing.Point(9, 44);
+            this.label_staff.Name = "label_staff";
+            this.label_staff.Size = new System.Drawing.Size(43, 15);
+            this.label_staff.TabIndex = 3;
+            this.label_staff.Text = "担当者";
             // 
             // checkBox_eigyo
             // 
@@ -2400,7 +2400,7 @@ namespace WebBkAccess
             this.Controls.Add(this.checkBox_sekisan);
             this.Controls.Add(this.checkBox_sekkei);
             this.Controls.Add(this.checkBox_eigyo);
-            this.Controls.Add(this.label5);
+            this.Controls.Add(this.label_staff);
             this.Controls.Add(this.label4);
             this.Controls.Add(this.label3);
             this.Controls.Add(this.staffComboBox);
@@ -2455,7 +2455,7 @@ namespace WebBkAccess
         private System.Windows.Forms.ComboBox staffComboBox;
         private System.Windows.Forms.Label label3;
         private System.Windows.Forms.Label label4;
-        private System.Windows.Forms.Label label5;
+        private System.Windows.Forms.Label label_staff;
         private System.Windows.Forms.CheckBox checkBox_eigyo;
         private System.Windows.Forms.CheckBox checkBox_sekkei;
         private System.Windows.Forms.CheckBox checkBox_sekisan;
