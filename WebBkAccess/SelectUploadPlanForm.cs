@@ -603,14 +603,14 @@ namespace WebBkAccess
             // The file count is taken once to size the progress bar. Each step below advances it
             // by one, whether or not the folder was accepted.
             this.Invoke(new Action<int>((count) => {
-                label_load.Text = $"プラン一覧の読込中です";
+                label_load.Text = "プラン一覧の読込中です";
                 progressBar_load.Minimum = 0;
                 progressBar_load.Maximum = count;
             }), files.Count());
             int step = 0;
             foreach( string file in files ) {
                 if( !Common.IsHiddenDirectory(new System.IO.DirectoryInfo(file)) ) {
-                    WebBkAccess.PlanInfo info = new PlanInfo();
+                    PlanInfo info = new PlanInfo();
                     if( GetPlanInfoFromGaiyou(ref info, file) ) {
                         planInfos.Add(info);
                     }
@@ -1429,7 +1429,7 @@ namespace WebBkAccess
                 string emsg = "アップロード中にエラーが発生しました。";
                 // A numeric exception message becomes the detail code; anything else gives 0. For
                 // example, the result reads "<100-000>".
-                int.TryParse(ex.Message.ToString(), out retcode);
+                int.TryParse(ex.Message, out retcode);
                 emsg = emsg + "<" + ecode + "-" + retcode.ToString("000") + ">";
                 MessageBox.Show(emsg, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 state = State.None;
@@ -1523,7 +1523,7 @@ namespace WebBkAccess
                 int divcode = (int)ErrorCode.DoUpload;
                 string ecode = divcode.ToString("000");
                 string emsg = "アップロード中にエラーが発生しました。";
-                int.TryParse(ex.Message.ToString(), out retcode);
+                int.TryParse(ex.Message, out retcode);
                 emsg = emsg + "<" + ecode + "-" + retcode.ToString("000") + ">";
                 MessageBox.Show(emsg, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -1565,7 +1565,7 @@ namespace WebBkAccess
                 int divcode = (int)ErrorCode.OnCompressAsync;
                 string ecode = divcode.ToString("000");
                 string emsg = "容量計算中にエラーが発生しました。";
-                int.TryParse(ex.Message.ToString(), out retcode);
+                int.TryParse(ex.Message, out retcode);
                 emsg = emsg + "<" + ecode + "-" + retcode.ToString("000") + ">";
                 MessageBox.Show(emsg, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
                 state = State.None;
@@ -1607,7 +1607,7 @@ namespace WebBkAccess
                 int divcode = (int)ErrorCode.DoCompress;
                 string ecode = divcode.ToString("000");
                 string emsg = "容量計算中にエラーが発生しました。";
-                int.TryParse(ex.Message.ToString(), out retcode);
+                int.TryParse(ex.Message, out retcode);
                 emsg = emsg + "<" + ecode + "-" + retcode.ToString("000") + ">";
                 MessageBox.Show(emsg, Common.GetMessageBoxTitle(), MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
@@ -1900,7 +1900,7 @@ namespace WebBkAccess
                 }
             }
             // テンポラリのカタログ画像のファイルを削除する
-            string path = System.IO.Path.Combine(Common.GetAsCloudTempPath(), $"THUMB.zip");
+            string path = System.IO.Path.Combine(Common.GetAsCloudTempPath(), "THUMB.zip");
             if( System.IO.File.Exists(path) ) {
                 System.IO.File.Delete(path);
             }
