@@ -1143,11 +1143,11 @@ namespace WebBkAccess
             TreeNode rootNode = treeView_plan.Nodes[0];
             planInfos.ForEach((i) => {
                 // プランのIDで検索した結果、ピッタリ一件だけヒットするなら状態更新
-                TreeNode[] planNode = rootNode.Nodes.Find(i.id, true);
+                TreeNode[] planNodes = rootNode.Nodes.Find(i.id, true);
                 // Only an unambiguous match is applied. Zero or several nodes with the same key
                 // leave the plan's state unchanged.
-                if( planNode != null && planNode.Count() == 1 ) {
-                    i.is_upload = planNode[ 0 ].Checked;
+                if( planNodes != null && planNodes.Count() == 1 ) {
+                    i.is_upload = planNodes[ 0 ].Checked;
                 }
             });
             Common.GetLogger().Trace("アップロードするプランリストの取得終了");
@@ -1718,12 +1718,12 @@ namespace WebBkAccess
         private void UpdatePlanNodeBkMode(PlanInfo plan_info)
         {
             Common.GetLogger().Trace("プランノードの更新開始");
-            var bukken = this.treeView_plan.Nodes[0].Nodes[plan_info.bukken_id];
-            if( bukken != null ) {
-                var plan = bukken.Nodes[plan_info.id];
-                if( plan != null ) {
-                    plan.Text = GetPlanText(plan_info);
-                    plan.Tag = plan_info;
+            var bukkenNode = this.treeView_plan.Nodes[0].Nodes[plan_info.bukken_id];
+            if( bukkenNode != null ) {
+                var planNode = bukkenNode.Nodes[plan_info.id];
+                if( planNode != null ) {
+                    planNode.Text = GetPlanText(plan_info);
+                    planNode.Tag = plan_info;
                 }
             }
             Common.GetLogger().Trace("プランノードの更新終了");
