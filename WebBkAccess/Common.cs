@@ -367,7 +367,7 @@ namespace WebBkAccess
         /// WebBkAccess.ini のパスを返す
         /// </summary>
         /// <returns></returns>
-        public static string GetWebBkAccessIniFileParh()
+        public static string GetWebBkAccessIniFilePath()
         {
             return Directory.GetParent(Path.GetDirectoryName(GetAppPath(true))) + @"\EXES\WebBkAccess.ini";
         }
@@ -490,7 +490,7 @@ namespace WebBkAccess
             return GetAppPath(true) + @"WebBkAgent.ini";
         }
 
-        public static string GeSysSetngIniPath()
+        public static string GetSysSetngIniPath()
         {
             return Path.Combine(GetAppPath(true), "SYSSETNG.INI");
         }
@@ -502,7 +502,7 @@ namespace WebBkAccess
         public static string GetBukkenSentakuDataPath(bool need_delimiter = false)
         {
 
-            IniFile entranceFile = new IniFile(GeSysSetngIniPath());
+            IniFile entranceFile = new IniFile(GetSysSetngIniPath());
             string data_path;
             entranceFile.GetIniString("ｼｽﾃﾑﾊﾟｽ", "物件領域", out data_path);
             return Path.Combine(GetRootPath(), data_path.TrimEnd('\\')) +  (need_delimiter ? @"\" : "");
@@ -1017,7 +1017,7 @@ namespace WebBkAccess
         /// 起動画面中央にフォームの位置をセットします。
         /// </summary>
         /// <param name="form"></param>
-        public static void SetCenterFrom(Form form)
+        public static void SetCenterForm(Form form)
         {
             Rectangle scope = System.Windows.Forms.Screen.GetBounds(Cursor.Position);
             form.Left = (scope.Left + scope.Right) / 2 - form.Width / 2;

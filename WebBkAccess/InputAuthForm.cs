@@ -51,7 +51,7 @@ namespace WebBkAccess
         private void InputAuthForm_Load(object sender, EventArgs e)
         {
             Icon = Common.IsBukkenSentakuMode() ? Properties.Resources.CG2000 : Properties.Resources.CGBK;
-            Common.SetCenterFrom(this);
+            Common.SetCenterForm(this);
         }
 
         private void InitializeComponent()

@@ -44,7 +44,7 @@ namespace WebBkAccess
         private void SelectDownload3DDForm_Load(object sender, EventArgs e)
         {
             Icon = Properties.Resources.CGBK;
-            Common.SetCenterFrom(this);
+            Common.SetCenterForm(this);
 
             // このモードは認証画面を表示せずログイン済みとして扱う（トークンは起動引数から）
             Common.Login(ref dataManagement, ProgramMode.Download3DD);

@@ -235,7 +235,7 @@ namespace WebBkAccess
 
             EnableControls(true);
 
-            Common.SetCenterFrom(this);
+            Common.SetCenterForm(this);
 
             InitDateTimePicker();
 
@@ -1928,7 +1928,7 @@ namespace WebBkAccess
         private bool GetSkipCheck_Ini()
         {
             string skip_str = "";
-            IniFile ini = new IniFile(Common.GetWebBkAccessIniFileParh());
+            IniFile ini = new IniFile(Common.GetWebBkAccessIniFilePath());
             ini.GetIniString("SelectUploadPlan", "SkipCheck", out skip_str);
             // Only "Y" turns skipping on. A missing or other value means off.
             return skip_str == "Y";
@@ -1936,7 +1936,7 @@ namespace WebBkAccess
 
         private void SetSkipCheck_Ini()
         {
-            IniFile ini = new IniFile(Common.GetWebBkAccessIniFileParh());
+            IniFile ini = new IniFile(Common.GetWebBkAccessIniFilePath());
             if( this.checkBox_skip.Checked ) {
                 ini.SetIniString("SelectUploadPlan", "SkipCheck", "Y");
             } else {
