@@ -695,12 +695,12 @@ namespace WebBkAccess
                 //10Kbyteまで受け付ける
                 StringBuilder sb = new StringBuilder(1024 * 10);
 
-                CommandA mi = (CommandA)unmanaged_link.MethodGen(typeof(CommandA), "SevenZip");
+                CommandA command = (CommandA)unmanaged_link.MethodGen(typeof(CommandA), "SevenZip");
 
                 string parameter = includeBaseDirectory
                     ? string.Format(@"a -tzip -mx=5 -hide -mmt=on -mcu=on ""{0}"" -r ""{1}""", output_path, source_path.TrimEnd('\\'))
                     : string.Format(@"a -tzip -mx=5 -hide -mmt=on -mcu=on ""{0}"" -r ""{1}\*""", output_path, source_path.TrimEnd('\\'));
-                int result = mi(IntPtr.Zero, parameter, sb, sb.Capacity - 1);
+                int result = command(IntPtr.Zero, parameter, sb, sb.Capacity - 1);
                 if (result == 0)
                 {
                     GetLogger().Trace("7-zip32.dllによる圧縮に成功しました");
@@ -754,20 +754,20 @@ namespace WebBkAccess
 
                 bool return_value = true;
 
-                INDIVIDUALINFOA stores;
-                int result = find_first(hArch, "*", out stores);
+                INDIVIDUALINFOA store;
+                int result = find_first(hArch, "*", out store);
                 while (result == 0)
                 {
-                    if (method != null ? method(stores.szFileName) : true)
+                    if (method != null ? method(store.szFileName) : true)
                     {
-                        string o = Path.Combine(output_path, stores.szFileName);
-                        if (!IsPathInsideFolder(output_path, o))
+                        string output_file = Path.Combine(output_path, store.szFileName);
+                        if (!IsPathInsideFolder(output_path, output_file))
                         {
-                            GetLogger().Warn(string.Format("{0} は出力先フォルダの外を指しているため解凍しません", stores.szFileName));
+                            GetLogger().Warn(string.Format("{0} は出力先フォルダの外を指しているため解凍しません", store.szFileName));
                         }
-                        else if (o.Substring(o.Length - 1) == @"\")//ディレクトリーかどうか
+                        else if (output_file.Substring(output_file.Length - 1) == @"\")//ディレクトリーかどうか
                         {
-                            Directory.CreateDirectory(o);
+                            Directory.CreateDirectory(output_file);
                         }
                         else
                         {
@@ -775,15 +775,15 @@ namespace WebBkAccess
                             //10Kbyteまで受け付ける
                             StringBuilder sb = new StringBuilder(1024 * 10);
 
-                            CommandA mi = (CommandA)unmanaged_link.MethodGen(typeof(CommandA), "SevenZip");
+                            CommandA command = (CommandA)unmanaged_link.MethodGen(typeof(CommandA), "SevenZip");
 
-                            string parameter = string.Format(@"e -aoa -hide -mmt=on -y ""{0}"" -o""{1}"" -i!""{2}""", source_path, Path.GetDirectoryName(o), stores.szFileName);
+                            string parameter = string.Format(@"e -aoa -hide -mmt=on -y ""{0}"" -o""{1}"" -i!""{2}""", source_path, Path.GetDirectoryName(output_file), store.szFileName);
 
-                            int result_comand = mi(IntPtr.Zero, parameter, sb, sb.Capacity - 1);
+                            int result_command = command(IntPtr.Zero, parameter, sb, sb.Capacity - 1);
 
-                            extract_files.Add(output_path + stores.szFileName);
+                            extract_files.Add(output_path + store.szFileName);
 
-                            if (result_comand != 0)
+                            if (result_command != 0)
                             {
                                 return_value = false; // 解凍途中でのエラーの場合
                                 GetLogger().Error("7-zip32.dllによる解凍に失敗しました");
@@ -794,7 +794,7 @@ namespace WebBkAccess
                         }
                     }
 
-                    result = find_next(hArch, out stores);
+                    result = find_next(hArch, out store);
                 }
 
                 close_archive(hArch);
