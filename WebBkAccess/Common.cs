@@ -687,7 +687,7 @@ namespace WebBkAccess
         /// <returns>0　：OK, -1　：不正な呼び出し</returns>
         public static int Compress(string output_path, string source_path, bool includeBaseDirectory)
         {
-            using (UnmanagedLink unmanaged_link = new UnmanagedLink(@Get7zipDllPath()))
+            using (UnmanagedLink unmanaged_link = new UnmanagedLink(Get7zipDllPath()))
             {
                 GetLogger().Trace("7-zip32.dllによる圧縮を開始します");
                 GetLogger().Trace(source_path + " → " + output_path);
@@ -733,7 +733,7 @@ namespace WebBkAccess
 
         public static bool Decompress(ref List<string> extract_files, string output_path, string source_path, CheckTargetDelegate method = null)
         {
-            using (UnmanagedLink unmanaged_link = new UnmanagedLink(@Get7zipDllPath()))
+            using (UnmanagedLink unmanaged_link = new UnmanagedLink(Get7zipDllPath()))
             {
 
                 GetLogger().Trace("7-zip32.dllによる解凍を開始します");
@@ -857,7 +857,7 @@ namespace WebBkAccess
         public static bool GetZipStoreList(ref List<INDIVIDUALINFOA> stores, string source_path)
         {
 
-            using (UnmanagedLink unmanaged_link = new UnmanagedLink(@Get7zipDllPath()))
+            using (UnmanagedLink unmanaged_link = new UnmanagedLink(Get7zipDllPath()))
             {
 
                 GetLogger().Trace("7-zip32.dllによるファイル一覧取得を開始します");
@@ -1050,7 +1050,7 @@ namespace WebBkAccess
         /// <param name="height">リサイズ後の Height (px)</param>
         public static void ResizeImageWhileMaintainingAspectRatio(Image image, string destinationFile, System.Drawing.Imaging.ImageFormat imageFormat, int width, int height)
         {
-            float ratio = Math.Max((float)width / (float)image.Width, (float)height / (float)image.Height);
+            float ratio = Math.Max((float)width / image.Width, (float)height / image.Height);
 
             using (Bitmap bitmap = new Bitmap(width, height))
             {
