@@ -250,9 +250,9 @@ namespace WebBkAccess
 
                     IniFile server_list = new IniFile(server_list_path);
 
-                    string data_path;
-                    server_list.GetIniString(section, "DataBaseType", out data_path);
-                    return data_path == "dbtNetworkMDB";
+                    string db_type;
+                    server_list.GetIniString(section, "DataBaseType", out db_type);
+                    return db_type == "dbtNetworkMDB";
 
                 }
                 else
@@ -1183,18 +1183,18 @@ namespace WebBkAccess
                 // プラン情報の取得
                 strSql = "SELECT BUKKEN_ID, PLAN_ID, PLAN_NAME, REC_EDIT_DATE, MEMO1, MEMO2, GROUND_FLOOR, UNDERGROUND_FLOOR FROM PLAN_LIST";
 
-                using (OleDbDataAdapter oddaCGBg = new OleDbDataAdapter(strSql, cn))
+                using (OleDbDataAdapter plan_adapter = new OleDbDataAdapter(strSql, cn))
                 {
 
                     //データセットの作成
-                    DataTable dtblCGB = new DataTable("PLAN_LIST");
+                    DataTable plan_table = new DataTable("PLAN_LIST");
 
                     //データセットに結果を取得する
-                    oddaCGBg.Fill(dtblCGB);
-                    loadStart("プラン一覧の読込中です", dtblCGB.Rows.Count);
+                    plan_adapter.Fill(plan_table);
+                    loadStart("プラン一覧の読込中です", plan_table.Rows.Count);
 
                     int i_plan = 0;
-                    foreach (DataRow row in dtblCGB.Rows)
+                    foreach (DataRow row in plan_table.Rows)
                     {
 
 
