@@ -322,9 +322,9 @@ namespace WebBkAccess
             }
             return result;
         }
-        private static bool GetBukkenId(ref string planId, string[] args)
+        private static bool GetBukkenId(ref string bukkenId, string[] args)
         {
-            var result = GetArgContents(ref planId, args, "bukken_id=");
+            var result = GetArgContents(ref bukkenId, args, "bukken_id=");
             if (!result)
             {
                 Common.GetLogger().Error("bukken_idの取得に失敗！");
