@@ -665,7 +665,7 @@ namespace WebBkAccess
             string selectedPath;
             GetPath(out selectedPath, args);
             List<string> planIds;
-            var result = GetPaths(out planIds, args);
+            GetPaths(out planIds, args);
 
             DataManagement management = new DataManagement();
             bool viewer_mode = false;
