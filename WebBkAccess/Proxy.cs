@@ -151,7 +151,6 @@ namespace WebBkAccess
                 }
             }
 
-            string uri = response.ResponseUri.AbsoluteUri;
             return $"サーバーではユーザー名とパスワードが必要です。\nサーバーからのメッセージ：{msg}";
         }
 
