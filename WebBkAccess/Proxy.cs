@@ -11,7 +11,7 @@ namespace WebBkAccess
     internal class AccessCheckClient : WebClient
     {
         /// <summary>
-        /// This property is never read in the shown code, so DownloadString still sends a normal
+        /// This property is never read, so DownloadString still sends a normal
         /// GET.
         /// </summary>
         public string Method { get; set; } = "HEAD";
