@@ -253,10 +253,10 @@ namespace WebBkAccess
             finally
             {
                 // 終了メッセージ
-                CompressInfo compress_info_max = new CompressInfo();
-                compress_info_max.message = string.Format("容量計算が終わりました");
+                CompressInfo compress_info_end = new CompressInfo();
+                compress_info_end.message = string.Format("容量計算が終わりました");
                 // This is sent on both success and failure, and always before Run's finish report.
-                _progress.Report(compress_info_max);
+                _progress.Report(compress_info_end);
             }
         }
         /// <summary>
