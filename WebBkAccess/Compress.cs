@@ -241,7 +241,7 @@ namespace WebBkAccess
                 // An exception from elsewhere has a non-numeric message, so the parse fails and
                 // err_no stays 0. For example, the code-200 failure shows "<200-200>" while an
                 // unexpected error shows "<200-000>".
-                Int32.TryParse(ex.Message.ToString(), out err_no);
+                Int32.TryParse(ex.Message, out err_no);
                 message += "<" + prefix_err_no + "-" + err_no.ToString("000") + ">";
 
                 // The dialog opens on whatever thread runs DoCompress, before the method returns
