@@ -153,9 +153,9 @@ namespace WebBkAccess
         {
             Common.GetLogger().Trace("物件選択へエクスポート");
             bool flag = true;
-            for (int i = 0; i < Enumerable.Count<ExportTargetInfo>(this.targets); i++)
+            for (int i = 0; i < this.targets.Count; i++)
             {
-                Console.Write(string.Format("message:{0} / {1}", i + 1, Enumerable.Count<ExportTargetInfo>(this.targets)));
+                Console.Write(string.Format("message:{0} / {1}", i + 1, this.targets.Count));
                 //物件登録情報の取得。
                 if (this.GetRegisterParameter(this.targets[i].article_id, this.targets[i].plan_id))
                 {
@@ -245,9 +245,9 @@ namespace WebBkAccess
             var bukkenIdDict = new Dictionary<string, string>();
 
             bool flag = true;
-            for (int i = 0; i < Enumerable.Count<ExportTargetInfo>(this.targets); i++)
+            for (int i = 0; i < this.targets.Count; i++)
             {
-                Console.Write(string.Format("message:{0} / {1}", i + 1, Enumerable.Count<ExportTargetInfo>(this.targets)));
+                Console.Write(string.Format("message:{0} / {1}", i + 1, this.targets.Count));
                 if (this.GetRegisterParameter(this.targets[i].article_id, this.targets[i].plan_id))
                 {
                     Common.GetLogger().Trace("物件MDBへ登録に必要な情報の取得に成功しました");
@@ -484,13 +484,13 @@ namespace WebBkAccess
             JObject jObject = JObject.Parse(ReadAllLine(Common.GetExportInfoJsonPath(), "utf-8"));
             this.api_domain = jObject["api_domain"].ToString();
             this.bearerToken = jObject["bearer_token"].ToString();
-            foreach (JToken current in (IEnumerable<JToken>)jObject["targets"])
+            foreach (JToken current in jObject["targets"])
             {
                 targets.Add(new ExportTargetInfo(current["article_id"].ToString(), current["plan_id"].ToString()));
             }
             // Value<bool> throws if select_destination or output_bs is missing.
-            this.select_destination = Newtonsoft.Json.Linq.Extensions.Value<bool>((IEnumerable<JToken>)jObject["select_destination"]);
-            this.output_bs = Newtonsoft.Json.Linq.Extensions.Value<bool>((IEnumerable<JToken>)jObject["output_bs"]);
+            this.select_destination = jObject["select_destination"].Value<bool>();
+            this.output_bs = jObject["output_bs"].Value<bool>();
             Common.GetLogger().Info("api_domain {0}", this.api_domain);
             return 0 < this.api_domain.Length;
         }
@@ -599,7 +599,7 @@ namespace WebBkAccess
         private void RenameFolder(string path, string v)
         {
             string[] directories = Directory.GetDirectories(path, "*", SearchOption.TopDirectoryOnly);
-            if (Enumerable.Count<string>(directories) == 1 && Path.GetFileName(directories[0]) != v)
+            if (directories.Length == 1 && Path.GetFileName(directories[0]) != v)
             {
                 Directory.Move(directories[0], Path.Combine(path, v));
             }
@@ -771,7 +771,7 @@ namespace WebBkAccess
             destDirName = sourceDirName + "_BK\\";
             Directory.CreateDirectory(destDirName);
             var filelist = Path.Combine(destDirName, "filelist.txt");
-            using (StreamWriter sw = new System.IO.StreamWriter(filelist, false, (System.Text.Encoding)new System.Text.UTF8Encoding(false)))
+            using (StreamWriter sw = new System.IO.StreamWriter(filelist, false, new System.Text.UTF8Encoding(false)))
             {
                 for (var i = 0; i < filePaths.Length; i++)
                 {
@@ -811,7 +811,7 @@ namespace WebBkAccess
 
                 // Opened for append, so the MD5 of every file ever sent from this work folder
                 // builds up in uploaded.txt.
-                using (var sw = new StreamWriter(Path.Combine(backupDir, "uploaded.txt"), true, (System.Text.Encoding)new System.Text.UTF8Encoding(false)))
+                using (var sw = new StreamWriter(Path.Combine(backupDir, "uploaded.txt"), true, new System.Text.UTF8Encoding(false)))
                 {
                     list.ForEach(delegate (string _path)
                     {
@@ -890,7 +890,7 @@ namespace WebBkAccess
             {
                 "\r\n"
             };
-            StreamReader sr = new System.IO.StreamReader(path, (System.Text.Encoding)new System.Text.UTF8Encoding(false));
+            StreamReader sr = new System.IO.StreamReader(path, new System.Text.UTF8Encoding(false));
             // Only CRLF counts as a line break, so a file with LF-only line endings is read as one
             // path.
             files = new List<string>(sr.ReadToEnd().Split(separator, StringSplitOptions.RemoveEmptyEntries));
@@ -1134,7 +1134,6 @@ namespace WebBkAccess
                 ["article_id"] = this.article_id,
                 ["plan_id"] = this.plan_id
             };
-            jObject.ToString();
             File.WriteAllText(linkedFilePath, jObject.ToString());
             return true;
         }
