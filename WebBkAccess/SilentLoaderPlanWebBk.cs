@@ -1,19 +1,15 @@
 namespace WebBkAccess
 {
-    using Microsoft.CSharp.RuntimeBinder;
-    using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using RestSharp;
     using System;
     using System.Collections.Generic;
     using System.Data.OleDb;
-    using System.Diagnostics;
     using System.Globalization;
     using System.IO;
     using System.Linq;
     using System.Net;
     using System.Net.Sockets;
-    using System.Runtime.CompilerServices;
     using System.Text;
     using System.Windows.Forms;
 
