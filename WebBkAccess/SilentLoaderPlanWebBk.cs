@@ -348,21 +348,21 @@ namespace WebBkAccess
             Common.GetLogger().Trace("物件MDBへ登録に必要な情報の取得");
             DataManagement mgr = new DataManagement();
             mgr.SetApiParameter(api_domain, this.bearerToken);
-            JObject jObject;
-            JObject jObject2;
+            JObject article;
+            JObject plan;
             //物件情報
-            if (!mgr.GetArticle(out jObject, article_id) || !mgr.GetPlan(out jObject2, article_id, plan_id))
+            if (!mgr.GetArticle(out article, article_id) || !mgr.GetPlan(out plan, article_id, plan_id))
             {
                 return false;
             }
-            JObject jObject3;
+            JObject planInfo;
             //プラン情報
-            if (!mgr.GetPlanInfo(out jObject3, article_id, plan_id))
+            if (!mgr.GetPlanInfo(out planInfo, article_id, plan_id))
             {
                 return false;
             }
             //物件MDBへ登録に必要な情報の取得
-            this.ground_floor = jObject3["body"]["ground_floor"].ToString();
+            this.ground_floor = planInfo["body"]["ground_floor"].ToString();
             // An empty ground_floor means the plan has no plan data yet. Such a plan is skipped
             // before any field of this object is overwritten.
             if (ground_floor.Length == 0)
@@ -373,18 +373,18 @@ namespace WebBkAccess
             this.article_id = article_id;
             this.plan_id = plan_id;
 
-            this.customer_name = jObject3["body"]["customer_name"].ToString();
-            this.plan_name = jObject3["body"]["plan_name"].ToString();
-            this.basement_floor = jObject3["body"]["basement_floor"].ToString();
+            this.customer_name = planInfo["body"]["customer_name"].ToString();
+            this.plan_name = planInfo["body"]["plan_name"].ToString();
+            this.basement_floor = planInfo["body"]["basement_floor"].ToString();
             // An empty basement floor is stored as "0".
             if (this.basement_floor.Length == 0)
             {
                 this.basement_floor = "0";
             }
-            this.plan_file = jObject3["body"]["plan_file"].ToString();
-            this.comment = jObject["body"]["comment"].ToString();
-            this.memo1 = jObject2["body"]["memo01"].ToString();
-            this.memo2 = jObject2["body"]["memo02"].ToString();
+            this.plan_file = planInfo["body"]["plan_file"].ToString();
+            this.comment = article["body"]["comment"].ToString();
+            this.memo1 = plan["body"]["memo01"].ToString();
+            this.memo2 = plan["body"]["memo02"].ToString();
             return true;
         }
 
@@ -480,9 +480,9 @@ namespace WebBkAccess
             JObject jObject = JObject.Parse(ReadAllLine(Common.GetExportInfoJsonPath(), "utf-8"));
             this.api_domain = jObject["api_domain"].ToString();
             this.bearerToken = jObject["bearer_token"].ToString();
-            foreach (JToken current in jObject["targets"])
+            foreach (JToken target in jObject["targets"])
             {
-                targets.Add(new ExportTargetInfo(current["article_id"].ToString(), current["plan_id"].ToString()));
+                targets.Add(new ExportTargetInfo(target["article_id"].ToString(), target["plan_id"].ToString()));
             }
             // Value<bool> throws if select_destination or output_bs is missing.
             this.select_destination = jObject["select_destination"].Value<bool>();
@@ -579,12 +579,12 @@ namespace WebBkAccess
         {
             List<Common.INDIVIDUALINFOA> list = new List<Common.INDIVIDUALINFOA>();
             Common.GetZipStoreList(ref list, path);
-            foreach (Common.INDIVIDUALINFOA current in list)
+            foreach (Common.INDIVIDUALINFOA entry in list)
             {
                 // A stored "AsData\\" entry means the archive has its own top folder. In that case
                 // it is unpacked into the webbk work folder, and otherwise into the AsData folder
                 // itself.
-                if (current.szMode == "Store" && current.szFileName == "AsData\\")
+                if (entry.szMode == "Store" && entry.szFileName == "AsData\\")
                 {
                     return true;
                 }
