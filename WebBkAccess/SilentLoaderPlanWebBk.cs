@@ -507,26 +507,26 @@ namespace WebBkAccess
                 Common.GetLogger().Warn("AsData.zipをダウンロードできませんでした");
                 return false;
             }
-            bool flag = this.IncludeAsDataFolder(Path.Combine(asCloudTempPath, "AsData.zip"));
-            string text = flag ? Common.GetWorkWebbkFolderPath() : Common.GetAsDataFolderPath();
-            if (!flag)
+            bool includesAsDataFolder = this.IncludeAsDataFolder(Path.Combine(asCloudTempPath, "AsData.zip"));
+            string decompress_path = includesAsDataFolder ? Common.GetWorkWebbkFolderPath() : Common.GetAsDataFolderPath();
+            if (!includesAsDataFolder)
             {
-                Directory.CreateDirectory(text);
+                Directory.CreateDirectory(decompress_path);
             }
             // Only nested .zip entries and entries with no extension (folders) are extracted here.
             Common.CheckTargetDelegate checkTarget = delegate (string s)
             {
-                string a = Path.GetExtension(s).ToUpper();
-                return a == ".ZIP" || a == "";
+                string extension = Path.GetExtension(s).ToUpper();
+                return extension == ".ZIP" || extension == "";
             };
-            if (!Common.Decompress(text, Path.Combine(asCloudTempPath, "AsData.zip"), checkTarget))
+            if (!Common.Decompress(decompress_path, Path.Combine(asCloudTempPath, "AsData.zip"), checkTarget))
             {
                 Common.GetLogger().Warn("AsData.zipを解凍できませんでした");
                 return false;
             }
             // If the archive's only top folder has some other name, it is renamed to AsData so the
             // rest of the code finds it.
-            this.RenameFolder(text, "AsData");
+            this.RenameFolder(decompress_path, "AsData");
             return true;
         }
 
@@ -539,32 +539,32 @@ namespace WebBkAccess
         private bool DoDownloadPlanTo(string decompress_path)
         {
             string asCloudTempPath = Common.GetAsCloudTempPath();
-            string text = Path.Combine(asCloudTempPath, "AsData.zip");
-            if (!this.Downloadfile(text, new Uri(this.plan_file)))
+            string zip_path = Path.Combine(asCloudTempPath, "AsData.zip");
+            if (!this.Downloadfile(zip_path, new Uri(this.plan_file)))
             {
                 Common.GetLogger().Warn("AsData.zipをダウンロードできませんでした");
                 return false;
             }
-            bool flag = this.IncludeAsDataFolder(text);
+            bool includesAsDataFolder = this.IncludeAsDataFolder(zip_path);
             Common.CheckTargetDelegate checkTarget = delegate (string s)
             {
-                string a = Path.GetExtension(s).ToUpper();
-                return a == ".ZIP" || a == "";
+                string extension = Path.GetExtension(s).ToUpper();
+                return extension == ".ZIP" || extension == "";
             };
-            if (!flag)
+            if (!includesAsDataFolder)
             {
                 Directory.CreateDirectory(asCloudTempPath);
             }
-            if (!Common.Decompress(asCloudTempPath, text, checkTarget))
+            if (!Common.Decompress(asCloudTempPath, zip_path, checkTarget))
             {
                 Common.GetLogger().Warn("AsData.zipを解凍できませんでした");
                 return false;
             }
             // Assumes the outer archive unpacks into an AsData folder in the temp path that holds
             // cad_data.zip. That inner archive is then extracted in full.
-            string text2 = Path.Combine(asCloudTempPath, "AsData\\");
+            string asDataPath = Path.Combine(asCloudTempPath, "AsData\\");
             Directory.CreateDirectory(decompress_path);
-            if (!Common.Decompress(decompress_path, text2 + "cad_data.zip", delegate (string s)
+            if (!Common.Decompress(decompress_path, asDataPath + "cad_data.zip", delegate (string s)
            {
                return true;
            }))
@@ -592,12 +592,12 @@ namespace WebBkAccess
             return false;
         }
 
-        private void RenameFolder(string path, string v)
+        private void RenameFolder(string path, string folderName)
         {
             string[] directories = Directory.GetDirectories(path, "*", SearchOption.TopDirectoryOnly);
-            if (directories.Length == 1 && Path.GetFileName(directories[0]) != v)
+            if (directories.Length == 1 && Path.GetFileName(directories[0]) != folderName)
             {
-                Directory.Move(directories[0], Path.Combine(path, v));
+                Directory.Move(directories[0], Path.Combine(path, folderName));
             }
         }
 
