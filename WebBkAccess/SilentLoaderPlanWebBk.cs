@@ -633,15 +633,15 @@ namespace WebBkAccess
 
         private bool DoUploadPlanWebBk()
         {
-            bool ret4 = this.UploadContents();
+            bool retContents = this.UploadContents();
             // Every upload runs even when an earlier one fails, and the result is true only if all
             // of them succeeded. Contents go first because UploadContents rebuilds the cad zip
             // that UploadPlan checks for.
-            bool ret1 = this.UploadPlan();
-            bool ret2 = this.UploadThumbnail();
-            bool ret3 = this.UploadThumbnails();
-            bool ret5 = this.Upload3DD();
-            return ret1 & ret2 & ret3 & ret5 & ret4;
+            bool retPlan = this.UploadPlan();
+            bool retThumbnail = this.UploadThumbnail();
+            bool retThumbnails = this.UploadThumbnails();
+            bool ret3DD = this.Upload3DD();
+            return retPlan & retThumbnail & retThumbnails & ret3DD & retContents;
         }
 
         private bool Uploadfile(string file_path, int kind)
@@ -771,13 +771,13 @@ namespace WebBkAccess
             {
                 for (var i = 0; i < filePaths.Length; i++)
                 {
-                    var n1 = Path.GetFileNameWithoutExtension(filePaths[i]);
+                    var originalName = Path.GetFileNameWithoutExtension(filePaths[i]);
                     // Files are renamed file00, file01, and so on, so odd names never reach the
                     // zip. filelist.txt maps each original name without its extension to the new
                     // name, for example "Front view","file00".
-                    var n2 = string.Format("file{0:00}",i);
-                    sw.WriteLine("\"{0}\",\"{1}\"",n1,n2);
-                    File.Copy(filePaths[i], Path.Combine(destDirName,n2 + Path.GetExtension(filePaths[i])));
+                    var newName = string.Format("file{0:00}",i);
+                    sw.WriteLine("\"{0}\",\"{1}\"",originalName,newName);
+                    File.Copy(filePaths[i], Path.Combine(destDirName,newName + Path.GetExtension(filePaths[i])));
                 }
             }
             return true;
@@ -834,45 +834,45 @@ namespace WebBkAccess
         private string GetUploadFilePath(string orgPath, List<string> uploadedFileNames)
         {
             string fileNameWithoutExtension = this.GetBaseFileName(Path.GetFileNameWithoutExtension(orgPath));
-            string text = Path.GetExtension(orgPath).ToLower();
-            string text2 = fileNameWithoutExtension + text;
-            int num = 1;
+            string extension = Path.GetExtension(orgPath).ToLower();
+            string fileName = fileNameWithoutExtension + extension;
+            int serial = 1;
             while (true)
             {
-                if (!uploadedFileNames.Contains(text2))
+                if (!uploadedFileNames.Contains(fileName))
                 {
                     break;
                 }
                 // A name already on the server gets the next free "_NN" suffix, for example
                 // "plan.jpg" then "plan_01.jpg". GetBaseFileName first strips an existing numeric
                 // suffix, so "plan_01" does not turn into "plan_01_01".
-                text2 = string.Format("{0}_{1:00}{2}", fileNameWithoutExtension, num++, text);
+                fileName = string.Format("{0}_{1:00}{2}", fileNameWithoutExtension, serial++, extension);
             }
-            string destFileName = Path.Combine(Common.GetAsCloudTempPath(), text2);
+            string destFileName = Path.Combine(Common.GetAsCloudTempPath(), fileName);
             File.Copy(orgPath, destFileName, true);
             return destFileName;
         }
 
         private string GetBaseFileName(string fileName)
         {
-            int num = fileName.LastIndexOf("_");
-            if (num == -1)
+            int index = fileName.LastIndexOf("_");
+            if (index == -1)
             {
                 return fileName;
             }
-            string text = fileName.Substring(num + 1);
-            if (text.Length == 0)
+            string suffix = fileName.Substring(index + 1);
+            if (suffix.Length == 0)
             {
                 return fileName;
             }
             int value;
             // Only a purely numeric tail after the last '_' counts as a suffix. "a_b" and "a_"
             // stay unchanged.
-            if (!int.TryParse(text, out value))
+            if (!int.TryParse(suffix, out value))
             {
                 return fileName;
             }
-            return fileName.Substring(0, fileName.Length - (text.Length + 1));
+            return fileName.Substring(0, fileName.Length - (suffix.Length + 1));
         }
 
         private bool GetUploadFilePathList(ref List<string> files)
