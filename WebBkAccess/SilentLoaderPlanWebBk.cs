@@ -968,26 +968,26 @@ namespace WebBkAccess
 
         private string GetIPAddress()
         {
-            string text = "";
+            string hexAddress = "";
             IPAddress[] hostAddresses = Dns.GetHostAddresses(Dns.GetHostName());
             foreach (IPAddress iPAddress in hostAddresses)
             {
                 if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    string[] array = iPAddress.ToString().Split(new char[] { '.' });
-                    for (int j = 0; j < array.Length; j++)
+                    string[] octets = iPAddress.ToString().Split(new char[] { '.' });
+                    for (int j = 0; j < octets.Length; j++)
                     {
-                        string str = array[j];
-                        text += int.Parse(str).ToString("x").PadLeft(2, '0');
+                        string octet = octets[j];
+                        hexAddress += int.Parse(octet).ToString("x").PadLeft(2, '0');
                     }
-                    if (text != "")
+                    if (hexAddress != "")
                     {
-                        text = text.ToUpper();
+                        hexAddress = hexAddress.ToUpper();
                         break;
                     }
                 }
             }
-            return text;
+            return hexAddress;
         }
 
         private string CorrectStringLength(string str, int length, bool isPriorityRight = false)
@@ -1023,15 +1023,15 @@ namespace WebBkAccess
         private bool MakeInsertParameter(out string bukken_mdbid, out string plan_mdbid, out string lock_user_ip)
         {
             lock_user_ip = this.GetIPAddress();
-            int num = 0;
-            int num2 = 0;
-            this.GetCGBUniqueKey(ref num, ref num2);
+            int bukkenUniqueKey = 0;
+            int planUniqueKey = 0;
+            this.GetCGBUniqueKey(ref bukkenUniqueKey, ref planUniqueKey);
             DateTime dateTime = DateTime.Now;
-            string text = dateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
-            text = this.CorrectStringLength(text, 8, false);
+            string date = dateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            date = this.CorrectStringLength(date, 8, false);
             lock_user_ip = this.CorrectStringLength(lock_user_ip, 8, false);
-            bukken_mdbid = "K" + text + lock_user_ip + this.CorrectStringLength(num.ToString(), 5, false);
-            plan_mdbid = "P" + text + lock_user_ip + this.CorrectStringLength(num2.ToString(), 5, false);
+            bukken_mdbid = "K" + date + lock_user_ip + this.CorrectStringLength(bukkenUniqueKey.ToString(), 5, false);
+            plan_mdbid = "P" + date + lock_user_ip + this.CorrectStringLength(planUniqueKey.ToString(), 5, false);
             // This only fires when the IP part was empty or had to be cut. CorrectStringLength
             // pads on the right with '0', or keeps the rightmost 22 characters.
             if (bukken_mdbid.Length != 22)
@@ -1059,11 +1059,11 @@ namespace WebBkAccess
             }
             Common.GetLogger().Trace("D00_BUKKEN.mdbは存在した");
             DateTime dateTime = DateTime.Now;
-            string text = dateTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
-            string text2 = "Microsoft.Jet.OLEDB.4.0;";
+            string recDate = dateTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+            string provider = "Microsoft.Jet.OLEDB.4.0;";
             using (OleDbConnection oleDbConnection = new OleDbConnection(string.Concat(new string[]
             {
-        "Provider = " + text2 + ";",
+        "Provider = " + provider + ";",
         "Data Source = ",
         mdbPath,
         ";"
@@ -1081,9 +1081,9 @@ namespace WebBkAccess
                 "INSERT INTO BUKKEN_LIST ( [BUKKEN_ID],[REC_ADD_DATE],[REC_EDIT_DATE], [LOCK_USER_IP], [KOKYAKU_MEI], [PARTICULAR_NODE]) VALUES ('",
                 bukken_mdbid,
                 "','",
-                text,
+                recDate,
                 "','",
-                text,
+                recDate,
                 "','",
                 lock_user_ip,
                 "', ?, ?)"
@@ -1101,7 +1101,7 @@ namespace WebBkAccess
                 // by their order, not by name, so the AddWithValue calls must stay in the same
                 // order as the placeholders.
                 oleDbCommand.CommandText = "INSERT INTO PLAN_LIST ( [BUKKEN_ID],[REC_ADD_DATE],[REC_EDIT_DATE], [LOCK_USER_IP], [PLAN_ID], [PLAN_NAME], [GROUND_FLOOR], [UNDERGROUND_FLOOR], [ENTRANCE_DIRECTION], [BUILDING_IMAGE], [MEMO1], [MEMO2])" + string.Format(
-                    " VALUES ('{0}','{1}','{2}','{3}','{4}', ?, ?, ?, {5}, 9, ?, ?)", bukken_mdbid, text, text, lock_user_ip, plan_mdbid, this.entrance_direction);
+                    " VALUES ('{0}','{1}','{2}','{3}','{4}', ?, ?, ?, {5}, 9, ?, ?)", bukken_mdbid, recDate, recDate, lock_user_ip, plan_mdbid, this.entrance_direction);
                 oleDbCommand.Parameters.AddWithValue("@PLAN_NAME", this.plan_name);
                 oleDbCommand.Parameters.AddWithValue("@GROUND_FLOOR", this.ground_floor);
                 oleDbCommand.Parameters.AddWithValue("@UNDERGROUND_FLOOR", this.basement_floor);
