@@ -1026,8 +1026,7 @@ namespace WebBkAccess
             int bukkenUniqueKey = 0;
             int planUniqueKey = 0;
             this.GetCGBUniqueKey(ref bukkenUniqueKey, ref planUniqueKey);
-            DateTime dateTime = DateTime.Now;
-            string date = dateTime.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
+            string date = DateTime.Now.ToString("yyyyMMdd", CultureInfo.InvariantCulture);
             date = this.CorrectStringLength(date, 8, false);
             lock_user_ip = this.CorrectStringLength(lock_user_ip, 8, false);
             bukken_mdbid = "K" + date + lock_user_ip + this.CorrectStringLength(bukkenUniqueKey.ToString(), 5, false);
@@ -1058,8 +1057,7 @@ namespace WebBkAccess
                 return false;
             }
             Common.GetLogger().Trace("D00_BUKKEN.mdbは存在した");
-            DateTime dateTime = DateTime.Now;
-            string recDate = dateTime.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
+            string recDate = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
             string provider = "Microsoft.Jet.OLEDB.4.0;";
             using (OleDbConnection oleDbConnection = new OleDbConnection(string.Concat(new string[]
             {
