@@ -148,7 +148,7 @@ namespace WebBkAccess
         private bool ExportPlanToBs()
         {
             Common.GetLogger().Trace("物件選択へエクスポート");
-            bool flag = true;
+            bool success = true;
             for (int i = 0; i < this.targets.Count; i++)
             {
                 Console.Write(string.Format("message:{0} / {1}", i + 1, this.targets.Count));
@@ -174,19 +174,19 @@ namespace WebBkAccess
                     else
                     {
                         Common.GetLogger().Warn("ダウンロード通知ができませんでした。");
-                        flag = false;
+                        success = false;
                         break;
                     }
                 }
                 else
                 {
                     Common.GetLogger().Warn("プランデータをダウンロードできませんでした");
-                    flag = false;
+                    success = false;
                     break;
                 }
             }
-            this.NotifyStatus(flag);
-            return flag;
+            this.NotifyStatus(success);
+            return success;
         }
 
         private string GetOutputPlanPath()
@@ -240,7 +240,7 @@ namespace WebBkAccess
             Common.GetLogger().Trace("物件管理へエクスポート");
             var bukkenIdDict = new Dictionary<string, string>();
 
-            bool flag = true;
+            bool success = true;
             for (int i = 0; i < this.targets.Count; i++)
             {
                 Console.Write(string.Format("message:{0} / {1}", i + 1, this.targets.Count));
@@ -287,14 +287,14 @@ namespace WebBkAccess
                     else
                     {
                         Common.GetLogger().Warn("ダウンロード通知ができませんでした。");
-                        flag = false;
+                        success = false;
                         break;
                     }
                 }
                 else
                 {
                     Common.GetLogger().Warn("プランデータをダウンロードできませんでした");
-                    flag = false;
+                    success = false;
                     break;
                 }
 
@@ -310,12 +310,12 @@ namespace WebBkAccess
                 else
                 {
                     Common.GetLogger().Warn("物件MDBへ登録に失敗しました");
-                    flag = false;
+                    success = false;
                     break;
                 }
             }
-            this.NotifyStatus(flag);
-            return flag;
+            this.NotifyStatus(success);
+            return success;
 
         }
 
