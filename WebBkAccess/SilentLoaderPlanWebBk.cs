@@ -1059,13 +1059,7 @@ namespace WebBkAccess
             Common.GetLogger().Trace("D00_BUKKEN.mdbは存在した");
             string recDate = DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss", CultureInfo.InvariantCulture);
             string provider = "Microsoft.Jet.OLEDB.4.0;";
-            using (OleDbConnection oleDbConnection = new OleDbConnection(string.Concat(new string[]
-            {
-        "Provider = " + provider + ";",
-        "Data Source = ",
-        mdbPath,
-        ";"
-            })))
+            using (OleDbConnection oleDbConnection = new OleDbConnection("Provider = " + provider + ";" + "Data Source = " + mdbPath + ";"))
             {
                 oleDbConnection.Open();
                 OleDbCommand oleDbCommand = new OleDbCommand();
@@ -1074,18 +1068,8 @@ namespace WebBkAccess
                 // PLAN_LIST row is added under the given bukken ID.
                 if (bukken_mdbid_create)
                 {
-                    oleDbCommand.CommandText = string.Concat(new string[]
-                    {
-                "INSERT INTO BUKKEN_LIST ( [BUKKEN_ID],[REC_ADD_DATE],[REC_EDIT_DATE], [LOCK_USER_IP], [KOKYAKU_MEI], [PARTICULAR_NODE]) VALUES ('",
-                bukken_mdbid,
-                "','",
-                recDate,
-                "','",
-                recDate,
-                "','",
-                lock_user_ip,
-                "', ?, ?)"
-                    });
+                    oleDbCommand.CommandText = "INSERT INTO BUKKEN_LIST ( [BUKKEN_ID],[REC_ADD_DATE],[REC_EDIT_DATE], [LOCK_USER_IP], [KOKYAKU_MEI], [PARTICULAR_NODE]) VALUES ('"
+                        + bukken_mdbid + "','" + recDate + "','" + recDate + "','" + lock_user_ip + "', ?, ?)";
                     oleDbCommand.Parameters.AddWithValue("@KOKYAKU_MEI", this.customer_name);
                     oleDbCommand.Parameters.AddWithValue("@PARTICULAR_NODE", this.comment);
                     oleDbCommand.ExecuteNonQuery();
