@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-using System.Net.Http;
-
 namespace WebBkAccess
 {
     /// <summary>
