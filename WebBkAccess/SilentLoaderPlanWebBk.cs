@@ -970,11 +970,11 @@ namespace WebBkAccess
         {
             string hexAddress = "";
             IPAddress[] hostAddresses = Dns.GetHostAddresses(Dns.GetHostName());
-            foreach (IPAddress iPAddress in hostAddresses)
+            foreach (IPAddress address in hostAddresses)
             {
-                if (iPAddress.AddressFamily == AddressFamily.InterNetwork)
+                if (address.AddressFamily == AddressFamily.InterNetwork)
                 {
-                    string[] octets = iPAddress.ToString().Split(new char[] { '.' });
+                    string[] octets = address.ToString().Split(new char[] { '.' });
                     for (int j = 0; j < octets.Length; j++)
                     {
                         string octet = octets[j];
