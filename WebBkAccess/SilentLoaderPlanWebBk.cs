@@ -446,15 +446,15 @@ namespace WebBkAccess
             {
                 return false;
             }
-            JToken jToken = JObject.Parse(ReadAllLine(Common.GetPlanInfoJsonPath(), "utf-8"))["gaiyou"];
-            this.api_domain = jToken["api_domain"].ToString();
-            this.article_id = jToken["article_id"].ToString();
-            this.plan_id = jToken["plan_id"].ToString();
-            this.plan_file = jToken["plan_file"].ToString();
-            this.plan_name = jToken["plan_name"].ToString();
-            this.customer_name = jToken["customer_name"].ToString();
-            this.ground_floor = jToken["ground_floor"].ToString();
-            this.basement_floor = jToken["basement_floor"].ToString();
+            JToken gaiyou = JObject.Parse(ReadAllLine(Common.GetPlanInfoJsonPath(), "utf-8"))["gaiyou"];
+            this.api_domain = gaiyou["api_domain"].ToString();
+            this.article_id = gaiyou["article_id"].ToString();
+            this.plan_id = gaiyou["plan_id"].ToString();
+            this.plan_file = gaiyou["plan_file"].ToString();
+            this.plan_name = gaiyou["plan_name"].ToString();
+            this.customer_name = gaiyou["customer_name"].ToString();
+            this.ground_floor = gaiyou["ground_floor"].ToString();
+            this.basement_floor = gaiyou["basement_floor"].ToString();
             Common.GetLogger().Info("api_domain {0}", this.api_domain);
             // Succeeds only when api_domain is present. Later the other fields are read from the
             // "gaiyou" section of the plan info JSON.
@@ -477,16 +477,16 @@ namespace WebBkAccess
             {
                 return false;
             }
-            JObject jObject = JObject.Parse(ReadAllLine(Common.GetExportInfoJsonPath(), "utf-8"));
-            this.api_domain = jObject["api_domain"].ToString();
-            this.bearerToken = jObject["bearer_token"].ToString();
-            foreach (JToken target in jObject["targets"])
+            JObject exportInfo = JObject.Parse(ReadAllLine(Common.GetExportInfoJsonPath(), "utf-8"));
+            this.api_domain = exportInfo["api_domain"].ToString();
+            this.bearerToken = exportInfo["bearer_token"].ToString();
+            foreach (JToken target in exportInfo["targets"])
             {
                 targets.Add(new ExportTargetInfo(target["article_id"].ToString(), target["plan_id"].ToString()));
             }
             // Value<bool> throws if select_destination or output_bs is missing.
-            this.select_destination = jObject["select_destination"].Value<bool>();
-            this.output_bs = jObject["output_bs"].Value<bool>();
+            this.select_destination = exportInfo["select_destination"].Value<bool>();
+            this.output_bs = exportInfo["output_bs"].Value<bool>();
             Common.GetLogger().Info("api_domain {0}", this.api_domain);
             return 0 < this.api_domain.Length;
         }
@@ -1108,11 +1108,11 @@ namespace WebBkAccess
             {
                 File.Delete(linkedFilePath);
             }
-            JObject jObject = new JObject {
+            JObject linked = new JObject {
                 ["article_id"] = this.article_id,
                 ["plan_id"] = this.plan_id
             };
-            File.WriteAllText(linkedFilePath, jObject.ToString());
+            File.WriteAllText(linkedFilePath, linked.ToString());
             return true;
         }
     }
