@@ -55,7 +55,7 @@ namespace WebBkAccess
         /// <summary>
         /// 絞り込み開始日時
         /// </summary>
-        private DateTime? startDataTime;
+        private DateTime? startDateTime;
 
         /// <summary>
         /// 選択したプランID
@@ -858,7 +858,7 @@ namespace WebBkAccess
             bool exportCheck = checkBox_export.Checked;
 
             // A null start time means no lower bound, and the end bound always exists.
-            DateTime? endDataTime = endDateTimePicker.Value.Date.AddDays(1);
+            DateTime? endDateTime = endDateTimePicker.Value.Date.AddDays(1);
 
             foreach( PlanInfo info in planInfos ) {
                 // Filtered-out plans are unchecked as well as hidden, so they drop out of size
@@ -868,8 +868,8 @@ namespace WebBkAccess
                     continue;
                 }
                 // 絞り込み開始〜絞り込み終了範囲内のプランのチェックのみON
-                if( ( startDataTime.HasValue && startDataTime >= info.update_at ) ||
-                    ( endDataTime.HasValue && endDataTime <= info.update_at ) ) {
+                if( ( startDateTime.HasValue && startDateTime >= info.update_at ) ||
+                    ( endDateTime.HasValue && endDateTime <= info.update_at ) ) {
                     info.is_upload = false;
                     continue;
                 }
@@ -938,7 +938,7 @@ namespace WebBkAccess
             List<TreeNode> openNodes = new List<TreeNode>();
 
             foreach( BukkenInfo info in this.infos ) {
-                DateTime? endDataTime = endDateTimePicker.Value.Date.AddDays(1);
+                DateTime? endDateTime = endDateTimePicker.Value.Date.AddDays(1);
 
                 // 「絞込み実施」してスタッフが選択されている場合、且つ、絞込み実施
                 if( ( staffComboBox.SelectedItem != null || !String.IsNullOrEmpty(staffComboBox.Text) )
@@ -971,8 +971,8 @@ namespace WebBkAccess
                     }
 
                     // 絞り込み開始～絞り込み終了範囲内のプランのチェックのみON
-                    if( ( startDataTime.HasValue && startDataTime >= plan.update_at ) ||
-                        ( endDataTime.HasValue && endDataTime <= plan.update_at ) ) {
+                    if( ( startDateTime.HasValue && startDateTime >= plan.update_at ) ||
+                        ( endDateTime.HasValue && endDateTime <= plan.update_at ) ) {
                         plan.is_upload = false;
                         continue;
                     }
@@ -1240,8 +1240,8 @@ namespace WebBkAccess
         {
             if( e.KeyData == Keys.Delete ) {
                 // Delete clears the start bound and blanks the picker again.
-                startDataTime = null;
-                setDateTimePicker(startDataTime);
+                startDateTime = null;
+                setDateTimePicker(startDateTime);
             }
         }
 
@@ -1249,8 +1249,8 @@ namespace WebBkAccess
         private void startDateTimePicker_ValueChanged(object sender, EventArgs e)
         {
             // 時分秒精度での絞込みを不可とする
-            startDataTime = startDateTimePicker.Value.Date;
-            setDateTimePicker(startDataTime);
+            startDateTime = startDateTimePicker.Value.Date;
+            setDateTimePicker(startDateTime);
         }
 
         // 開始年月日のDateTimePickerの表示状態を変更
@@ -1852,8 +1852,8 @@ namespace WebBkAccess
         /// <param name="e"></param>
         private void button_narrow_delete_Click(object sender, EventArgs e)
         {
-            startDataTime = null;
-            setDateTimePicker(startDataTime);
+            startDateTime = null;
+            setDateTimePicker(startDateTime);
 
             //終了日
             endDateTimePicker.Value = System.DateTime.Now.Date;

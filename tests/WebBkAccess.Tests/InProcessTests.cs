@@ -163,7 +163,7 @@ namespace WebBkAccess.Tests
 
                 // As the form's Load does: no start date, today as the end date.
                 typeof(SelectUploadPlanForm).GetMethod("InitDateTimePicker", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
-                field("startDataTime").SetValue(form, new DateTime(2021, 1, 1));
+                field("startDateTime").SetValue(form, new DateTime(2021, 1, 1));
                 setTree();
                 Assert.Equal((false, true, true), (old.is_upload, recent.is_upload, exported.is_upload));
 
