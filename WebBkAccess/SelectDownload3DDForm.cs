@@ -16,7 +16,7 @@ namespace WebBkAccess
         /// <summary>
         /// 3次元データのアップロード種別
         /// </summary>
-        private const int KIND_3DD = 107;
+        internal const int KIND_3DD = 107;
 
         /// <summary>
         /// 取得したファイルのパス（連携データとして書き出す）

@@ -741,7 +741,7 @@ namespace WebBkAccess
                     }
                     else
                     {
-                        ret = this.Uploadfile(filePath, 107);
+                        ret = this.Uploadfile(filePath, SelectDownload3DDForm.KIND_3DD);
                     }
                 }
             }
