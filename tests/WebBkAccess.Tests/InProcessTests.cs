@@ -208,9 +208,10 @@ namespace WebBkAccess.Tests
                 Func<string, FieldInfo> field = name => typeof(SelectExportForm).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
                 field("bsDataPath").SetValue(form, root);
                 var tree = (TreeViewEx)field("treeView_target").GetValue(form);
-                // As the form's Load does: the plan folders of the root, read on a worker, then the tree.
+                // As the form's Load does: the plan folders of the root, read on a worker, then the tree. The
+                // wait ends once the plan node is in it.
                 form.Show();
-                for (int i = 0; i < 100 && tree.Nodes.Count == 0; i++)
+                for (int i = 0; i < 100 && (tree.Nodes.Count == 0 || tree.Nodes[0].Nodes.Count == 0); i++)
                 {
                     System.Windows.Forms.Application.DoEvents();
                     System.Threading.Thread.Sleep(50);
